@@ -27,9 +27,9 @@ namespace QuaraVel.Configuration
         }
 
         // Per-user presentation and local-only behavior.
-        public ConfigEntry<T> Client<T>(string key, T defaultValue, string description, AcceptableValueBase acceptableValues = null, ConfigurationManagerAttributes attributes = null)
+        public ConfigEntry<T> Client<T>(string key, T defaultValue, string description, AcceptableValueBase acceptableValues = null, ConfigurationManagerAttributes tags = null)
         {
-            ConfigEntry<T> entry = Bind(key, defaultValue, description, acceptableValues, attributes);
+            ConfigEntry<T> entry = Bind(key, defaultValue, description, acceptableValues, tags);
             ModConfig.ConfigSync.AddConfigEntry(entry, ConditionalConfigSync.ConfigSyncMode.Client);
             return entry;
         }

@@ -54,7 +54,7 @@ namespace QuaraVel.Core.Camera
                 Deactivate();
             }
 
-            if (BuildStateManager.EditState != BuildStateManager.BuildEditState.Idle &&
+            if (BuildStateManager.EditState != PlacementEditState.Normal &&
                 !BuildStateManager.IsTerrainOpTarget)
             {
                 // During an edit, zoom is disabled unless the target is a terrain operation.

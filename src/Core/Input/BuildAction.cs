@@ -33,23 +33,23 @@ namespace QuaraVel.Core.Input
         public BuildAction(
             string name,
             string displayName,
-            KeyCode defaultKey,
+            KeyCode key,
             string description,
             Action<Player>? onPressed = null,
             Func<bool>? isAvailable = null,
             GamepadBinding? gamepad = null,
-            BuildAction? gamepadStandIn = null)
+            BuildAction? shadows = null)
         {
             Name = name;
             DisplayName = displayName;
-            DefaultKey = defaultKey;
+            DefaultKey = key;
             Description = description;
             OnPressed = onPressed;
             // A missing availability check falls back to one shared always-true delegate, so
             // IsAvailable is never null.
             IsAvailable = isAvailable ?? AlwaysAvailable;
             Gamepad = gamepad;
-            GamepadStandIn = gamepadStandIn;
+            GamepadStandIn = shadows;
         }
 
         public string Name { get; }
@@ -92,7 +92,7 @@ namespace QuaraVel.Core.Input
             // The entry key is Name plus "Key", so Name "FreezeGhost" gives "FreezeGhostKey".
             // DisplayName is used only as the shown label.
             Key = section.Client(Name + "Key", new KeyboardShortcut(DefaultKey), Description,
-                extraParams: new ConfigurationManagerAttributes { DispName = DisplayName });
+                tags: new ConfigurationManagerAttributes { DispName = DisplayName });
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace QuaraVel.Core.Input
             // The "Button" suffix keeps this entry separate from the same action's keyboard entry.
             GamepadButton = section.Client(Name + "Button", binding.DefaultButton,
                 binding.Description ?? Description,
-                extraParams: new ConfigurationManagerAttributes { DispName = DisplayName });
+                tags: new ConfigurationManagerAttributes { DispName = DisplayName });
         }
 
         /// <summary>

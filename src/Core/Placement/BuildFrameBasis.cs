@@ -42,7 +42,7 @@ namespace QuaraVel.Core.Placement
         {
             // Only the rotated frame follows the piece. Every other frame uses the fixed world
             // axes.
-            if (BuildStateManager.ActiveTranslationFrame == TranslationFrame.Rotated) 
+            if (BuildStateManager.ActiveTranslationFrame == TranslationFrame.Local) 
             {
                 Quaternion gizmoBasis = ResolveGizmoBasis(pieceRotation);
                 return (gizmoBasis * Vector3.right, gizmoBasis * Vector3.up, gizmoBasis * Vector3.forward);

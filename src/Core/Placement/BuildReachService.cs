@@ -20,7 +20,7 @@ namespace QuaraVel.Core.Placement
                 return hoveringPiece;
             }
 
-            Camera camera = CameraUtils.GetActiveCamera();
+            UnityEngine.Camera camera = CameraUtils.GetActiveCamera();
             if (!camera) 
             {
                 return null;

@@ -150,7 +150,7 @@ public static class PieceEditController
         Quaternion targetRotation = PieceRotationEngine.ResolveTargetRotation(trans.rotation);
         Vector3 targetPosition = PieceTranslationEngine.ResolveTargetPosition(editedPiece, trans.position, targetRotation);
         PieceUtils.SetPoseIfChanged(trans, targetPosition, targetRotation);
-        PlacementValidator.ValidateEditedPiece(player, editedPiece, logWhenPassing: false);
+        PlacementValidator.ValidateEditedPiece(player, editedPiece, flashGuardStone: false);
     }
 
     public static void CommitEdit()
@@ -174,7 +174,7 @@ public static class PieceEditController
             return;
         }
 
-        Player.PlacementStatus status = PlacementValidator.ValidateEditedPiece(localPlayer, editedPiece, logWhenPassing: true);
+        Player.PlacementStatus status = PlacementValidator.ValidateEditedPiece(localPlayer, editedPiece, flashGuardStone: true);
         // An invalid pose leaves the edit active so the player can adjust and retry.
         if (status != Player.PlacementStatus.Valid)
         {

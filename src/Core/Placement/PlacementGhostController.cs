@@ -301,10 +301,10 @@ namespace QuaraVel.Core.Placement
             // Only the Y euler angle is passed, so any pitch or roll of the anchor piece is
             // ignored.
             BuildStateManager.AnchorLocalGrid(
-                originPosition: aimedPiece!.transform.position,
-                originYaw: aimedPiece.transform.eulerAngles.y,
+                origin: aimedPiece!.transform.position,
+                yawDegrees: aimedPiece.transform.eulerAngles.y,
                 pieceDisplayName: displayName,
-                pieceSourcePrefabName: prefabName);
+                prefabName: prefabName);
         }
 
         /// <summary>
@@ -527,7 +527,7 @@ namespace QuaraVel.Core.Placement
         {
             // Only plain vanilla placement gets the precision pass; frozen and in-edit ghosts are
             // positioned by TryOverridePlacementGhost instead.
-            if (!ModConfig.General.EnableMod.Value || (BuildStateManager.EditState != PlacementEditState.VanillaPlacement) || !player.m_placementGhost || !player.m_placementGhost.activeSelf)
+            if (!ModConfig.General.EnableMod.Value || (BuildStateManager.EditState != PlacementEditState.Normal) || !player.m_placementGhost || !player.m_placementGhost.activeSelf)
             {
                 return;
             }

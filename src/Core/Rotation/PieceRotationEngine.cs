@@ -89,7 +89,7 @@ namespace QuaraVel.Core.Rotation
 
             // With both modes idle the game rotates the piece itself. Only the stale flag is set
             // here, so the piece is not rotated twice.
-            if (!BuildStateManager.IsPrecisionModeActive && BuildStateManager.EditState == EditState.None) 
+            if (!BuildStateManager.IsPrecisionModeActive && BuildStateManager.EditState == PlacementEditState.Normal) 
             {
                 _dirtyFromNativeScroll = true;
                 return;
@@ -120,7 +120,7 @@ namespace QuaraVel.Core.Rotation
             if (ModConfig.General.EnableMod.Value) 
             {
                 if (!BuildStateManager.IsTerrainOpGhostActive && 
-                   (BuildStateManager.EditState != EditState.None || BuildStateManager.IsPrecisionModeActive)) 
+                   (BuildStateManager.EditState != PlacementEditState.Normal || BuildStateManager.IsPrecisionModeActive)) 
                 {
                     canRotate = true;
                 }
@@ -142,7 +142,7 @@ namespace QuaraVel.Core.Rotation
                 return nativeRotation;
             }
 
-            if (BuildStateManager.IsPrecisionModeActive || BuildStateManager.EditState != EditState.None) 
+            if (BuildStateManager.IsPrecisionModeActive || BuildStateManager.EditState != PlacementEditState.Normal) 
             {
                 return ResolveSavedRotation();
             }
@@ -289,7 +289,7 @@ namespace QuaraVel.Core.Rotation
 
         public static void MirrorRotation(Player player) 
         {
-            Camera activeCamera = CameraUtils.GetActiveCamera();
+            UnityEngine.Camera activeCamera = CameraUtils.GetActiveCamera();
             if (!activeCamera || !TryGetRotatableTarget(player, out GameObject targetObject)) 
             {
                 return;

@@ -81,7 +81,7 @@ namespace QuaraVel.Core.Sampling
 
         private static bool TryGetAimedTarget(Player player, out Piece target)
         {
-            target = BuildReachService.GetAimedPiece(player, wallIntersectOnly: false);
+            target = BuildReachService.GetAimedPiece(player, enforceBuildReach: false);
             if (target) return true;
             Plugin.LogDebug("[PieceEyedropper] Sample rejected: no piece targeted in aim raycast.");
             HudMessageUtils.ShowTopLeft("Aim at a placed piece to sample.");

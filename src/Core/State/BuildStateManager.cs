@@ -188,11 +188,11 @@ namespace QuaraVel.Core.State
         /// The original position and rotation fields are not cleared. The state returns to Normal
         /// even when no piece is held.
         /// </summary>
-        public static void ExitPieceEdit(bool applyChanges)
+        public static void ExitPieceEdit(bool placedSuccessfully)
         {
             if (EditedPiece)
             {
-                if (!applyChanges)
+                if (!placedSuccessfully)
                 {
                     EditedPiece.transform.position = EditedPieceOriginalPosition;
                     EditedPiece.transform.rotation = EditedPieceOriginalRotation;
@@ -399,7 +399,7 @@ namespace QuaraVel.Core.State
 
         public static void ToggleGridSurface()
         {
-            ActiveGridSurface = ActiveGridSurface == GridSurface.Terrain ? GridSurface.Horizontal : GridSurface.Terrain;
+            ActiveGridSurface = ActiveGridSurface == GridSurface.Terrain ? GridSurface.Flat : GridSurface.Terrain;
             if (ModConfig.IsDebugLogging) Plugin.LogDebug($"[BuildStateManager] Grid Surface toggled to: {ActiveGridSurface}");
             HudMessageUtils.ShowTopLeft($"Grid Surface: {ActiveGridSurface}");
         }

@@ -107,7 +107,7 @@ namespace QuaraVel.Core.Translation
                 // point. For example, with step 0.5 and x at 1.2, the snapped value is 1.0 and the
                 // stepped value is 1.5, so the offset grows by 0.5 rather than 0.3. Stored
                 // positions move by stepped minus current, so they land exactly on the grid line.
-                translatedDelta = editState == PlacementEditState.None
+                translatedDelta = editState == PlacementEditState.Normal
                     ? steppedPosition - quantizedPosition
                     : steppedPosition - currentPosition;
             }

@@ -143,7 +143,7 @@ public static class HudKeybindFormatter
         // With a button the label is "Layer+Button". Without one it is a wheel glyph plus the
         // layer label, with the bold tag closed and reopened around the glyph.
         return buttonSource.GamepadButton is { } button
-            ? layerLabel + "+" + GamepadButtonMap.GetButtonLabel(button)
+            ? layerLabel + "+" + GamepadButtonMap.GetButtonLabel(button.Value)
             : "</b>🛞<b> " + layerLabel;
     }
 

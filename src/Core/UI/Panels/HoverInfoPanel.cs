@@ -70,7 +70,7 @@ public sealed class HoverInfoPanel : HudPanelBase
             return;
         }
 
-        Piece aimed = BuildReachService.GetAimedPiece(localPlayer, requirePlacementStatus: false);
+        Piece aimed = BuildReachService.GetAimedPiece(localPlayer, enforceBuildReach: false);
 
         // Unity's bool conversion treats a destroyed piece as missing. Pieces without WearNTear
         // have no health or support to show, so the panel hides.

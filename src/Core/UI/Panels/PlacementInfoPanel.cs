@@ -113,7 +113,7 @@ namespace QuaraVel.Core.UI.Panels
             {
                 // Free placement shows the raw world angles. Precision mode and any edit state
                 // show the snapped angles instead.
-                euler = !BuildStateManager.IsPrecisionModeActive && BuildStateManager.EditState == PlacementEditState.Idle
+                euler = !BuildStateManager.IsPrecisionModeActive && BuildStateManager.EditState == PlacementEditState.Normal
                     ? worldRot.eulerAngles
                     : PieceRotationEngine.GetSnappedEulerAngles();
             }

@@ -38,7 +38,7 @@ namespace QuaraVel.Core.UI.Panels
             // its label text.
             _stepSummaryRow = Panel.AddRow("Step Size:", false);
 
-            Row(PrecisionKeymapRow.IncreaseStep,
+            Row(PrecisionKeymapRow.StepPreset,
                 () => HudKeybindFormatter.FormatPair(BuildActions.DecreaseStepPreset, BuildActions.IncreaseStepPreset),
                 null,
                 new HudIndicator(

@@ -142,7 +142,7 @@ namespace QuaraVel.Core.Visuals.Grid
             // Anchor the grid to the active camera rather than the character while a build camera is active.
             if (Core.State.BuildStateManager.IsBuildCameraActive)
             {
-                Camera camera = Utilities.CameraUtils.GetActiveCamera();
+                UnityEngine.Camera camera = Utilities.CameraUtils.GetActiveCamera();
                 if (camera)
                 {
                     return camera.transform.position;

@@ -1,0 +1,23 @@
+// Stand-in for Jotunn's PrefabManager: only its Cache look-up of loaded objects by name.
+namespace Jotunn.Managers
+{
+    public class PrefabManager
+    {
+        public static class Cache
+        {
+            /// <summary>The first live object of type T (assets included) with that name, else null.</summary>
+            public static T GetPrefab<T>(string name) where T : UnityEngine.Object
+            {
+                foreach (T candidate in UnityEngine.Resources.FindObjectsOfTypeAll<T>())
+                {
+                    if (candidate && candidate.name == name)
+                    {
+                        return candidate;
+                    }
+                }
+
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,379 @@
+// Stand-in for UnityEngine's Shader, Material and MaterialPropertyBlock: shaders by name (a few built-in ones
+// plus any the host creates), stable property ids, and materials/blocks that keep the values set on them.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Shader : Object
+    {
+        private static readonly Dictionary<string, int> s_propertyIds = new Dictionary<string, int>();
+        private static readonly Dictionary<string, Shader> s_builtIn = new Dictionary<string, Shader>();
+
+        // The built-in shaders the code asks for, with their render queues.
+        private static readonly Dictionary<string, int> s_builtInQueues = new Dictionary<string, int>
+        {
+            ["Sprites/Default"] = 3000,
+            ["Hidden/Internal-Colored"] = 2000,
+            ["UI/Default"] = 3000,
+            ["Unlit/Color"] = 2000,
+            ["Legacy Shaders/Particles/Alpha Blended"] = 3000
+        };
+
+        /// <summary>Not in Unity: lets the host create the game's own shaders (e.g. an asset bundle's).</summary>
+        public Shader(string name) : this(name, 2000)
+        {
+        }
+
+        private Shader(string name, int renderQueue)
+        {
+            this.name = name;
+            this.renderQueue = renderQueue;
+        }
+
+        public int renderQueue { get; }
+
+        public bool isSupported => true;
+
+        /// <summary>A live shader of that name, else a built-in one, else null.</summary>
+        public static Shader Find(string name)
+        {
+            if (name == null)
+            {
+                return null;
+            }
+
+            foreach (Object o in LiveObjects())
+            {
+                if (o is Shader shader && shader.name == name)
+                {
+                    return shader;
+                }
+            }
+
+            if (!s_builtInQueues.TryGetValue(name, out int queue))
+            {
+                return null;
+            }
+
+            if (!s_builtIn.TryGetValue(name, out Shader builtIn) || builtIn.m_Destroyed)
+            {
+                builtIn = new Shader(name, queue) { hideFlags = HideFlags.DontUnloadUnusedAsset };
+                s_builtIn[name] = builtIn;
+            }
+
+            return builtIn;
+        }
+
+        /// <summary>The same id for the same name for the life of the process.</summary>
+        public static int PropertyToID(string name)
+        {
+            if (name == null)
+            {
+                throw new ArgumentNullException(nameof(name));
+            }
+
+            lock (s_propertyIds)
+            {
+                if (!s_propertyIds.TryGetValue(name, out int id))
+                {
+                    id = s_propertyIds.Count + 1;
+                    s_propertyIds[name] = id;
+                }
+
+                return id;
+            }
+        }
+    }
+
+    /// <summary>Property values keyed by Shader.PropertyToID, shared by Material and MaterialPropertyBlock.</summary>
+    internal sealed class PropertyValues
+    {
+        internal readonly Dictionary<int, object> Values = new Dictionary<int, object>();
+
+        public PropertyValues Copy()
+        {
+            var copy = new PropertyValues();
+            foreach (KeyValuePair<int, object> pair in Values)
+            {
+                copy.Values[pair.Key] = pair.Value;
+            }
+
+            return copy;
+        }
+
+        public void Set(int id, object value) => Values[id] = value;
+
+        public bool Has(int id) => Values.ContainsKey(id);
+
+        public float GetFloat(int id)
+        {
+            Values.TryGetValue(id, out object value);
+            return value switch
+            {
+                float f => f,
+                int i => i,
+                _ => 0f
+            };
+        }
+
+        public int GetInt(int id)
+        {
+            Values.TryGetValue(id, out object value);
+            return value switch
+            {
+                float f => (int)f,
+                int i => i,
+                _ => 0
+            };
+        }
+
+        public Color GetColor(int id, Color fallback)
+        {
+            if (!Values.TryGetValue(id, out object value))
+            {
+                return fallback;
+            }
+
+            return value switch
+            {
+                Color c => c,
+                Vector4 v => new Color(v.x, v.y, v.z, v.w),
+                _ => fallback
+            };
+        }
+
+        public Vector4 GetVector(int id)
+        {
+            Values.TryGetValue(id, out object value);
+            return value switch
+            {
+                Vector4 v => v,
+                Color c => new Vector4(c.r, c.g, c.b, c.a),
+                _ => Vector4.zero
+            };
+        }
+
+        public Texture GetTexture(int id)
+        {
+            Values.TryGetValue(id, out object value);
+            return value as Texture;
+        }
+
+        public bool HasKind<T>(int id) => Values.TryGetValue(id, out object value) && value is T;
+    }
+
+    public class Material : Object
+    {
+        private static readonly int s_colorId = Shader.PropertyToID("_Color");
+        private static readonly int s_mainTexId = Shader.PropertyToID("_MainTex");
+
+        private PropertyValues m_values = new PropertyValues();
+        private HashSet<string> m_keywords = new HashSet<string>();
+        private int m_renderQueue = -1;
+
+        public Material(Shader shader)
+        {
+            if (shader is null)
+            {
+                throw new ArgumentNullException(nameof(shader));
+            }
+
+            this.shader = shader;
+        }
+
+        public Material(Material source)
+        {
+            if (source is null)
+            {
+                throw new ArgumentNullException(nameof(source));
+            }
+
+            shader = source.shader;
+            name = source.name;
+            CopyPropertiesFromMaterial(source);
+        }
+
+        public Shader shader { get; set; }
+
+        /// <summary>The set queue, or the shader's own when none was set (Unity's -1).</summary>
+        public int renderQueue
+        {
+            get => m_renderQueue >= 0 ? m_renderQueue : shader ? shader.renderQueue : 2000;
+            set => m_renderQueue = value;
+        }
+
+        /// <summary>"_Color"; white until set (the usual shader default).</summary>
+        public Color color
+        {
+            get => m_values.GetColor(s_colorId, Color.white);
+            set => m_values.Set(s_colorId, value);
+        }
+
+        public Texture mainTexture
+        {
+            get => m_values.GetTexture(s_mainTexId);
+            set => m_values.Set(s_mainTexId, value);
+        }
+
+        public string[] shaderKeywords
+        {
+            get => new List<string>(m_keywords).ToArray();
+            set => m_keywords = new HashSet<string>(value ?? Array.Empty<string>());
+        }
+
+        public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
+
+        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
+
+        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
+
+        public void CopyPropertiesFromMaterial(Material mat)
+        {
+            m_values = mat.m_values.Copy();
+            m_keywords = new HashSet<string>(mat.m_keywords);
+            m_renderQueue = mat.m_renderQueue;
+        }
+
+        /// <summary>True when a value was set for the property on this material.</summary>
+        public bool HasProperty(string name) => m_values.Has(Shader.PropertyToID(name));
+
+        public bool HasProperty(int nameID) => m_values.Has(nameID);
+
+        public void SetFloat(string name, float value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetFloat(int nameID, float value) => m_values.Set(nameID, value);
+
+        public void SetInt(string name, int value) => m_values.Set(Shader.PropertyToID(name), (float)value);
+
+        public void SetInt(int nameID, int value) => m_values.Set(nameID, (float)value);
+
+        public void SetInteger(string name, int value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetInteger(int nameID, int value) => m_values.Set(nameID, value);
+
+        public void SetColor(string name, Color value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetColor(int nameID, Color value) => m_values.Set(nameID, value);
+
+        public void SetVector(string name, Vector4 value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetVector(int nameID, Vector4 value) => m_values.Set(nameID, value);
+
+        public void SetTexture(string name, Texture value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetTexture(int nameID, Texture value) => m_values.Set(nameID, value);
+
+        public float GetFloat(string name) => m_values.GetFloat(Shader.PropertyToID(name));
+
+        public float GetFloat(int nameID) => m_values.GetFloat(nameID);
+
+        public int GetInt(string name) => m_values.GetInt(Shader.PropertyToID(name));
+
+        public int GetInt(int nameID) => m_values.GetInt(nameID);
+
+        public int GetInteger(string name) => m_values.GetInt(Shader.PropertyToID(name));
+
+        public int GetInteger(int nameID) => m_values.GetInt(nameID);
+
+        public Color GetColor(string name) => m_values.GetColor(Shader.PropertyToID(name), default);
+
+        public Color GetColor(int nameID) => m_values.GetColor(nameID, default);
+
+        public Vector4 GetVector(string name) => m_values.GetVector(Shader.PropertyToID(name));
+
+        public Vector4 GetVector(int nameID) => m_values.GetVector(nameID);
+
+        public Texture GetTexture(string name) => m_values.GetTexture(Shader.PropertyToID(name));
+
+        public Texture GetTexture(int nameID) => m_values.GetTexture(nameID);
+
+        internal override Object EngineCloneAsset()
+        {
+            var clone = (Material)base.EngineCloneAsset();
+            clone.m_values = m_values.Copy();
+            clone.m_keywords = new HashSet<string>(m_keywords);
+            return clone;
+        }
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        private PropertyValues m_values = new PropertyValues();
+
+        public bool isEmpty => m_values.Values.Count == 0;
+
+        public void Clear() => m_values.Values.Clear();
+
+        /// <summary>Not in Unity: a copy holding the same values (what a draw call keeps).</summary>
+        public MaterialPropertyBlock Copy() => new MaterialPropertyBlock { m_values = m_values.Copy() };
+
+        public void SetFloat(string name, float value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetFloat(int nameID, float value) => m_values.Set(nameID, value);
+
+        public void SetInt(string name, int value) => m_values.Set(Shader.PropertyToID(name), (float)value);
+
+        public void SetInt(int nameID, int value) => m_values.Set(nameID, (float)value);
+
+        public void SetInteger(string name, int value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetInteger(int nameID, int value) => m_values.Set(nameID, value);
+
+        public void SetColor(string name, Color value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetColor(int nameID, Color value) => m_values.Set(nameID, value);
+
+        public void SetVector(string name, Vector4 value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetVector(int nameID, Vector4 value) => m_values.Set(nameID, value);
+
+        public void SetTexture(string name, Texture value) => m_values.Set(Shader.PropertyToID(name), value);
+
+        public void SetTexture(int nameID, Texture value) => m_values.Set(nameID, value);
+
+        public float GetFloat(string name) => m_values.GetFloat(Shader.PropertyToID(name));
+
+        public float GetFloat(int nameID) => m_values.GetFloat(nameID);
+
+        public int GetInt(string name) => m_values.GetInt(Shader.PropertyToID(name));
+
+        public int GetInt(int nameID) => m_values.GetInt(nameID);
+
+        public int GetInteger(string name) => m_values.GetInt(Shader.PropertyToID(name));
+
+        public int GetInteger(int nameID) => m_values.GetInt(nameID);
+
+        public Color GetColor(string name) => m_values.GetColor(Shader.PropertyToID(name), default);
+
+        public Color GetColor(int nameID) => m_values.GetColor(nameID, default);
+
+        public Vector4 GetVector(string name) => m_values.GetVector(Shader.PropertyToID(name));
+
+        public Vector4 GetVector(int nameID) => m_values.GetVector(nameID);
+
+        public Texture GetTexture(string name) => m_values.GetTexture(Shader.PropertyToID(name));
+
+        public Texture GetTexture(int nameID) => m_values.GetTexture(nameID);
+
+        public bool HasProperty(string name) => m_values.Has(Shader.PropertyToID(name));
+
+        public bool HasProperty(int nameID) => m_values.Has(nameID);
+
+        public bool HasFloat(string name) => HasFloat(Shader.PropertyToID(name));
+
+        public bool HasFloat(int nameID) => m_values.HasKind<float>(nameID);
+
+        public bool HasInt(string name) => HasInt(Shader.PropertyToID(name));
+
+        public bool HasInt(int nameID) => m_values.HasKind<float>(nameID) || m_values.HasKind<int>(nameID);
+
+        public bool HasColor(string name) => HasColor(Shader.PropertyToID(name));
+
+        public bool HasColor(int nameID) => m_values.HasKind<Color>(nameID);
+
+        public bool HasVector(string name) => HasVector(Shader.PropertyToID(name));
+
+        public bool HasVector(int nameID) => m_values.HasKind<Vector4>(nameID);
+    }
+}

@@ -1,0 +1,320 @@
+// Stand-in for UnityEngine's Texture, Texture2D (pixels kept in memory, 8-bit formats quantised as on upload),
+// Sprite (a rectangle of a texture) and Resources.FindObjectsOfTypeAll.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum FilterMode
+    {
+        Point = 0,
+        Bilinear = 1,
+        Trilinear = 2
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat = 0,
+        Clamp = 1,
+        Mirror = 2,
+        MirrorOnce = 3
+    }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1,
+        ARGB4444 = 2,
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5,
+        RGB565 = 7,
+        R16 = 9,
+        DXT1 = 10,
+        DXT5 = 12,
+        RGBA4444 = 13,
+        BGRA32 = 14,
+        RHalf = 15,
+        RGHalf = 16,
+        RGBAHalf = 17,
+        RFloat = 18,
+        RGFloat = 19,
+        RGBAFloat = 20,
+        RG16 = 62,
+        R8 = 63
+    }
+
+    public enum SpriteMeshType
+    {
+        FullRect = 0,
+        Tight = 1
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+
+        public virtual int height { get; set; }
+
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+
+        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
+
+        public int anisoLevel { get; set; } = 1;
+
+        /// <summary>Counts the uploads (Apply calls).</summary>
+        public uint updateCount { get; internal set; }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        private readonly int m_width;
+        private readonly int m_height;
+        private Color[] m_pixels;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+            : this(width, height, textureFormat, mipChain, false)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        {
+            if (width <= 0 || height <= 0)
+            {
+                throw new UnityException("Failed to create texture because of invalid parameters.");
+            }
+
+            m_width = width;
+            m_height = height;
+            format = textureFormat;
+            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log2(Math.Max(width, height))) : 1;
+            m_pixels = new Color[width * height];
+        }
+
+        public override int width
+        {
+            get => m_width;
+            set => throw new UnityException("Texture2D size can't be changed by setting width; use Reinitialize.");
+        }
+
+        public override int height
+        {
+            get => m_height;
+            set => throw new UnityException("Texture2D size can't be changed by setting height; use Reinitialize.");
+        }
+
+        public TextureFormat format { get; }
+
+        public int mipmapCount { get; }
+
+        public bool isReadable => true;
+
+        public void SetPixels(Color[] colors) => SetPixels(colors, 0);
+
+        public void SetPixels(Color[] colors, int miplevel)
+        {
+            if (colors == null || colors.Length != m_pixels.Length)
+            {
+                throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data provided.");
+            }
+
+            for (int i = 0; i < colors.Length; i++)
+            {
+                m_pixels[i] = Store(colors[i]);
+            }
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            if (colors == null || colors.Length < blockWidth * blockHeight || x < 0 || y < 0 ||
+                x + blockWidth > m_width || y + blockHeight > m_height)
+            {
+                throw new ArgumentException("Texture2D.SetPixels: the block is outside the texture or the data is too small.");
+            }
+
+            for (int row = 0; row < blockHeight; row++)
+            {
+                for (int column = 0; column < blockWidth; column++)
+                {
+                    m_pixels[(y + row) * m_width + x + column] = Store(colors[row * blockWidth + column]);
+                }
+            }
+        }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            if (colors == null || colors.Length != m_pixels.Length)
+            {
+                throw new ArgumentException("Texture2D.SetPixels32: size of data to be filled was larger than the size of data provided.");
+            }
+
+            for (int i = 0; i < colors.Length; i++)
+            {
+                m_pixels[i] = Store(colors[i]);
+            }
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < m_width && y < m_height)
+            {
+                m_pixels[y * m_width + x] = Store(color);
+            }
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            x = Math.Clamp(x, 0, m_width - 1);
+            y = Math.Clamp(y, 0, m_height - 1);
+            return m_pixels[y * m_width + x];
+        }
+
+        public Color[] GetPixels() => (Color[])m_pixels.Clone();
+
+        public Color32[] GetPixels32()
+        {
+            var result = new Color32[m_pixels.Length];
+            for (int i = 0; i < result.Length; i++)
+            {
+                result[i] = m_pixels[i];
+            }
+
+            return result;
+        }
+
+        public void Apply() => Apply(true, false);
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
+        {
+            updateCount++;
+        }
+
+        private Color Store(Color color)
+        {
+            switch (format)
+            {
+                case TextureFormat.RGBAHalf:
+                case TextureFormat.RGBAFloat:
+                case TextureFormat.RFloat:
+                case TextureFormat.RGFloat:
+                case TextureFormat.RHalf:
+                case TextureFormat.RGHalf:
+                    return color;
+                default:
+                    return (Color32)color;
+            }
+        }
+
+        internal override Object EngineCloneAsset()
+        {
+            var clone = (Texture2D)base.EngineCloneAsset();
+            clone.m_pixels = (Color[])m_pixels.Clone();
+            return clone;
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+        private Sprite()
+        {
+        }
+
+        public Texture2D texture { get; private set; }
+
+        /// <summary>The sprite's rectangle on the texture, in pixels.</summary>
+        public Rect rect { get; private set; }
+
+        public Rect textureRect => rect;
+
+        /// <summary>The pivot in pixels from the rectangle's lower-left corner.</summary>
+        public Vector2 pivot { get; private set; }
+
+        public float pixelsPerUnit { get; private set; }
+
+        /// <summary>Left, bottom, right, top borders in pixels (for sliced drawing).</summary>
+        public Vector4 border { get; private set; }
+
+        public SpriteMeshType meshType { get; private set; }
+
+        public uint extrude { get; private set; }
+
+        public Bounds bounds
+        {
+            get
+            {
+                Vector2 size = rect.size / pixelsPerUnit;
+                Vector2 centre = (rect.size * 0.5f - pivot) / pixelsPerUnit;
+                return new Bounds(new Vector3(centre.x, centre.y, 0f), new Vector3(size.x, size.y, 0f));
+            }
+        }
+
+        /// <summary>pivot is given relative to the rectangle (0..1) and kept in pixels.</summary>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
+            SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default, bool generateFallbackPhysicsShape = false)
+        {
+            if (Object.IsNullOrDestroyed(texture))
+            {
+                Debug.LogError("Sprite.Create: the texture is null.");
+                return null;
+            }
+
+            if (rect.x < 0f || rect.y < 0f || rect.xMax > texture.width || rect.yMax > texture.height)
+            {
+                Debug.LogError("Could not create sprite: the rectangle lies outside the texture.");
+                return null;
+            }
+
+            if (pixelsPerUnit <= 0f)
+            {
+                Debug.LogError("Could not create sprite: pixelsPerUnit must be positive.");
+                return null;
+            }
+
+            return new Sprite
+            {
+                texture = texture,
+                rect = rect,
+                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
+                pixelsPerUnit = pixelsPerUnit,
+                extrude = extrude,
+                meshType = meshType,
+                border = border
+            };
+        }
+    }
+
+    public static class Resources
+    {
+        /// <summary>Every object of type T not yet destroyed (scene objects, assets, hidden ones, inactive ones).</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            var result = new List<T>();
+            foreach (Object o in Object.LiveObjects())
+            {
+                if (o is T match)
+                {
+                    result.Add(match);
+                }
+            }
+
+            return result.ToArray();
+        }
+
+        public static Object[] FindObjectsOfTypeAll(Type type)
+        {
+            var result = new List<Object>();
+            foreach (Object o in Object.LiveObjects())
+            {
+                if (type.IsInstanceOfType(o))
+                {
+                    result.Add(o);
+                }
+            }
+
+            return result.ToArray();
+        }
+    }
+}

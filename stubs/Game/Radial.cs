@@ -173,8 +173,6 @@ namespace Valheim.UI
         /// <summary>The shown page (null when closed).</summary>
         public IRadialConfig CurrentPage => m_pages.Count > 0 ? m_pages[m_pages.Count - 1].Page : null;
 
-        public int Depth => m_pages.Count;
-
         public void Awake()
         {
             GetClose = DefaultClose;
@@ -304,7 +302,10 @@ namespace Valheim.UI
             return handled;
         }
 
-        /// <summary>The per-frame update: closes when GetClose returns true.</summary>
+        /// <summary>
+        /// The per-frame update: on a nested page the game's back input returns to the parent page;
+        /// otherwise closes when GetClose returns true.
+        /// </summary>
         public void UpdateRadial()
         {
             if (!Active)
@@ -312,7 +313,11 @@ namespace Valheim.UI
                 return;
             }
 
-            if (GetClose != null && GetClose())
+            if (!IsTopLevel && DefaultClose())
+            {
+                Back();
+            }
+            else if (GetClose != null && GetClose())
             {
                 Close();
             }

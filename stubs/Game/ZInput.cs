@@ -245,11 +245,12 @@ public class ZInput
 
     /// <summary>
     /// Creates the instance with the game's buttons, then adds every button Jotunn's InputManager
-    /// already holds.
+    /// already holds. No device has been used yet: the keyboard counts as the current one.
     /// </summary>
     public static ZInput Initialize()
     {
         instance = new ZInput();
+        s_gamepadActive = false;
         instance.AddDefaultButtons();
         foreach (var config in Jotunn.Managers.InputManager.Instance.Buttons.Values)
         {

@@ -16,8 +16,20 @@ namespace QuaraVel.Core.UI;
 /// </summary>
 public static class HudKeybindFormatter
 {
-    /// <summary>Monotonically increasing value changed when configured key labels change.</summary>
-    public static int KeybindVersion { get; private set; }
+    /// <summary>Monotonically increasing value changed when configured key labels or the shown device change.</summary>
+    public static int KeybindVersion
+    {
+        get
+        {
+            // Switching between keyboard and gamepad changes every label, so it takes the full
+            // invalidation path as well.
+            if (_gamepadShown != IsGamepadShown) InvalidateCache();
+            return _keybindVersion;
+        }
+    }
+
+    private static int _keybindVersion;
+    private static Boolean _gamepadShown;
 
     /// <summary>Subscribes every configured shortcut source to the shared cache invalidation path.</summary>
     public static void Initialize()
@@ -201,9 +213,10 @@ public static class HudKeybindFormatter
         KeyLabelFormatter.ClearCache();
         GamepadLabelCache.Clear();
         ClearFormattedNudgeLabels();
+        _gamepadShown = IsGamepadShown;
         // Consumers compare a stored KeybindVersion against this value to know when to rebuild
         // their text.
-        KeybindVersion++;
+        _keybindVersion++;
     }
 
     /// <summary>

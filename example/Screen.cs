@@ -20,6 +20,7 @@ namespace QuaraVel.Example
         private readonly Dictionary<int, string> _pieces = new Dictionary<int, string>();
         private readonly Dictionary<string, string> _panels = new Dictionary<string, string>();
         private int _messages;
+        private string _rig = "";
 
         public Screen(TextWriter output)
         {
@@ -33,6 +34,7 @@ namespace QuaraVel.Example
         {
             _pieces.Clear();
             _panels.Clear();
+            _rig = "";
             _messages = MessageHud.instance ? MessageHud.instance.m_messages.Count : 0;
         }
 
@@ -51,6 +53,7 @@ namespace QuaraVel.Example
                 : "ghost none");
             Transform camera = GameCamera.instance.transform;
             Line($"camera at {camera.position} rot {camera.eulerAngles}");
+            PrintRig(camera);
             PrintPieces();
             PrintMessages();
             foreach (string name in PanelNames)
@@ -70,6 +73,27 @@ namespace QuaraVel.Example
             {
                 Line($"radial {radial.m_elementInfo.m_title.text}: "
                      + string.Join(" | ", radial.Elements.Select((e, i) => $"{i} {e.Name} ({e.SubTitle})")));
+            }
+        }
+
+        /// <summary>The lights and mist-clearing fields hung under the camera, when they changed.</summary>
+        private void PrintRig(Transform camera)
+        {
+            var rig = new StringBuilder();
+            foreach (Light light in camera.GetComponentsInChildren<Light>(true))
+            {
+                rig.Append($" light {light.type} {(light.enabled ? "on" : "off")} {light.color} x{light.intensity:0.##} {light.range:0.##}m {light.spotAngle:0.##}deg");
+            }
+
+            foreach (ParticleSystemForceField field in camera.GetComponentsInChildren<ParticleSystemForceField>(true))
+            {
+                rig.Append($" demister {(field.gameObject.activeInHierarchy ? "on" : "off")} {field.endRange:0.##}m");
+            }
+
+            if (rig.ToString() != _rig)
+            {
+                _rig = rig.ToString();
+                Line(_rig.Length == 0 ? "camera rig none" : "camera rig:" + _rig);
             }
         }
 

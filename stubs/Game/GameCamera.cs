@@ -1,5 +1,5 @@
 // Stand-in for the game's GameCamera: a third-person camera that follows the local player's eye,
-// behind and above it along the look direction, with wheel zoom outside build mode.
+// behind and above it along the look direction, with wheel zoom unless the wheel turns a shown build ghost.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -59,7 +59,8 @@ public class GameCamera : MonoBehaviour
         }
 
         float wheel = ZInput.GetMouseScrollWheel();
-        if (wheel != 0f && !player.InPlaceMode() && PlayerController.TakeInput())
+        bool ghostShown = player.InPlaceMode() && player.m_placementGhost && player.m_placementGhost.activeSelf;
+        if (wheel != 0f && !ghostShown && PlayerController.TakeInput())
         {
             m_distance -= wheel * m_zoomSens * 0.1f;
         }

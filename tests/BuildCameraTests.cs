@@ -383,9 +383,10 @@ namespace QuaraVel.Tests
 
             host.Player.m_inventory.m_width = 8;
             host.Player.m_maxCarryWeight = 300f;
-            host.RunLine("8x");
-            // Not ours yet: ownership is asked for, and a later scan takes it.
+            // Not ours yet: a scan asks for ownership, and a later scan takes it.
+            for (int i = 0; i < 8 && !drop.m_nview.IsOwner(); i++) host.RunLine("");
             Assert.True(drop.m_nview.IsOwner());
+            Assert.Equal(0, Wood(host));
             host.RunLine("8x");
             Assert.Equal(5, Wood(host));
         }

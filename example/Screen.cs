@@ -62,7 +62,7 @@ namespace QuaraVel.Example
             {
                 Mesh mesh = call.mesh;
                 Line($"draw {(call.renderMesh ? "RenderMesh" : "DrawMesh")} {mesh.name}: {mesh.vertexCount} vertices, "
-                     + $"{mesh.GetIndices(0).Length} {mesh.GetTopology(0)} indices, y {mesh.bounds.min.y:0.00}..{mesh.bounds.max.y:0.00}, at {call.matrix.GetColumn(3)}");
+                     + $"{mesh.GetIndices(0).Length} {mesh.GetTopology(0)} indices, y {mesh.bounds.min.y:0.00}..{mesh.bounds.max.y:0.00}, at {call.matrix.GetColumn(3)} scale {call.matrix.lossyScale.x:0.00}");
             }
 
             Valheim.UI.RadialBase radial = Hud.instance.m_radialMenu;

@@ -16,6 +16,7 @@ namespace QuaraVel.Example
         public PieceTable PieceTable;
         public CraftingStation Workbench;
         public Hud Hud;
+        public Shader PieceShader;
         public readonly Dictionary<string, GameObject> Placed = new Dictionary<string, GameObject>();
 
         public static float GroundHeight(float x) => x * Slope;
@@ -35,11 +36,12 @@ namespace QuaraVel.Example
             managers.AddComponent<EnvMan>();
             managers.AddComponent<WearNTearUpdater>();
             ZInput.Initialize();
+            world.PieceShader = new Shader("Custom/Piece");
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < 9; i++)
             {
                 var terrain = new GameObject("Terrain" + i);
-                terrain.transform.position = new Vector3(i % 2 == 0 ? -32f : 32f, 0f, i < 2 ? -32f : 32f);
+                terrain.transform.position = new Vector3((i % 3 - 1) * ZoneSystem.ZoneSize, 0f, (i / 3 - 1) * ZoneSystem.ZoneSize);
                 Heightmap heightmap = terrain.AddComponent<Heightmap>();
                 for (int z = 0; z <= heightmap.m_width; z++)
                 {

@@ -5,12 +5,15 @@ namespace Jotunn.Managers
     {
         public static class Cache
         {
-            /// <summary>The first live object of type T (assets included) with that name, else null.</summary>
+            /// <summary>
+            /// The first live object of type T (assets included) with that name, or whose name ends in "/" and
+            /// that name (a shader "Custom/Piece" is found as "Piece"), else null.
+            /// </summary>
             public static T GetPrefab<T>(string name) where T : UnityEngine.Object
             {
                 foreach (T candidate in UnityEngine.Resources.FindObjectsOfTypeAll<T>())
                 {
-                    if (candidate && candidate.name == name)
+                    if (candidate && (candidate.name == name || candidate.name.EndsWith("/" + name)))
                     {
                         return candidate;
                     }

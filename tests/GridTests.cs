@@ -168,6 +168,23 @@ namespace QuaraVel.Tests
         }
 
         [Fact]
+        public void OverlayFollowsTheFocusCellAndTheBuildCamera()
+        {
+            var host = TestHost.Fresh();
+            Lines(host, "U O", "");
+            host.Player.transform.position = new Vector3(0.4f, 0f, 0f);
+            host.RunLine("");
+            Assert.Equal(0f, Grid().mesh.bounds.center.x, 1);
+            host.Player.transform.position = new Vector3(0.6f, 0f, 0f);
+            host.RunLine("");
+            Assert.Equal(1f, Grid().mesh.bounds.center.x, 1);
+
+            Lines(host, "B", "");
+            Assert.Equal(-3f, Mathf.Round(GameCamera.instance.transform.position.z));
+            Assert.Equal(-3f, Grid().mesh.bounds.center.z, 1);
+        }
+
+        [Fact]
         public void SurfaceToggleFlattensTheOverlayAtItsFrameHeight()
         {
             var host = TestHost.Fresh();

@@ -36,7 +36,7 @@ namespace QuaraVel.Example
             managers.AddComponent<EnvMan>();
             managers.AddComponent<WearNTearUpdater>();
             ZInput.Initialize();
-            world.PieceShader = new Shader("Custom/Piece");
+            world.PieceShader = Shader.Find("Custom/Piece") ?? new Shader("Custom/Piece");
 
             for (int i = 0; i < 9; i++)
             {

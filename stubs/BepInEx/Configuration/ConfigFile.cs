@@ -23,6 +23,7 @@ namespace BepInEx.Configuration
         private readonly OrderedDictionary<ConfigDefinition, string> _orphans =
             new OrderedDictionary<ConfigDefinition, string>();
         private int _savingSuspended;
+        private bool _saveSkipped;
 
         public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
         {
@@ -151,7 +152,8 @@ namespace BepInEx.Configuration
         /// <summary>
         /// Re-reads the file: every bound setting found there takes the file's value (raising
         /// SettingChanged when it changed); the rest of the file is kept as orphans. Nothing is
-        /// saved meanwhile. Raises ConfigReloaded at the end.
+        /// saved meanwhile; a change that asked for a save writes the file once at the end.
+        /// Raises ConfigReloaded at the end.
         /// </summary>
         public void Reload()
         {
@@ -180,13 +182,19 @@ namespace BepInEx.Configuration
                 _savingSuspended--;
             }
 
+            if (_saveSkipped)
+            {
+                Save();
+            }
+
             ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Writes every bound setting and every orphan to the file.</summary>
         public void Save()
         {
-            if (_savingSuspended > 0)
+            _saveSkipped = _savingSuspended > 0;
+            if (_saveSkipped)
             {
                 return;
             }

@@ -162,10 +162,16 @@ namespace QuaraVel.Example
             EngineLoop.RunBehaviours();
         }
 
-        /// <summary>Quitting: the plug-in is unloaded (OnDestroy) and the world goes.</summary>
+        /// <summary>Quitting: the plug-in is unloaded (OnDestroy), what it left behind is printed, and the world goes.</summary>
         public void Stop()
         {
             UnityEngine.Object.DestroyImmediate(PluginObject);
+            EngineLoop.ProcessDestroys();
+            int patches = HarmonyLib.Harmony.GetAllPatchedMethods().Select(HarmonyLib.Harmony.GetPatchInfo)
+                .Sum(p => p.Prefixes.Count + p.Postfixes.Count + p.Transpilers.Count + p.Finalizers.Count);
+            int components = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>(true)
+                .Count(b => b.GetType().Assembly == typeof(Plugin).Assembly);
+            Screen.Line($"plug-in unloaded: {patches} patches and {components} plug-in components left");
             EngineLoop.DestroyAll(true);
         }
 

@@ -78,14 +78,15 @@ namespace QuaraVel.Example
             var seen = new HashSet<int>();
             foreach (ZNetView view in ZNetScene.instance.GetInstances())
             {
-                if (!view || !view.TryGetComponent(out Piece _))
+                if (!view || !view.TryGetComponent(out Piece piece))
                 {
                     continue;
                 }
 
                 int id = view.GetInstanceID();
                 seen.Add(id);
-                string pose = $"{Utils.GetPrefabName(view.gameObject)}#{id} at {view.transform.position} rot {view.transform.eulerAngles}";
+                string pose = $"{Utils.GetPrefabName(view.gameObject)}#{id} at {view.transform.position} rot {view.transform.eulerAngles}"
+                              + (piece.m_invalidPlacementHighlight ? " red" : "");
                 if (!_pieces.TryGetValue(id, out string old) || old != pose)
                 {
                     Line((old == null ? "piece + " : "piece ~ ") + pose);

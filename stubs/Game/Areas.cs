@@ -80,6 +80,7 @@ public class Container : MonoBehaviour
     public string m_name = "Chest";
     public PrivacySetting m_privacy = PrivacySetting.Public;
     public bool m_inUse;
+    public Inventory m_inventory = new Inventory("Chest", null, 5, 2);
 
     public bool IsInUse() => m_inUse;
 

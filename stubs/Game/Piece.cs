@@ -76,7 +76,12 @@ public class Piece : MonoBehaviour
         return s_allPieces;
     }
 
-    public bool CanBeRemoved() => m_canBeRemoved;
+    /// <summary>False for a piece marked so, and while a container on it still holds items.</summary>
+    public bool CanBeRemoved()
+    {
+        Container container = GetComponentInChildren<Container>();
+        return m_canBeRemoved && !(container && container.m_inventory.GetAllItems().Count > 0);
+    }
 
     public long GetCreator()
     {

@@ -161,6 +161,7 @@ namespace QuaraVel.Core.Validation
                 return;
             }
 
+            piece.SetInvalidPlacementHeightlight(false);
             var color = ModConfig.Build.EditHighlightColor.Value;
             var pieceObject = piece.gameObject;
             MaterialMan.instance.SetValue(pieceObject, ShaderProps._Color, color, false);

@@ -76,7 +76,7 @@ namespace QuaraVel.Core.Sampling
             CopyPiece(player, target);
             CopyRotation(player, target);
             string eulerReadout = MathUtils.FormatEulerPlain(target.transform.rotation.eulerAngles);
-            HudMessageUtils.ShowTopLeft($"Sampled: {PieceUtils.GetDisplayName(target)} ({eulerReadout})");
+            HudMessageUtils.ShowTopLeft($"Sampled: {PieceUtils.GetDisplayName(target)} {eulerReadout}");
         }
 
         private static bool TryGetAimedTarget(Player player, out Piece target)

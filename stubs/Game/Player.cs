@@ -189,8 +189,10 @@ public class Player : Humanoid
             return;
         }
 
-        bool takeInput = PlayerController.TakeInput() && !IsTeleporting();
-        if (takeInput)
+        // The controller decides on walking and looking; building takes input whenever no menu,
+        // delay or teleport has it.
+        bool takeInput = PlayerController.GameInputFree() && !IsTeleporting();
+        if (takeInput && PlayerController.TakeInput())
         {
             UpdateLookAndMove(dt);
         }

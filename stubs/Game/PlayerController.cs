@@ -21,9 +21,12 @@ public class PlayerController : MonoBehaviour
         s_inputDelaySetAt = Time.time;
     }
 
-    /// <summary>False while an input delay runs or a menu, text field or the radial menu has the input.</summary>
+    /// <summary>Whether the player controls the character (walk and look) this frame.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public static bool TakeInput()
+    public static bool TakeInput() => GameInputFree();
+
+    /// <summary>False while an input delay runs or a menu, text field or the radial menu has the input.</summary>
+    public static bool GameInputFree()
     {
         if (Time.time < s_inputDelaySetAt)
         {

@@ -16,8 +16,21 @@ namespace QuaraVel.Core.UI;
 /// </summary>
 public static class HudKeybindFormatter
 {
-    /// <summary>Monotonically increasing value changed when configured key labels change.</summary>
-    public static int KeybindVersion { get; private set; }
+    /// <summary>Monotonically increasing value changed when configured key labels or the shown device change.</summary>
+    public static int KeybindVersion
+    {
+        get
+        {
+            // The game raises no event when CurrentInput's device switches, so every read checks it.
+            if (_gamepadShown != IsGamepadShown)
+            {
+                _gamepadShown = !_gamepadShown;
+                InvalidateCache();
+            }
+
+            return _keybindVersion;
+        }
+    }
 
     /// <summary>Subscribes every configured shortcut source to the shared cache invalidation path.</summary>
     public static void Initialize()
@@ -203,13 +216,16 @@ public static class HudKeybindFormatter
         ClearFormattedNudgeLabels();
         // Consumers compare a stored KeybindVersion against this value to know when to rebuild
         // their text.
-        KeybindVersion++;
+        _keybindVersion++;
     }
 
     /// <summary>
     /// Capacity is pre-sized so the dictionary doesn't regrow as every action's label is cached.
     /// </summary>
     private static readonly Dictionary<BuildAction, String> GamepadLabelCache = new(40);
+    private static int _keybindVersion;
+    /// <summary>The device shown when KeybindVersion was last read.</summary>
+    private static Boolean _gamepadShown;
     /// <summary>
     /// A null nudge label means it is rebuilt on the next request. Theme changes and cache
     /// invalidation reset all three.

@@ -386,6 +386,18 @@ namespace QuaraVel.Tests
         }
 
         [Fact]
+        public void HoverWidthStartsAfreshForANewPiece()
+        {
+            Run("look=50,15", "9x");
+            Assert.Equal("Wood corner roof", V(H, "Piece ◈:"));
+            LayoutElement right = Panel(H).transform.Find("RightColumn").GetComponent<LayoutElement>();
+            float roof = right.minWidth;
+            Run("look=0,10", "9x");
+            Assert.Equal("Wood wall", V(H, "Piece ◈:"));
+            Assert.True(right.minWidth < roof);
+        }
+
+        [Fact]
         public void HoverNameRowShowsNameAndOrPrefab()
         {
             Run("look=0,10", "9x");

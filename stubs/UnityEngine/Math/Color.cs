@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Color: Unity's RGBA float colour (channels 0..1), its named colours, arithmetic,
-// sRGB <-> linear per channel (alpha kept), conversion from Color32 (/255), and "RGBA(r, g, b, a)" printing (F3).
+// sRGB -> linear per channel (alpha kept), conversion from Color32 (/255), and "RGBA(r, g, b, a)" printing (F3).
 namespace UnityEngine
 {
     public struct Color : System.IEquatable<Color>, System.IFormattable
@@ -30,47 +30,9 @@ namespace UnityEngine
         public static Color blue => new Color(0F, 0F, 1F, 1F);
         public static Color white => new Color(1F, 1F, 1F, 1F);
         public static Color black => new Color(0F, 0F, 0F, 1F);
-        public static Color yellow => new Color(1F, 235F / 255F, 4F / 255F, 1F);
-        public static Color cyan => new Color(0F, 1F, 1F, 1F);
-        public static Color magenta => new Color(1F, 0F, 1F, 1F);
-        public static Color gray => new Color(0.5F, 0.5F, 0.5F, 1F);
-        public static Color grey => new Color(0.5F, 0.5F, 0.5F, 1F);
-        public static Color clear => new Color(0F, 0F, 0F, 0F);
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new System.IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new System.IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
 
         /// <summary>This sRGB colour in linear space (alpha unchanged).</summary>
         public Color linear => new Color(Mathf.GammaToLinearSpace(r), Mathf.GammaToLinearSpace(g), Mathf.GammaToLinearSpace(b), a);
-
-        /// <summary>This linear colour in sRGB space (alpha unchanged).</summary>
-        public Color gamma => new Color(Mathf.LinearToGammaSpace(r), Mathf.LinearToGammaSpace(g), Mathf.LinearToGammaSpace(b), a);
-
-        public float grayscale => 0.299F * r + 0.587F * g + 0.114F * b;
-        public float maxColorComponent => Mathf.Max(Mathf.Max(r, g), b);
 
         public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 
@@ -79,19 +41,13 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
 
-        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
         public static Color operator *(Color a, float b) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-        public static Color operator *(float b, Color a) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-        public static Color operator /(Color a, float b) => new Color(a.r / b, a.g / b, a.b / b, a.a / b);
 
         // Compared as Vector4s (approximately); Equals is exact.
         public static bool operator ==(Color lhs, Color rhs) => (Vector4)lhs == (Vector4)rhs;
         public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
 
         public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 
         public static implicit operator Color(Color32 c) => new Color(c.r / 255F, c.g / 255F, c.b / 255F, c.a / 255F);
 
@@ -100,7 +56,6 @@ namespace UnityEngine
         public override int GetHashCode() => System.HashCode.Combine(r, g, b, a);
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
 
         public string ToString(string format, System.IFormatProvider formatProvider)
         {

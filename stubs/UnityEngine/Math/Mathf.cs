@@ -6,31 +6,19 @@ namespace UnityEngine
     {
         public const float PI = 3.14159274F;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI * 2F / 360F;
         public const float Rad2Deg = 1F / Deg2Rad;
         public static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f) => System.MathF.Sin(f);
         public static float Cos(float f) => System.MathF.Cos(f);
-        public static float Tan(float f) => System.MathF.Tan(f);
-        public static float Asin(float f) => System.MathF.Asin(f);
-        public static float Acos(float f) => System.MathF.Acos(f);
-        public static float Atan(float f) => System.MathF.Atan(f);
-        public static float Atan2(float y, float x) => System.MathF.Atan2(y, x);
         public static float Sqrt(float f) => System.MathF.Sqrt(f);
-        public static float Pow(float f, float p) => System.MathF.Pow(f, p);
-        public static float Exp(float power) => System.MathF.Exp(power);
-        public static float Log(float f) => System.MathF.Log(f);
-        public static float Log10(float f) => System.MathF.Log10(f);
 
         public static float Abs(float f) => System.Math.Abs(f);
-        public static int Abs(int value) => System.Math.Abs(value);
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
-        public static float Sign(float f) => f >= 0F ? 1F : -1F;
 
         // Mathf.Round rounds halves to the even number, as System.Math.Round does by default.
         public static float Round(float f) => System.MathF.Round(f);
@@ -63,42 +51,6 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 
-        public static float LerpAngle(float a, float b, float t)
-        {
-            return a + DeltaAngle(a, b) * Clamp01(t);
-        }
-
-        public static float InverseLerp(float a, float b, float value)
-        {
-            return a != b ? Clamp01((value - a) / (b - a)) : 0F;
-        }
-
-        public static float MoveTowards(float current, float target, float maxDelta)
-        {
-            if (Abs(target - current) <= maxDelta)
-            {
-                return target;
-            }
-            return current + Sign(target - current) * maxDelta;
-        }
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float delta = DeltaAngle(current, target);
-            if (-maxDelta < delta && delta < maxDelta)
-            {
-                return target;
-            }
-            return MoveTowards(current, current + delta, maxDelta);
-        }
-
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2F * t * t * t + 3F * t * t;
-            return to * t + from * (1F - t);
-        }
-
         /// <summary>True when the two differ by less than a millionth of the larger (or a few Epsilons).</summary>
         public static bool Approximately(float a, float b)
         {
@@ -109,12 +61,6 @@ namespace UnityEngine
         public static float Repeat(float t, float length)
         {
             return Clamp(t - Floor(t / length) * length, 0F, length);
-        }
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2F);
-            return length - Abs(t - length);
         }
 
         /// <summary>Shortest signed difference from current to target in degrees, in (-180, 180].</summary>
@@ -166,15 +112,6 @@ namespace UnityEngine
                 return value / 12.92F;
             }
             return System.MathF.Pow((value + 0.055F) / 1.055F, 2.4F);
-        }
-
-        public static float LinearToGammaSpace(float value)
-        {
-            if (value <= 0.0031308F)
-            {
-                return value * 12.92F;
-            }
-            return 1.055F * System.MathF.Pow(value, 1F / 2.4F) - 0.055F;
         }
     }
 }

@@ -22,21 +22,6 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0F, 0F, 0F, 1F);
 
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
-        public Quaternion normalized => Normalize(this);
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
         /// <summary>The unit quaternion of q, or identity when q has no length.</summary>
         public static Quaternion Normalize(Quaternion q)
         {
@@ -81,15 +66,6 @@ namespace UnityEngine
             double half = angle * (System.Math.PI / 360.0);
             double s = System.Math.Sin(half) / len;
             return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)System.Math.Cos(half));
-        }
-
-        public void ToAngleAxis(out float angle, out Vector3 axis)
-        {
-            Quaternion q = Normalize(this);
-            double w = System.Math.Clamp((double)q.w, -1.0, 1.0);
-            angle = (float)(2.0 * System.Math.Acos(w) * (180.0 / System.Math.PI));
-            double s = System.Math.Sqrt(1.0 - w * w);
-            axis = s < 1e-6 ? Vector3.right : new Vector3((float)(q.x / s), (float)(q.y / s), (float)(q.z / s));
         }
 
         public static Quaternion Euler(float x, float y, float z)
@@ -208,16 +184,6 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1F + dot));
         }
 
-        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection)
-        {
-            this = FromToRotation(fromDirection, toDirection);
-        }
-
-        public void SetLookRotation(Vector3 view, Vector3 up)
-        {
-            this = LookRotation(view, up);
-        }
-
         /// <summary>Rotation from an orthonormal basis (the columns of its matrix).</summary>
         internal static Quaternion FromAxes(Vector3 r, Vector3 u, Vector3 f)
         {
@@ -261,52 +227,6 @@ namespace UnityEngine
             return Normalize(new Quaternion((float)qx, (float)qy, (float)qz, (float)qw));
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            double dot = Dot(a, b);
-            double sign = 1.0;
-            if (dot < 0.0)
-            {
-                dot = -dot;
-                sign = -1.0;
-            }
-            double wa, wb;
-            if (dot > 0.9995)
-            {
-                wa = 1.0 - t;
-                wb = t * sign;
-            }
-            else
-            {
-                double theta = System.Math.Acos(dot);
-                double sin = System.Math.Sin(theta);
-                wa = System.Math.Sin((1.0 - t) * theta) / sin;
-                wb = System.Math.Sin(t * theta) / sin * sign;
-            }
-            return Normalize(new Quaternion((float)(wa * a.x + wb * b.x), (float)(wa * a.y + wb * b.y),
-                (float)(wa * a.z + wb * b.z), (float)(wa * a.w + wb * b.w)));
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float wb = Dot(a, b) < 0F ? -t : t;
-            float wa = 1F - t;
-            return Normalize(new Quaternion(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0F)
-            {
-                return to;
-            }
-            return SlerpUnclamped(from, to, Mathf.Min(1F, maxDegreesDelta / angle));
-        }
-
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
         {
             return new Quaternion(
@@ -337,7 +257,6 @@ namespace UnityEngine
         public override int GetHashCode() => System.HashCode.Combine(x, y, z, w);
 
         public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
 
         public string ToString(string format, System.IFormatProvider formatProvider)
         {

@@ -10,20 +10,6 @@ namespace UnityEngine
 
         public float nearClipPlane { get; set; } = 0.3f;
 
-        public float farClipPlane { get; set; } = 1000f;
-
-        public float fieldOfView { get; set; } = 60f;
-
-        public float aspect { get; set; } = 16f / 9f;
-
-        public bool orthographic { get; set; }
-
-        public float orthographicSize { get; set; } = 5f;
-
-        public int cullingMask { get; set; } = -1;
-
-        public float depth { get; set; }
-
         /// <summary>
         /// The first enabled camera on an active object tagged "MainCamera"; failing that (not Unity), the first
         /// enabled camera on an active object, in creation order.
@@ -52,17 +38,6 @@ namespace UnityEngine
                 return first;
             }
         }
-
-        public static Camera[] allCameras
-        {
-            get
-            {
-                s_cameras.RemoveAll(c => c.m_Destroyed);
-                return s_cameras.FindAll(c => c.isActiveAndEnabled).ToArray();
-            }
-        }
-
-        public static int allCamerasCount => allCameras.Length;
     }
 
     public enum LightType
@@ -93,13 +68,7 @@ namespace UnityEngine
 
         public float spotAngle { get; set; } = 30f;
 
-        public float innerSpotAngle { get; set; } = 21.8f;
-
         public LightShadows shadows { get; set; } = LightShadows.None;
-
-        public float shadowStrength { get; set; } = 1f;
-
-        public int cullingMask { get; set; } = -1;
     }
 
     public enum ParticleSystemForceFieldShape
@@ -131,13 +100,6 @@ namespace UnityEngine
                 constantMax = constant;
             }
 
-            public MinMaxCurve(float min, float max)
-            {
-                mode = MinMaxCurveMode.TwoConstants;
-                constantMin = min;
-                constantMax = max;
-            }
-
             public MinMaxCurveMode mode { get; set; }
 
             public float constantMin { get; set; }
@@ -154,11 +116,6 @@ namespace UnityEngine
                 }
             }
 
-            public float Evaluate(float time) => Evaluate(time, 1f);
-
-            public float Evaluate(float time, float lerpFactor) =>
-                mode == MinMaxCurveMode.TwoConstants ? Mathf.Lerp(constantMin, constantMax, lerpFactor) : constantMax;
-
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
     }
@@ -171,26 +128,10 @@ namespace UnityEngine
 
         public float endRange { get; set; } = 1f;
 
-        public float length { get; set; }
-
-        public ParticleSystem.MinMaxCurve directionX { get; set; }
-
-        public ParticleSystem.MinMaxCurve directionY { get; set; }
-
-        public ParticleSystem.MinMaxCurve directionZ { get; set; }
-
         public ParticleSystem.MinMaxCurve gravity { get; set; }
 
         public ParticleSystem.MinMaxCurve gravityFocus { get; set; }
 
-        public ParticleSystem.MinMaxCurve rotationSpeed { get; set; }
-
-        public ParticleSystem.MinMaxCurve rotationAttraction { get; set; }
-
         public ParticleSystem.MinMaxCurve drag { get; set; } = 1f;
-
-        public bool multiplyDragByParticleSize { get; set; } = true;
-
-        public bool multiplyDragByParticleVelocity { get; set; } = true;
     }
 }

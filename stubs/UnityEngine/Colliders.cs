@@ -52,30 +52,6 @@ namespace UnityEngine
             return false;
         }
 
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            if (!EngineIsLive || !EngineTryGetShape(out PhysicsShape shape))
-            {
-                return position;
-            }
-
-            return shape.ClosestPoint(position);
-        }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            if (!EngineIsLive || !EngineTryGetShape(out PhysicsShape shape) ||
-                !Geometry.Cast(shape, ray.origin, ray.direction, 0f, maxDistance, out float distance, out Vector3 point,
-                    out Vector3 normal))
-            {
-                return false;
-            }
-
-            hitInfo = new RaycastHit(this, point, normal, distance);
-            return true;
-        }
-
         internal static Vector3 Abs(Vector3 v) => new Vector3(Math.Abs(v.x), Math.Abs(v.y), Math.Abs(v.z));
 
         internal static float MaxAbs(Vector3 v) => Math.Max(Math.Abs(v.x), Math.Max(Math.Abs(v.y), Math.Abs(v.z)));

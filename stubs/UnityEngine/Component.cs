@@ -19,12 +19,6 @@ namespace UnityEngine
 
         public Transform transform => m_GameObject?.transform;
 
-        public string tag
-        {
-            get => m_GameObject?.tag;
-            set => m_GameObject.tag = value;
-        }
-
         internal override string EngineGetName() => m_GameObject is null ? base.EngineGetName() : m_GameObject.name;
 
         internal override void EngineSetName(string value)
@@ -43,53 +37,20 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
 
-        public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
-
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
-
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
 
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
 
-        public Component GetComponentInChildren(Type type) => m_GameObject.GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive) =>
-            m_GameObject.GetComponentInChildren(type, includeInactive);
-
-        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-
-        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(false, results);
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) =>
             m_GameObject.GetComponentsInChildren(includeInactive, results);
 
-        public Component[] GetComponentsInChildren(Type type) => m_GameObject.GetComponentsInChildren(type, false);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) =>
-            m_GameObject.GetComponentsInChildren(type, includeInactive);
-
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-
-        public Component GetComponentInParent(Type type) => m_GameObject.GetComponentInParent(type, false);
-
-        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) =>
-            m_GameObject.GetComponentsInParent(includeInactive, results);
 
         /// <summary>After a clone's fields were copied: engine state starts afresh.</summary>
         internal virtual void EngineResetAfterClone()
@@ -166,8 +127,6 @@ namespace UnityEngine
         internal bool m_EnabledDelivered;
         internal List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -203,17 +162,6 @@ namespace UnityEngine
             routine.Stop();
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in m_Coroutines.ToArray())
-            {
-                if (coroutine.m_routine == routine)
-                {
-                    coroutine.Stop();
-                }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             if (m_Coroutines.Count == 0)
@@ -229,20 +177,6 @@ namespace UnityEngine
             m_Coroutines.Clear();
         }
 
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-
-        private IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            System.Reflection.MethodInfo method = GetType().GetMethod(methodName,
-                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
-                System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-            UnityMessages.Invoke(this, method);
-        }
-
         internal override void EngineResetAfterClone()
         {
             m_Awoken = false;
@@ -250,8 +184,6 @@ namespace UnityEngine
             m_EnabledDelivered = false;
             m_Coroutines = new List<Coroutine>();
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction
@@ -273,83 +205,10 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    /// <summary>A yield that keeps the coroutine waiting while keepWaiting is true (checked once a frame).</summary>
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current => null;
-
-        public bool MoveNext() => keepWaiting;
-
-        public virtual void Reset()
-        {
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting => !m_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_predicate = predicate;
-        }
-
-        public override bool keepWaiting => m_predicate();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private float m_waitUntil = -1f;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_waitUntil < 0f)
-                {
-                    m_waitUntil = Time.realtimeSinceStartup + waitTime;
-                }
-
-                bool waiting = Time.realtimeSinceStartup < m_waitUntil;
-                if (!waiting)
-                {
-                    m_waitUntil = -1f;
-                }
-
-                return waiting;
-            }
-        }
-    }
-
     /// <summary>
     /// A running coroutine. Yield values: null (or anything unknown) = next frame; WaitForSeconds = until Time.time
-    /// passed; WaitForEndOfFrame = after LateUpdate; a Coroutine = until it finished; an IEnumerator (including a
-    /// CustomYieldInstruction) = run nested until it ends.
+    /// passed; WaitForEndOfFrame = after LateUpdate; a Coroutine = until it finished; an IEnumerator = run nested
+    /// until it ends.
     /// </summary>
     public sealed class Coroutine : YieldInstruction
     {
@@ -362,7 +221,6 @@ namespace UnityEngine
         }
 
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_routine;
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
         internal WaitKind m_waitKind;
@@ -373,7 +231,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_owner = owner;
-            m_routine = routine;
             m_stack.Push(routine);
         }
 
@@ -448,11 +305,6 @@ namespace UnityEngine
                     case Coroutine other:
                         m_waitKind = WaitKind.Coroutine;
                         m_waitFor = other;
-                        return;
-                    case CustomYieldInstruction custom:
-                        // Checked from the next frame on, as Unity does.
-                        m_stack.Push(custom);
-                        m_waitKind = WaitKind.NextFrame;
                         return;
                     case IEnumerator nested:
                         m_stack.Push(nested);

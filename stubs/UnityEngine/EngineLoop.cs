@@ -1,8 +1,7 @@
-// Stand-in for Unity's player loop, Time, Debug and Application's log event. EngineLoop is not Unity API: it is
+// Stand-in for Unity's player loop, Time and Debug (with Application's log). EngineLoop is not Unity API: it is
 // the tick the host calls (BeginFrame, then RunBehaviours) in place of the engine's own frame loop.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 
 namespace UnityEngine
 {
@@ -20,9 +19,7 @@ namespace UnityEngine
         public static void BeginFrame(float dt)
         {
             Time.s_deltaTime = dt;
-            Time.s_unscaledDeltaTime = dt;
             Time.s_time += dt;
-            Time.s_unscaledTime += dt;
             Time.s_frameCount++;
             Input.NextFrame();
         }
@@ -210,31 +207,16 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static readonly Stopwatch s_clock = Stopwatch.StartNew();
-
         internal static float s_time;
         internal static float s_deltaTime;
-        internal static float s_unscaledTime;
-        internal static float s_unscaledDeltaTime;
         internal static int s_frameCount;
 
         /// <summary>Seconds of game time at the start of this frame (the sum of the frames' dt).</summary>
         public static float time => s_time;
 
-        public static double timeAsDouble => s_time;
-
         public static float deltaTime => s_deltaTime;
 
-        public static float unscaledTime => s_unscaledTime;
-
-        public static float unscaledDeltaTime => s_unscaledDeltaTime;
-
         public static int frameCount => s_frameCount;
-
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        /// <summary>Real seconds since the process started using the engine.</summary>
-        public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
     }
 
     public enum LogType
@@ -248,14 +230,7 @@ namespace UnityEngine
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-        /// <summary>Raised for every Debug log, including exceptions thrown by Unity messages and coroutines.</summary>
-        public static event LogCallback logMessageReceived;
-
-        public static bool isPlaying => true;
-
-        internal static void Log(LogType type, string condition, string stackTrace)
+        internal static void Log(LogType type, string condition)
         {
             string prefix = type switch
             {
@@ -266,51 +241,20 @@ namespace UnityEngine
                 _ => "[Unity] "
             };
             System.Console.Error.WriteLine(prefix + condition);
-            logMessageReceived?.Invoke(condition, stackTrace ?? "", type);
         }
     }
 
-    /// <summary>Unity's Debug log: writes to standard error and raises Application.logMessageReceived.</summary>
+    /// <summary>Unity's Debug log: writes to standard error.</summary>
     public static class Debug
     {
-        public static void Log(object message) => Application.Log(LogType.Log, Text(message), null);
+        public static void LogWarning(object message) => Application.Log(LogType.Warning, Text(message));
 
-        public static void Log(object message, Object context) => Log(message);
-
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-
-        public static void LogWarning(object message) => Application.Log(LogType.Warning, Text(message), null);
-
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-
-        public static void LogError(object message) => Application.Log(LogType.Error, Text(message), null);
-
-        public static void LogError(object message, Object context) => LogError(message);
-
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
+        public static void LogError(object message) => Application.Log(LogType.Error, Text(message));
 
         public static void LogException(Exception exception) =>
-            Application.Log(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+            Application.Log(LogType.Exception, exception.GetType().Name + ": " + exception.Message);
 
         public static void LogException(Exception exception, Object context) => LogException(exception);
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Application.Log(LogType.Assert, "Assertion failed", null);
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Application.Log(LogType.Assert, Text(message), null);
-            }
-        }
 
         private static string Text(object message) => message?.ToString() ?? "Null";
     }

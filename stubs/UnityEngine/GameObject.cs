@@ -16,10 +16,6 @@ namespace UnityEngine
         private string m_Tag = "Untagged";
         private int m_Layer;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false)
         {
         }
@@ -57,8 +53,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)m_Components[0];
-
-        public GameObject gameObject => this;
 
         public bool activeSelf => m_ActiveSelf;
 
@@ -241,12 +235,6 @@ namespace UnityEngine
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component is not null;
-        }
-
         public T[] GetComponents<T>()
         {
             var result = new List<T>();
@@ -265,22 +253,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public Component[] GetComponents(Type type)
-        {
-            var result = new List<Component>();
-            foreach (Component component in m_Components)
-            {
-                if (type.IsInstanceOfType(component))
-                {
-                    result.Add(component);
-                }
-            }
-
-            return result.ToArray();
-        }
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
@@ -305,17 +277,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            var results = new List<Component>();
-            CollectInChildren(type, includeInactive, results, true);
-            return results.Count > 0 ? results[0] : null;
-        }
-
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var results = new List<T>();
@@ -329,15 +290,6 @@ namespace UnityEngine
         {
             results.Clear();
             CollectInChildren(includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            var results = new List<Component>();
-            CollectInChildren(type, includeInactive, results, false);
-            return results.ToArray();
         }
 
         private void CollectInChildren<T>(bool includeInactive, List<T> results)
@@ -386,8 +338,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform current = transform; current is not null; current = current.m_Parent)
@@ -404,98 +354,6 @@ namespace UnityEngine
             }
 
             return default;
-        }
-
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-
-        public Component GetComponentInParent(Type type, bool includeInactive)
-        {
-            for (Transform current = transform; current is not null; current = current.m_Parent)
-            {
-                GameObject owner = current.gameObject;
-                if (includeInactive || owner.activeInHierarchy)
-                {
-                    Component found = owner.GetComponent(type);
-                    if (found is not null)
-                    {
-                        return found;
-                    }
-                }
-            }
-
-            return null;
-        }
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var results = new List<T>();
-            GetComponentsInParent(includeInactive, results);
-            return results.ToArray();
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (Transform current = transform; current is not null; current = current.m_Parent)
-            {
-                GameObject owner = current.gameObject;
-                if (includeInactive || owner.activeInHierarchy)
-                {
-                    foreach (Component component in owner.m_Components)
-                    {
-                        if (component is T match)
-                        {
-                            results.Add(match);
-                        }
-                    }
-                }
-            }
-        }
-
-        // ---- finding ----
-
-        public static GameObject Find(string name)
-        {
-            foreach (Object o in LiveObjects())
-            {
-                if (o is GameObject gameObject && gameObject.activeInHierarchy && gameObject.name == name)
-                {
-                    return gameObject;
-                }
-            }
-
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (Object o in LiveObjects())
-            {
-                if (o is GameObject gameObject && gameObject.activeInHierarchy && gameObject.m_Tag == tag)
-                {
-                    return gameObject;
-                }
-            }
-
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var result = new List<GameObject>();
-            foreach (Object o in LiveObjects())
-            {
-                if (o is GameObject gameObject && gameObject.activeInHierarchy && gameObject.m_Tag == tag)
-                {
-                    result.Add(gameObject);
-                }
-            }
-
-            return result.ToArray();
         }
 
         // ---- life cycle ----

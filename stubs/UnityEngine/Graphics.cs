@@ -144,12 +144,6 @@ namespace UnityEngine
             });
         }
 
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer,
-            Camera camera = null, int submeshIndex = 0, MaterialPropertyBlock properties = null)
-        {
-            DrawMesh(mesh, Matrix4x4.TRS(position, rotation, Vector3.one), material, layer, camera, submeshIndex, properties);
-        }
-
         public static void RenderMesh(in RenderParams rparams, Mesh mesh, int submeshIndex, Matrix4x4 objectToWorld,
             Matrix4x4? prevObjectToWorld = null)
         {

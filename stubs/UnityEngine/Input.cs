@@ -44,36 +44,10 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => s_held.Contains(key) && !s_previous.Contains(key);
 
-        public static bool GetKeyUp(KeyCode key) => !s_held.Contains(key) && s_previous.Contains(key);
-
-        public static bool GetMouseButton(int button) => GetKey(MouseKey(button));
-
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(MouseKey(button));
-
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(MouseKey(button));
-
         public static bool anyKey => s_held.Count > 0;
-
-        public static bool anyKeyDown
-        {
-            get
-            {
-                foreach (KeyCode key in s_held)
-                {
-                    if (!s_previous.Contains(key))
-                    {
-                        return true;
-                    }
-                }
-
-                return false;
-            }
-        }
 
         /// <summary>The scroll of this frame in y (x is always 0).</summary>
         public static Vector2 mouseScrollDelta => new Vector2(0f, s_scroll);
-
-        public static bool mousePresent => true;
 
         /// <summary>
         /// "Mouse X"/"Mouse Y": the mouse movement the host set for this frame; "Mouse ScrollWheel": the scroll;
@@ -98,8 +72,6 @@ namespace UnityEngine
             }
         }
 
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-
         private static float KeyAxis(KeyCode positive, KeyCode positiveAlt, KeyCode negative, KeyCode negativeAlt)
         {
             float value = 0f;
@@ -114,16 +86,6 @@ namespace UnityEngine
             }
 
             return value;
-        }
-
-        private static KeyCode MouseKey(int button)
-        {
-            if (button < 0 || button > 6)
-            {
-                throw new ArgumentException("Invalid mouse button index " + button + ".");
-            }
-
-            return KeyCode.Mouse0 + button;
         }
     }
 

@@ -53,9 +53,6 @@ namespace UnityEngine.InputSystem
             string interactions = null, string processors = null, string expectedControlType = null)
         {
             this.name = name;
-            this.type = type;
-            this.interactions = interactions;
-            this.processors = processors;
             this.expectedControlType = expectedControlType;
             if (binding != null)
             {
@@ -65,15 +62,7 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
 
-        public InputActionType type { get; }
-
-        public string interactions { get; }
-
-        public string processors { get; }
-
         public string expectedControlType { get; set; }
-
-        public bool enabled { get; private set; }
 
         /// <summary>The action's bindings; settable here (not in Unity) for the game's input stand-in.</summary>
         public IReadOnlyList<InputBinding> bindings
@@ -82,17 +71,13 @@ namespace UnityEngine.InputSystem
             set => m_bindings = value ?? new List<InputBinding>();
         }
 
-        public void Enable() => enabled = true;
-
-        public void Disable() => enabled = false;
-
         public override string ToString() => name ?? "<Unnamed>";
     }
 
     public static class InputActionSetupExtensions
     {
         /// <summary>Appends a binding with the given control path to the action.</summary>
-        public static BindingSyntax AddBinding(this InputAction action, string path, string interactions = null,
+        public static void AddBinding(this InputAction action, string path, string interactions = null,
             string processors = null, string groups = null)
         {
             var bindings = new List<InputBinding>(action.bindings)
@@ -100,23 +85,6 @@ namespace UnityEngine.InputSystem
                 new InputBinding(path, action.name, groups, processors, interactions)
             };
             action.bindings = bindings;
-            return new BindingSyntax(action, bindings.Count - 1);
-        }
-
-        /// <summary>Refers to one binding of an action.</summary>
-        public struct BindingSyntax
-        {
-            public BindingSyntax(InputAction action, int bindingIndex)
-            {
-                this.action = action;
-                this.bindingIndex = bindingIndex;
-            }
-
-            public InputAction action { get; }
-
-            public int bindingIndex { get; }
-
-            public bool valid => action != null && bindingIndex >= 0 && bindingIndex < action.bindings.Count;
         }
     }
 }

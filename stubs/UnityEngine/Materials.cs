@@ -33,8 +33,6 @@ namespace UnityEngine
 
         public int renderQueue { get; }
 
-        public bool isSupported => true;
-
         /// <summary>A live shader of that name, else a built-in one, else null.</summary>
         public static Shader Find(string name)
         {
@@ -104,8 +102,6 @@ namespace UnityEngine
 
         public void Set(int id, object value) => Values[id] = value;
 
-        public bool Has(int id) => Values.ContainsKey(id);
-
         public float GetFloat(int id)
         {
             Values.TryGetValue(id, out object value);
@@ -142,34 +138,13 @@ namespace UnityEngine
                 _ => fallback
             };
         }
-
-        public Vector4 GetVector(int id)
-        {
-            Values.TryGetValue(id, out object value);
-            return value switch
-            {
-                Vector4 v => v,
-                Color c => new Vector4(c.r, c.g, c.b, c.a),
-                _ => Vector4.zero
-            };
-        }
-
-        public Texture GetTexture(int id)
-        {
-            Values.TryGetValue(id, out object value);
-            return value as Texture;
-        }
-
-        public bool HasKind<T>(int id) => Values.TryGetValue(id, out object value) && value is T;
     }
 
     public class Material : Object
     {
         private static readonly int s_colorId = Shader.PropertyToID("_Color");
-        private static readonly int s_mainTexId = Shader.PropertyToID("_MainTex");
 
         private PropertyValues m_values = new PropertyValues();
-        private HashSet<string> m_keywords = new HashSet<string>();
         private int m_renderQueue = -1;
 
         public Material(Shader shader)
@@ -180,18 +155,6 @@ namespace UnityEngine
             }
 
             this.shader = shader;
-        }
-
-        public Material(Material source)
-        {
-            if (source is null)
-            {
-                throw new ArgumentNullException(nameof(source));
-            }
-
-            shader = source.shader;
-            name = source.name;
-            CopyPropertiesFromMaterial(source);
         }
 
         public Shader shader { get; set; }
@@ -210,89 +173,18 @@ namespace UnityEngine
             set => m_values.Set(s_colorId, value);
         }
 
-        public Texture mainTexture
-        {
-            get => m_values.GetTexture(s_mainTexId);
-            set => m_values.Set(s_mainTexId, value);
-        }
-
-        public string[] shaderKeywords
-        {
-            get => new List<string>(m_keywords).ToArray();
-            set => m_keywords = new HashSet<string>(value ?? Array.Empty<string>());
-        }
-
-        public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-
-        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
-
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            m_values = mat.m_values.Copy();
-            m_keywords = new HashSet<string>(mat.m_keywords);
-            m_renderQueue = mat.m_renderQueue;
-        }
-
-        /// <summary>True when a value was set for the property on this material.</summary>
-        public bool HasProperty(string name) => m_values.Has(Shader.PropertyToID(name));
-
-        public bool HasProperty(int nameID) => m_values.Has(nameID);
-
         public void SetFloat(string name, float value) => m_values.Set(Shader.PropertyToID(name), value);
-
-        public void SetFloat(int nameID, float value) => m_values.Set(nameID, value);
-
-        public void SetInt(string name, int value) => m_values.Set(Shader.PropertyToID(name), (float)value);
-
-        public void SetInt(int nameID, int value) => m_values.Set(nameID, (float)value);
 
         public void SetInteger(string name, int value) => m_values.Set(Shader.PropertyToID(name), value);
 
-        public void SetInteger(int nameID, int value) => m_values.Set(nameID, value);
-
-        public void SetColor(string name, Color value) => m_values.Set(Shader.PropertyToID(name), value);
-
-        public void SetColor(int nameID, Color value) => m_values.Set(nameID, value);
-
-        public void SetVector(string name, Vector4 value) => m_values.Set(Shader.PropertyToID(name), value);
-
-        public void SetVector(int nameID, Vector4 value) => m_values.Set(nameID, value);
-
-        public void SetTexture(string name, Texture value) => m_values.Set(Shader.PropertyToID(name), value);
-
-        public void SetTexture(int nameID, Texture value) => m_values.Set(nameID, value);
-
         public float GetFloat(string name) => m_values.GetFloat(Shader.PropertyToID(name));
 
-        public float GetFloat(int nameID) => m_values.GetFloat(nameID);
-
-        public int GetInt(string name) => m_values.GetInt(Shader.PropertyToID(name));
-
-        public int GetInt(int nameID) => m_values.GetInt(nameID);
-
         public int GetInteger(string name) => m_values.GetInt(Shader.PropertyToID(name));
-
-        public int GetInteger(int nameID) => m_values.GetInt(nameID);
-
-        public Color GetColor(string name) => m_values.GetColor(Shader.PropertyToID(name), default);
-
-        public Color GetColor(int nameID) => m_values.GetColor(nameID, default);
-
-        public Vector4 GetVector(string name) => m_values.GetVector(Shader.PropertyToID(name));
-
-        public Vector4 GetVector(int nameID) => m_values.GetVector(nameID);
-
-        public Texture GetTexture(string name) => m_values.GetTexture(Shader.PropertyToID(name));
-
-        public Texture GetTexture(int nameID) => m_values.GetTexture(nameID);
 
         internal override Object EngineCloneAsset()
         {
             var clone = (Material)base.EngineCloneAsset();
             clone.m_values = m_values.Copy();
-            clone.m_keywords = new HashSet<string>(m_keywords);
             return clone;
         }
     }
@@ -301,79 +193,15 @@ namespace UnityEngine
     {
         private PropertyValues m_values = new PropertyValues();
 
-        public bool isEmpty => m_values.Values.Count == 0;
-
-        public void Clear() => m_values.Values.Clear();
-
         /// <summary>Not in Unity: a copy holding the same values (what a draw call keeps).</summary>
         public MaterialPropertyBlock Copy() => new MaterialPropertyBlock { m_values = m_values.Copy() };
 
-        public void SetFloat(string name, float value) => m_values.Set(Shader.PropertyToID(name), value);
-
         public void SetFloat(int nameID, float value) => m_values.Set(nameID, value);
-
-        public void SetInt(string name, int value) => m_values.Set(Shader.PropertyToID(name), (float)value);
-
-        public void SetInt(int nameID, int value) => m_values.Set(nameID, (float)value);
-
-        public void SetInteger(string name, int value) => m_values.Set(Shader.PropertyToID(name), value);
-
-        public void SetInteger(int nameID, int value) => m_values.Set(nameID, value);
-
-        public void SetColor(string name, Color value) => m_values.Set(Shader.PropertyToID(name), value);
 
         public void SetColor(int nameID, Color value) => m_values.Set(nameID, value);
 
-        public void SetVector(string name, Vector4 value) => m_values.Set(Shader.PropertyToID(name), value);
-
-        public void SetVector(int nameID, Vector4 value) => m_values.Set(nameID, value);
-
-        public void SetTexture(string name, Texture value) => m_values.Set(Shader.PropertyToID(name), value);
-
-        public void SetTexture(int nameID, Texture value) => m_values.Set(nameID, value);
-
         public float GetFloat(string name) => m_values.GetFloat(Shader.PropertyToID(name));
 
-        public float GetFloat(int nameID) => m_values.GetFloat(nameID);
-
-        public int GetInt(string name) => m_values.GetInt(Shader.PropertyToID(name));
-
-        public int GetInt(int nameID) => m_values.GetInt(nameID);
-
-        public int GetInteger(string name) => m_values.GetInt(Shader.PropertyToID(name));
-
-        public int GetInteger(int nameID) => m_values.GetInt(nameID);
-
         public Color GetColor(string name) => m_values.GetColor(Shader.PropertyToID(name), default);
-
-        public Color GetColor(int nameID) => m_values.GetColor(nameID, default);
-
-        public Vector4 GetVector(string name) => m_values.GetVector(Shader.PropertyToID(name));
-
-        public Vector4 GetVector(int nameID) => m_values.GetVector(nameID);
-
-        public Texture GetTexture(string name) => m_values.GetTexture(Shader.PropertyToID(name));
-
-        public Texture GetTexture(int nameID) => m_values.GetTexture(nameID);
-
-        public bool HasProperty(string name) => m_values.Has(Shader.PropertyToID(name));
-
-        public bool HasProperty(int nameID) => m_values.Has(nameID);
-
-        public bool HasFloat(string name) => HasFloat(Shader.PropertyToID(name));
-
-        public bool HasFloat(int nameID) => m_values.HasKind<float>(nameID);
-
-        public bool HasInt(string name) => HasInt(Shader.PropertyToID(name));
-
-        public bool HasInt(int nameID) => m_values.HasKind<float>(nameID) || m_values.HasKind<int>(nameID);
-
-        public bool HasColor(string name) => HasColor(Shader.PropertyToID(name));
-
-        public bool HasColor(int nameID) => m_values.HasKind<Color>(nameID);
-
-        public bool HasVector(string name) => HasVector(Shader.PropertyToID(name));
-
-        public bool HasVector(int nameID) => m_values.HasKind<Vector4>(nameID);
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's Mesh: keeps every vertex array and per-submesh index buffer (with its topology) it
-// is given, checks indices against the vertex count as Unity does, and computes bounds and normals.
+// Stand-in for UnityEngine's Mesh: keeps the vertices, colours and per-submesh index buffers (with their topology)
+// it is given, checks indices against the vertex count as Unity does, and computes bounds.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -24,13 +24,9 @@ namespace UnityEngine
         }
 
         private Vector3[] m_vertices = Array.Empty<Vector3>();
-        private Vector3[] m_normals = Array.Empty<Vector3>();
-        private Vector4[] m_tangents = Array.Empty<Vector4>();
         private Color[] m_colors = Array.Empty<Color>();
         private Color32[] m_colors32;
-        private Vector2[] m_uv = Array.Empty<Vector2>();
         private List<SubMesh> m_subMeshes = new List<SubMesh> { new SubMesh() };
-        private bool m_dynamic;
 
         public Mesh()
         {
@@ -39,8 +35,6 @@ namespace UnityEngine
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
 
         public Bounds bounds { get; set; }
-
-        public bool isReadable => true;
 
         public int vertexCount => m_vertices.Length;
 
@@ -72,18 +66,6 @@ namespace UnityEngine
         {
             get => (Vector3[])m_vertices.Clone();
             set => SetVertexArray(value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone());
-        }
-
-        public Vector3[] normals
-        {
-            get => (Vector3[])m_normals.Clone();
-            set => m_normals = value == null ? Array.Empty<Vector3>() : (Vector3[])value.Clone();
-        }
-
-        public Vector4[] tangents
-        {
-            get => (Vector4[])m_tangents.Clone();
-            set => m_tangents = value == null ? Array.Empty<Vector4>() : (Vector4[])value.Clone();
         }
 
         public Color[] colors
@@ -134,35 +116,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector2[] uv
-        {
-            get => (Vector2[])m_uv.Clone();
-            set => m_uv = value == null ? Array.Empty<Vector2>() : (Vector2[])value.Clone();
-        }
-
-        /// <summary>The indices of every triangle submesh, one after the other.</summary>
-        public int[] triangles
-        {
-            get
-            {
-                var all = new List<int>();
-                foreach (SubMesh subMesh in m_subMeshes)
-                {
-                    if (subMesh.Topology == MeshTopology.Triangles)
-                    {
-                        all.AddRange(subMesh.Indices);
-                    }
-                }
-
-                return all.ToArray();
-            }
-            set
-            {
-                subMeshCount = 1;
-                SetIndicesInternal(value ?? Array.Empty<int>(), MeshTopology.Triangles, 0, true);
-            }
-        }
-
         private void SetVertexArray(Vector3[] value)
         {
             int highest = -1;
@@ -185,83 +138,23 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) => SetVertexArray(inVertices?.ToArray() ?? Array.Empty<Vector3>());
 
-        public void SetVertices(Vector3[] inVertices) => vertices = inVertices;
+        public void SetNormals(List<Vector3> inNormals)
+        {
+        }
 
-        public void SetNormals(List<Vector3> inNormals) => m_normals = inNormals?.ToArray() ?? Array.Empty<Vector3>();
-
-        public void SetNormals(Vector3[] inNormals) => normals = inNormals;
-
-        public void SetTangents(List<Vector4> inTangents) => m_tangents = inTangents?.ToArray() ?? Array.Empty<Vector4>();
-
-        public void SetTangents(Vector4[] inTangents) => tangents = inTangents;
+        public void SetTangents(List<Vector4> inTangents)
+        {
+        }
 
         public void SetColors(List<Color> inColors) => colors = inColors?.ToArray();
 
-        public void SetColors(Color[] inColors) => colors = inColors;
-
         public void SetColors(List<Color32> inColors) => colors32 = inColors?.ToArray();
-
-        public void SetColors(Color32[] inColors) => colors32 = inColors;
-
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            if (channel != 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(channel), "Only UV channel 0 is kept by this stand-in.");
-            }
-
-            uv = uvs?.ToArray();
-        }
-
-        public void GetVertices(List<Vector3> vertices)
-        {
-            vertices.Clear();
-            vertices.AddRange(m_vertices);
-        }
-
-        public void GetNormals(List<Vector3> normals)
-        {
-            normals.Clear();
-            normals.AddRange(m_normals);
-        }
-
-        public void GetTangents(List<Vector4> tangents)
-        {
-            tangents.Clear();
-            tangents.AddRange(m_tangents);
-        }
-
-        public void GetColors(List<Color> colors)
-        {
-            colors.Clear();
-            colors.AddRange(this.colors);
-        }
-
-        public void GetColors(List<Color32> colors)
-        {
-            colors.Clear();
-            colors.AddRange(colors32);
-        }
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            uvs.Clear();
-            if (channel == 0)
-            {
-                uvs.AddRange(m_uv);
-            }
-        }
 
         // ---- indices ----
 
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
         {
             SetIndices(triangles?.ToArray() ?? Array.Empty<int>(), MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
-        }
-
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
-        {
-            SetIndices(triangles ?? Array.Empty<int>(), MeshTopology.Triangles, submesh, calculateBounds, baseVertex);
         }
 
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh, bool calculateBounds = true,
@@ -326,20 +219,6 @@ namespace UnityEngine
 
         public int[] GetIndices(int submesh) => (int[])CheckedSubMesh(submesh).Indices.Clone();
 
-        public void GetIndices(List<int> indices, int submesh)
-        {
-            indices.Clear();
-            indices.AddRange(CheckedSubMesh(submesh).Indices);
-        }
-
-        public int[] GetTriangles(int submesh)
-        {
-            SubMesh subMesh = CheckedSubMesh(submesh);
-            return subMesh.Topology == MeshTopology.Triangles ? (int[])subMesh.Indices.Clone() : Array.Empty<int>();
-        }
-
-        public uint GetIndexCount(int submesh) => (uint)CheckedSubMesh(submesh).Indices.Length;
-
         public MeshTopology GetTopology(int submesh) => CheckedSubMesh(submesh).Topology;
 
         private SubMesh CheckedSubMesh(int submesh)
@@ -360,16 +239,15 @@ namespace UnityEngine
         public void Clear(bool keepVertexLayout)
         {
             m_vertices = Array.Empty<Vector3>();
-            m_normals = Array.Empty<Vector3>();
-            m_tangents = Array.Empty<Vector4>();
             m_colors = Array.Empty<Color>();
             m_colors32 = null;
-            m_uv = Array.Empty<Vector2>();
             m_subMeshes = new List<SubMesh> { new SubMesh() };
             bounds = new Bounds(Vector3.zero, Vector3.zero);
         }
 
-        public void MarkDynamic() => m_dynamic = true;
+        public void MarkDynamic()
+        {
+        }
 
         public void RecalculateBounds()
         {
@@ -391,43 +269,6 @@ namespace UnityEngine
             result.SetMinMax(min, max);
             bounds = result;
         }
-
-        /// <summary>Area-weighted vertex normals from the triangle submeshes.</summary>
-        public void RecalculateNormals()
-        {
-            var result = new Vector3[m_vertices.Length];
-            foreach (SubMesh subMesh in m_subMeshes)
-            {
-                if (subMesh.Topology != MeshTopology.Triangles)
-                {
-                    continue;
-                }
-
-                for (int i = 0; i + 2 < subMesh.Indices.Length; i += 3)
-                {
-                    int a = subMesh.Indices[i];
-                    int b = subMesh.Indices[i + 1];
-                    int c = subMesh.Indices[i + 2];
-                    Vector3 face = Vector3.Cross(m_vertices[b] - m_vertices[a], m_vertices[c] - m_vertices[a]);
-                    result[a] += face;
-                    result[b] += face;
-                    result[c] += face;
-                }
-            }
-
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = result[i].normalized;
-            }
-
-            m_normals = result;
-        }
-
-        public void UploadMeshData(bool markNoLongerReadable)
-        {
-        }
-
-        internal bool IsDynamic => m_dynamic;
 
         internal override Object EngineCloneAsset()
         {

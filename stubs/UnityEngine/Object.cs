@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Object: the base of every engine object, with Unity's "a destroyed object equals null"
 // rules, instance ids, Instantiate (clones) and Destroy (deferred to the end of the frame), plus HideFlags,
-// ScriptableObject and the serialisation attributes the callers use.
+// ScriptableObject and RequireComponent.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,11 +22,6 @@ namespace UnityEngine
         HideAndDontSave = 61
     }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute
-    {
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -37,19 +32,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
         }
     }
 
@@ -219,21 +201,6 @@ namespace UnityEngine
 
         // ---- finding ----
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-        {
-            foreach (Object o in LiveObjects())
-            {
-                if (o is T match && (includeInactive || IsInActiveScene(o)))
-                {
-                    return match;
-                }
-            }
-
-            return null;
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
@@ -264,44 +231,16 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, Cloner.Placement.Original, default, default);
 
-        public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return Cloner.Instantiate(original, parent,
-                instantiateInWorldSpace ? Cloner.Placement.KeepWorld : Cloner.Placement.KeepLocal, default, default);
-        }
-
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return Cloner.Instantiate(original, null, Cloner.Placement.Given, position, rotation);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return Cloner.Instantiate(original, parent, Cloner.Placement.Given, position, rotation);
-        }
-
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Instantiate((Object)original, parent, worldPositionStays);
-        }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Instantiate((Object)original, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Instantiate((Object)original, position, rotation, parent);
         }
 
         /// <summary>A shallow copy registered as a new live object.</summary>
@@ -330,21 +269,6 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         internal bool m_EnabledDelivered;
-
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
-            {
-                Debug.LogError("Instance of " + type + " couldn't be created.");
-                return null;
-            }
-
-            var instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            instance.Start();
-            return instance;
-        }
 
         internal void Start()
         {

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's Physics queries (Raycast, SphereCast, CheckSphere, OverlapSphere, OverlapBox,
-// ComputePenetration), RaycastHit, Ray, LayerMask (a fixed layer table) and QueryTriggerInteraction. Queries test
+// Stand-in for UnityEngine's Physics queries (Raycast, SphereCast, CheckSphere, OverlapSphere,
+// ComputePenetration), RaycastHit, LayerMask (a fixed layer table) and QueryTriggerInteraction. Queries test
 // the live colliders' shapes directly against their transforms, so SyncTransforms has nothing to do.
 using System;
 using System.Collections.Generic;
@@ -11,34 +11,6 @@ namespace UnityEngine
         UseGlobal = 0,
         Ignore = 1,
         Collide = 2
-    }
-
-    public struct Ray
-    {
-        private Vector3 m_Origin;
-        private Vector3 m_Direction;
-
-        public Ray(Vector3 origin, Vector3 direction)
-        {
-            m_Origin = origin;
-            m_Direction = direction.normalized;
-        }
-
-        public Vector3 origin
-        {
-            get => m_Origin;
-            set => m_Origin = value;
-        }
-
-        public Vector3 direction
-        {
-            get => m_Direction;
-            set => m_Direction = value.normalized;
-        }
-
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-
-        public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
     }
 
     public struct RaycastHit
@@ -60,8 +32,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
 
         public float distance { get; set; }
-
-        public Transform transform => m_Collider is null ? null : m_Collider.transform;
     }
 
     public struct LayerMask
@@ -74,20 +44,6 @@ namespace UnityEngine
             "piece_nonsolid", "", "", "", "", "", "effect", "",
             "", "", "", "", "", "", "", ""
         };
-
-        private int m_Mask;
-
-        public int value
-        {
-            get => m_Mask;
-            set => m_Mask = value;
-        }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] : "";
 
         /// <summary>The layer's number, or -1 for a name not in the table.</summary>
         public static int NameToLayer(string layerName)
@@ -131,8 +87,6 @@ namespace UnityEngine
 
         /// <summary>Whether queries with QueryTriggerInteraction.UseGlobal hit triggers (Unity's default: true).</summary>
         public static bool queriesHitTriggers { get; set; } = true;
-
-        public static bool autoSyncTransforms { get; set; }
 
         /// <summary>Nothing to do: every query reads the colliders' transforms as they are.</summary>
         public static void SyncTransforms()
@@ -209,40 +163,10 @@ namespace UnityEngine
             return count;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastClosest(origin, 0f, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return CastClosest(origin, 0f, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastClosest(ray.origin, 0f, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastClosest(ray.origin, 0f, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(ray.origin, 0f, ray.direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
         }
 
         /// <summary>Fills results with up to results.Length hits (nearest first here; Unity promises no order).</summary>
@@ -253,43 +177,11 @@ namespace UnityEngine
             return Fill(CastAll(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction), results);
         }
 
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Fill(CastAll(ray.origin, 0f, ray.direction, maxDistance, layerMask, queryTriggerInteraction), results);
-        }
-
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo,
             float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return CastClosest(origin, radius, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastClosest(ray.origin, radius, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastClosest(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results,
-            float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Fill(CastAll(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction), results);
         }
 
         // ---- overlaps ----
@@ -319,63 +211,10 @@ namespace UnityEngine
             return OverlapSphereList(position, radius, layerMask, queryTriggerInteraction, true).Count > 0;
         }
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapSphereList(position, radius, layerMask, queryTriggerInteraction, false).ToArray();
-        }
-
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results,
             int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Fill(OverlapSphereList(position, radius, layerMask, queryTriggerInteraction, false), results);
-        }
-
-        private static List<Collider> OverlapBoxList(Vector3 center, Vector3 halfExtents, Quaternion orientation,
-            int layerMask, QueryTriggerInteraction queryTriggerInteraction, bool firstOnly)
-        {
-            var found = new List<Collider>();
-            PhysicsShape box = PhysicsShape.Box(center, orientation, Collider.Abs(halfExtents));
-            foreach (KeyValuePair<Collider, PhysicsShape> candidate in Candidates(layerMask, queryTriggerInteraction))
-            {
-                if (Geometry.Overlaps(box, candidate.Value))
-                {
-                    found.Add(candidate.Key);
-                    if (firstOnly)
-                    {
-                        break;
-                    }
-                }
-            }
-
-            return found;
-        }
-
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents) =>
-            CheckBox(center, halfExtents, Quaternion.identity, DefaultRaycastLayers, QueryTriggerInteraction.UseGlobal);
-
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation,
-            int layermask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapBoxList(center, halfExtents, orientation, layermask, queryTriggerInteraction, true).Count > 0;
-        }
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) =>
-            OverlapBox(center, halfExtents, Quaternion.identity, AllLayers, QueryTriggerInteraction.UseGlobal);
-
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapBoxList(center, halfExtents, orientation, layerMask, queryTriggerInteraction, false).ToArray();
-        }
-
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results) =>
-            OverlapBoxNonAlloc(center, halfExtents, results, Quaternion.identity, AllLayers, QueryTriggerInteraction.UseGlobal);
-
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation,
-            int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Fill(OverlapBoxList(center, halfExtents, orientation, mask, queryTriggerInteraction, false), results);
         }
 
         /// <summary>

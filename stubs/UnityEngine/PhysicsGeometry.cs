@@ -627,23 +627,6 @@ namespace UnityEngine
             return shape.Distance(center) <= radius;
         }
 
-        public static bool Overlaps(in PhysicsShape a, in PhysicsShape b)
-        {
-            if (a.Kind == ShapeKind.Terrain || b.Kind == ShapeKind.Terrain)
-            {
-                if (a.Kind == ShapeKind.Terrain && b.Kind == ShapeKind.Terrain)
-                {
-                    return false;
-                }
-
-                return a.Kind == ShapeKind.Terrain
-                    ? TerrainDepth(a.TerrainSource, b) >= 0f
-                    : TerrainDepth(b.TerrainSource, a) >= 0f;
-            }
-
-            return SeparatingAxes(a, b, out _, out float depth) && depth >= 0f;
-        }
-
         /// <summary>
         /// Penetration of two shapes: the shortest direction (unit) and distance to move a so the two no longer
         /// overlap. Convex pairs use separating axes (exact for boxes, spheres and capsules); against terrain the

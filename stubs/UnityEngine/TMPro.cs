@@ -67,22 +67,6 @@ namespace TMPro
         PreserveWhitespaceNoWrap = 3
     }
 
-    [Flags]
-    public enum FontStyles
-    {
-        Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4,
-        LowerCase = 8,
-        UpperCase = 16,
-        SmallCaps = 32,
-        Strikethrough = 64,
-        Superscript = 128,
-        Subscript = 256,
-        Highlight = 512
-    }
-
     public abstract class TMP_Asset : ScriptableObject
     {
         public Material material;
@@ -105,8 +89,6 @@ namespace TMPro
             set => m_text = value ?? "";
         }
 
-        public void SetText(string sourceText) => text = sourceText;
-
         public TMP_FontAsset font { get; set; }
 
         /// <summary>The material set, or else the font asset's.</summary>
@@ -124,8 +106,6 @@ namespace TMPro
 
         public bool enableAutoSizing { get; set; }
 
-        public FontStyles fontStyle { get; set; } = FontStyles.Normal;
-
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
 
         public Vector4 margin { get; set; }
@@ -134,23 +114,7 @@ namespace TMPro
 
         public TextWrappingModes textWrappingMode { get; set; } = TextWrappingModes.Normal;
 
-        public bool enableWordWrapping
-        {
-            get => textWrappingMode == TextWrappingModes.Normal || textWrappingMode == TextWrappingModes.PreserveWhitespace;
-            set => textWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap;
-        }
-
         public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
-
-        public float lineSpacing { get; set; }
-
-        public float characterSpacing { get; set; }
-
-        public float preferredWidth => GetPreferredValues(m_text).x;
-
-        public float preferredHeight => GetPreferredValues(m_text).y;
-
-        public Vector2 GetPreferredValues() => GetPreferredValues(m_text);
 
         /// <summary>
         /// Width = characters of the longest line x fontSize x 0.5; height = lines x fontSize x 1.2; rich-text
@@ -178,10 +142,6 @@ namespace TMPro
             }
 
             return new Vector2(longest * fontSize * 0.5f, lines.Length * fontSize * 1.2f);
-        }
-
-        public void ForceMeshUpdate()
-        {
         }
     }
 

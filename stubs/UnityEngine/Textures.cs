@@ -59,8 +59,6 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
-        public int anisoLevel { get; set; } = 1;
-
         /// <summary>Counts the uploads (Apply calls).</summary>
         public uint updateCount { get; internal set; }
     }
@@ -70,10 +68,6 @@ namespace UnityEngine
         private readonly int m_width;
         private readonly int m_height;
         private Color[] m_pixels;
-
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
-        {
-        }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
             : this(width, height, textureFormat, mipChain, false)
@@ -90,7 +84,6 @@ namespace UnityEngine
             m_width = width;
             m_height = height;
             format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log2(Math.Max(width, height))) : 1;
             m_pixels = new Color[width * height];
         }
 
@@ -108,10 +101,6 @@ namespace UnityEngine
 
         public TextureFormat format { get; }
 
-        public int mipmapCount { get; }
-
-        public bool isReadable => true;
-
         public void SetPixels(Color[] colors) => SetPixels(colors, 0);
 
         public void SetPixels(Color[] colors, int miplevel)
@@ -125,64 +114,6 @@ namespace UnityEngine
             {
                 m_pixels[i] = Store(colors[i]);
             }
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight || x < 0 || y < 0 ||
-                x + blockWidth > m_width || y + blockHeight > m_height)
-            {
-                throw new ArgumentException("Texture2D.SetPixels: the block is outside the texture or the data is too small.");
-            }
-
-            for (int row = 0; row < blockHeight; row++)
-            {
-                for (int column = 0; column < blockWidth; column++)
-                {
-                    m_pixels[(y + row) * m_width + x + column] = Store(colors[row * blockWidth + column]);
-                }
-            }
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length != m_pixels.Length)
-            {
-                throw new ArgumentException("Texture2D.SetPixels32: size of data to be filled was larger than the size of data provided.");
-            }
-
-            for (int i = 0; i < colors.Length; i++)
-            {
-                m_pixels[i] = Store(colors[i]);
-            }
-        }
-
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < m_width && y < m_height)
-            {
-                m_pixels[y * m_width + x] = Store(color);
-            }
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Clamp(x, 0, m_width - 1);
-            y = Math.Clamp(y, 0, m_height - 1);
-            return m_pixels[y * m_width + x];
-        }
-
-        public Color[] GetPixels() => (Color[])m_pixels.Clone();
-
-        public Color32[] GetPixels32()
-        {
-            var result = new Color32[m_pixels.Length];
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = m_pixels[i];
-            }
-
-            return result;
         }
 
         public void Apply() => Apply(true, false);
@@ -227,8 +158,6 @@ namespace UnityEngine
         /// <summary>The sprite's rectangle on the texture, in pixels.</summary>
         public Rect rect { get; private set; }
 
-        public Rect textureRect => rect;
-
         /// <summary>The pivot in pixels from the rectangle's lower-left corner.</summary>
         public Vector2 pivot { get; private set; }
 
@@ -240,16 +169,6 @@ namespace UnityEngine
         public SpriteMeshType meshType { get; private set; }
 
         public uint extrude { get; private set; }
-
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = rect.size / pixelsPerUnit;
-                Vector2 centre = (rect.size * 0.5f - pivot) / pixelsPerUnit;
-                return new Bounds(new Vector3(centre.x, centre.y, 0f), new Vector3(size.x, size.y, 0f));
-            }
-        }
 
         /// <summary>pivot is given relative to the rectangle (0..1) and kept in pixels.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0,
@@ -297,20 +216,6 @@ namespace UnityEngine
                 if (o is T match)
                 {
                     result.Add(match);
-                }
-            }
-
-            return result.ToArray();
-        }
-
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            var result = new List<Object>();
-            foreach (Object o in Object.LiveObjects())
-            {
-                if (type.IsInstanceOfType(o))
-                {
-                    result.Add(o);
                 }
             }
 

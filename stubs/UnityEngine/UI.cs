@@ -41,10 +41,6 @@ namespace UnityEngine
 
         public int bottom { get; set; }
 
-        public int horizontal => left + right;
-
-        public int vertical => top + bottom;
-
         public override string ToString() =>
             "RectOffset (l:" + left + " r:" + right + " t:" + top + " b:" + bottom + ")";
     }
@@ -65,14 +61,11 @@ namespace UnityEngine.UI
 
         public bool raycastTarget { get; set; } = true;
 
-        public virtual Material material { get; set; }
-
         public RectTransform rectTransform => transform as RectTransform;
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -87,17 +80,7 @@ namespace UnityEngine.UI
 
         public Sprite sprite { get; set; }
 
-        public Sprite overrideSprite { get; set; }
-
         public Type type { get; set; } = Type.Simple;
-
-        public bool preserveAspect { get; set; }
-
-        public bool fillCenter { get; set; } = true;
-
-        public float fillAmount { get; set; } = 1f;
-
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -119,12 +102,6 @@ namespace UnityEngine.UI
         public bool childControlWidth { get; set; } = true;
 
         public bool childControlHeight { get; set; } = true;
-
-        public bool childScaleWidth { get; set; }
-
-        public bool childScaleHeight { get; set; }
-
-        public bool reverseArrangement { get; set; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
@@ -144,15 +121,9 @@ namespace UnityEngine.UI
 
         public float minHeight { get; set; } = -1f;
 
-        public float preferredWidth { get; set; } = -1f;
-
         public float preferredHeight { get; set; } = -1f;
 
-        public float flexibleWidth { get; set; } = -1f;
-
         public float flexibleHeight { get; set; } = -1f;
-
-        public int layoutPriority { get; set; } = 1;
     }
 
     [RequireComponent(typeof(RectTransform))]

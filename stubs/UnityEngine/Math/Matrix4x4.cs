@@ -17,8 +17,6 @@ namespace UnityEngine
             m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
         }
 
-        public static Matrix4x4 zero => new Matrix4x4();
-
         public static Matrix4x4 identity => new Matrix4x4(new Vector4(1F, 0F, 0F, 0F), new Vector4(0F, 1F, 0F, 0F),
             new Vector4(0F, 0F, 1F, 0F), new Vector4(0F, 0F, 0F, 1F));
 
@@ -122,19 +120,6 @@ namespace UnityEngine
 
         public float determinant => (float)ToNumerics(this).GetDeterminant();
 
-        /// <summary>The inverse matrix, or the zero matrix when there is none.</summary>
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                if (!System.Numerics.Matrix4x4.Invert(ToNumerics(this), out System.Numerics.Matrix4x4 inv))
-                {
-                    return zero;
-                }
-                return FromNumerics(inv);
-            }
-        }
-
         /// <summary>The scale part: lengths of the upper 3x3 columns (x negative when the matrix mirrors).</summary>
         public Vector3 lossyScale
         {
@@ -158,16 +143,6 @@ namespace UnityEngine
                 m.m10, m.m11, m.m12, m.m13,
                 m.m20, m.m21, m.m22, m.m23,
                 m.m30, m.m31, m.m32, m.m33);
-        }
-
-        private static Matrix4x4 FromNumerics(System.Numerics.Matrix4x4 n)
-        {
-            Matrix4x4 m;
-            m.m00 = n.M11; m.m01 = n.M12; m.m02 = n.M13; m.m03 = n.M14;
-            m.m10 = n.M21; m.m11 = n.M22; m.m12 = n.M23; m.m13 = n.M24;
-            m.m20 = n.M31; m.m21 = n.M32; m.m22 = n.M33; m.m23 = n.M34;
-            m.m30 = n.M41; m.m31 = n.M42; m.m32 = n.M43; m.m33 = n.M44;
-            return m;
         }
 
         // Column by column with Vector4's approximate ==; Equals is exact.

@@ -31,8 +31,6 @@ public class PrivateArea : MonoBehaviour
         s_allAreas.Remove(this);
     }
 
-    public bool IsEnabled() => m_enabled;
-
     public bool IsPermitted(long playerID) => playerID == m_ownerID || m_permitted.Contains(playerID);
 
     public void Flash() => m_flashCount++;
@@ -77,7 +75,6 @@ public class Container : MonoBehaviour
         Public
     }
 
-    public string m_name = "Chest";
     public PrivacySetting m_privacy = PrivacySetting.Public;
     public bool m_inUse;
     public Inventory m_inventory = new Inventory("Chest", null, 5, 2);

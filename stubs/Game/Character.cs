@@ -11,7 +11,6 @@ public class Character : MonoBehaviour
     /// <summary>World boxes that count as indoors (dungeons and the like).</summary>
     public static List<Bounds> s_interiorVolumes = new List<Bounds>();
 
-    public string m_name = "";
     public ZNetView m_nview;
 
     /// <summary>Invoked once when the character dies.</summary>
@@ -33,7 +32,7 @@ public class Character : MonoBehaviour
             s_characters.Add(this);
         }
 
-        m_seman ??= new SEMan(this);
+        m_seman ??= new SEMan();
     }
 
     public virtual void OnDestroy()
@@ -88,12 +87,7 @@ public class Character : MonoBehaviour
         m_onDeath?.Invoke();
     }
 
-    public void Revive()
-    {
-        m_dead = false;
-    }
-
-    public SEMan GetSEMan() => m_seman ??= new SEMan(this);
+    public SEMan GetSEMan() => m_seman ??= new SEMan();
 
     public ZDOID GetZDOID() => m_nview && m_nview.IsValid() ? m_nview.GetZDO().m_uid : ZDOID.None;
 }
@@ -115,13 +109,7 @@ public class Humanoid : Character
             return false;
         }
 
-        if (m_rightItem != null && m_rightItem != item)
-        {
-            m_rightItem.m_equipped = false;
-        }
-
         m_rightItem = item;
-        item.m_equipped = true;
         OnEquipmentChanged();
         return true;
     }
@@ -133,12 +121,9 @@ public class Humanoid : Character
             return;
         }
 
-        m_rightItem.m_equipped = false;
         m_rightItem = null;
         OnEquipmentChanged();
     }
-
-    public void UnequipAllItems() => UnequipItem(m_rightItem);
 
     protected virtual void OnEquipmentChanged()
     {

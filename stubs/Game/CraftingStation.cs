@@ -67,9 +67,6 @@ public class StationExtension : MonoBehaviour
 
     public float m_maxStationDistance = 5f;
 
-    /// <summary>Station the connection effect currently points at (null when stopped).</summary>
-    public CraftingStation m_connectedStation;
-
     public void Awake()
     {
         s_allExtensions.Add(this);
@@ -130,11 +127,9 @@ public class StationExtension : MonoBehaviour
 
     public void StartConnectionEffect(CraftingStation station, float f = 1f)
     {
-        m_connectedStation = station;
     }
 
     public void StopConnectionEffect()
     {
-        m_connectedStation = null;
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the game's effects and status effects: EffectList (prefabs spawned at a pose, each
-// spawn logged), StatusEffect / SE_Demister, SEMan (a character's active status effects) and
-// Demister (the component that clears mist around it).
+// Stand-in for the game's effects and status effects: EffectList (prefabs spawned at a pose),
+// StatusEffect / SE_Demister, SEMan (a character's active status effects) and Demister (the
+// component that clears mist around it).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,37 +15,12 @@ public class EffectList
         public bool m_attach;
     }
 
-    /// <summary>One Create call: where, and what it spawned.</summary>
-    public struct Created
-    {
-        public Vector3 Position;
-        public Quaternion Rotation;
-        public string Names;
-    }
-
-    /// <summary>Every Create call since start (the host may clear it).</summary>
-    public static readonly List<Created> Log = new List<Created>();
-
     public EffectData[] m_effectPrefabs = new EffectData[0];
-
-    public bool HasEffects()
-    {
-        foreach (var effect in m_effectPrefabs)
-        {
-            if (effect != null && effect.m_enabled && effect.m_prefab)
-            {
-                return true;
-            }
-        }
-
-        return false;
-    }
 
     /// <summary>Instantiates every enabled effect prefab at the pose (attached to parent when asked).</summary>
     public GameObject[] Create(Vector3 basePos, Quaternion baseRot, Transform baseParent = null, float scale = 1f, int variant = -1, ZDOID characterId = default)
     {
         var created = new List<GameObject>();
-        var names = new List<string>();
         foreach (var effect in m_effectPrefabs)
         {
             if (effect == null || !effect.m_enabled || !effect.m_prefab)
@@ -67,10 +42,8 @@ public class EffectList
             }
 
             created.Add(go);
-            names.Add(go.name);
         }
 
-        Log.Add(new Created { Position = basePos, Rotation = baseRot, Names = string.Join(",", names) });
         return created.ToArray();
     }
 }
@@ -88,7 +61,6 @@ public class StatusEffect
 
 public class SE_Demister : StatusEffect
 {
-    public float m_radius = 6f;
 }
 
 public class SEMan
@@ -96,13 +68,7 @@ public class SEMan
     /// <summary>Name hash of the "Resting" effect (comfort near a fire and a seat).</summary>
     public static int s_statusEffectResting = "Resting".GetStableHashCode();
 
-    private readonly Character m_character;
     private readonly List<StatusEffect> m_statusEffects = new List<StatusEffect>();
-
-    public SEMan(Character character)
-    {
-        m_character = character;
-    }
 
     public List<StatusEffect> GetStatusEffects() => m_statusEffects;
 
@@ -152,23 +118,4 @@ public class SEMan
 
 public class Demister : MonoBehaviour
 {
-    private static readonly List<Demister> s_instances = new List<Demister>();
-
-    public float m_radius = 6f;
-
-    public void OnEnable()
-    {
-        s_instances.Add(this);
-    }
-
-    public void OnDisable()
-    {
-        s_instances.Remove(this);
-    }
-
-    public static List<Demister> GetInstances()
-    {
-        s_instances.RemoveAll(d => !d);
-        return s_instances;
-    }
 }

@@ -157,30 +157,6 @@ public class Heightmap : MonoBehaviour
 
     public float GetVegetationMask(Vector3 worldPos) => SampleRelative(m_vegetation, worldPos, 1f);
 
-    /// <summary>Sets the cultivation of every vertex within radius of the point (x/z).</summary>
-    public void Cultivate(Vector3 worldPoint, float radius, float value = 1f)
-    {
-        int count = (m_width + 1) * (m_width + 1);
-        while (m_cultivation.Count < count)
-        {
-            m_cultivation.Add(0f);
-        }
-
-        for (int z = 0; z <= m_width; z++)
-        {
-            for (int x = 0; x <= m_width; x++)
-            {
-                Vector3 v = GetVertexWorldPos(x, z);
-                float dx = v.x - worldPoint.x;
-                float dz = v.z - worldPoint.z;
-                if (dx * dx + dz * dz <= radius * radius)
-                {
-                    m_cultivation[z * (m_width + 1) + x] = value;
-                }
-            }
-        }
-    }
-
     private void EnsureHeights()
     {
         int count = (m_width + 1) * (m_width + 1);

@@ -13,12 +13,6 @@ public class Hud : MonoBehaviour
     public RectTransform m_crosshair;
     public RectTransform m_pieceHealthRoot;
 
-    /// <summary>Health fraction (0..1) of the hovered piece, shown by the health bar.</summary>
-    public float m_pieceHealthFraction;
-
-    /// <summary>The name of the hovered piece shown next to the crosshair ("" for none).</summary>
-    public string m_hoverName = "";
-
     public RadialBase m_radialMenu;
     public HudBuildUi m_buildUi;
 
@@ -83,7 +77,6 @@ public class Hud : MonoBehaviour
     {
         Piece hovering = player && !player.IsDead() && player.InPlaceMode() ? player.m_hoveringPiece : null;
         WearNTear wear = hovering ? hovering.GetComponent<WearNTear>() : null;
-        m_hoverName = hovering ? Localization.instance.Localize(hovering.m_name) : "";
         if (m_pieceHealthRoot)
         {
             bool show = wear;
@@ -92,8 +85,6 @@ public class Hud : MonoBehaviour
                 m_pieceHealthRoot.gameObject.SetActive(show);
             }
         }
-
-        m_pieceHealthFraction = wear ? wear.GetHealthPercentage() : 0f;
     }
 
     /// <summary>True while the radial menu is open.</summary>
@@ -119,14 +110,10 @@ public class HudBuildUi : MonoBehaviour
     /// <summary>True while its search field has focus.</summary>
     public bool m_searchFieldFocused;
 
-    /// <summary>The piece highlighted in the menu.</summary>
-    public Piece m_selectedPiece;
-
     public bool SearchFieldFocused => m_searchFieldFocused;
 
     public void UpdatePieceSelection(Piece piece)
     {
-        m_selectedPiece = piece;
     }
 }
 
@@ -143,8 +130,6 @@ public class MessageHud : MonoBehaviour
     {
         public MessageType Type;
         public string Text;
-        public int Amount;
-        public float Time;
     }
 
     public static MessageHud instance;
@@ -182,9 +167,7 @@ public class MessageHud : MonoBehaviour
         m_messages.Add(new Message
         {
             Type = type,
-            Text = localize ? Localization.instance.Localize(text) : text,
-            Amount = amount,
-            Time = UnityEngine.Time.time
+            Text = localize ? Localization.instance.Localize(text) : text
         });
     }
 }

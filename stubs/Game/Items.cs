@@ -11,19 +11,7 @@ public class ItemDrop : MonoBehaviour
         [System.Serializable]
         public class SharedData
         {
-            public enum ItemType
-            {
-                None,
-                Material,
-                Consumable,
-                OneHandedWeapon,
-                Tool,
-                Torso,
-                Misc
-            }
-
             public string m_name = "";
-            public ItemType m_itemType = ItemType.Material;
             public int m_maxStackSize = 1;
             public float m_weight = 1f;
 
@@ -35,7 +23,6 @@ public class ItemDrop : MonoBehaviour
 
         public SharedData m_shared = new SharedData();
         public int m_stack = 1;
-        public bool m_equipped;
 
         /// <summary>Prefab this item drops as (its name is the item's prefab name).</summary>
         public GameObject m_dropPrefab;
@@ -44,9 +31,7 @@ public class ItemDrop : MonoBehaviour
 
         public ItemData Clone()
         {
-            var copy = (ItemData)MemberwiseClone();
-            copy.m_equipped = false;
-            return copy;
+            return (ItemData)MemberwiseClone();
         }
     }
 
@@ -81,15 +66,6 @@ public class ItemDrop : MonoBehaviour
         }
     }
 
-    /// <summary>Writes the stack size to the ZDO.</summary>
-    public void Save()
-    {
-        if (m_nview && m_nview.IsValid() && m_nview.IsOwner())
-        {
-            m_nview.GetZDO().Set(ZDOVars.s_stack, m_itemData.m_stack);
-        }
-    }
-
     /// <summary>Only the owner of a valid drop may pick it up.</summary>
     public bool CanPickup(bool autoPickupDelay = true) => m_nview && m_nview.IsValid() && m_nview.IsOwner();
 
@@ -104,14 +80,12 @@ public class ItemDrop : MonoBehaviour
 
 public class Inventory
 {
-    public string m_name;
     public int m_width;
     public int m_height;
     public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
 
     public Inventory(string name, Sprite background, int width, int height)
     {
-        m_name = name;
         m_width = width;
         m_height = height;
     }
@@ -191,8 +165,6 @@ public class Inventory
 
         return true;
     }
-
-    public bool RemoveItem(ItemDrop.ItemData item) => m_inventory.Remove(item);
 
     public int CountItems(string name)
     {

@@ -21,8 +21,6 @@ public class Piece : MonoBehaviour
     private static readonly List<Piece> s_allPieces = new List<Piece>();
 
     public string m_name = "";
-    public string m_description = "";
-    public Sprite m_icon;
     public PieceCategory m_category = PieceCategory.Misc;
 
     /// <summary>The station (a prefab's CraftingStation) that must be in range to build or remove it; null for none.</summary>
@@ -68,12 +66,6 @@ public class Piece : MonoBehaviour
     public void OnDestroy()
     {
         s_allPieces.Remove(this);
-    }
-
-    public static List<Piece> GetAllPieces()
-    {
-        s_allPieces.RemoveAll(p => !p);
-        return s_allPieces;
     }
 
     /// <summary>False for a piece marked so, and while a container on it still holds items.</summary>
@@ -174,21 +166,6 @@ public class PieceTable : MonoBehaviour
             if (m_pieces[i] && m_pieces[i].name == name)
             {
                 index = new Vector2Int(i, 0);
-                return true;
-            }
-        }
-
-        return false;
-    }
-
-    /// <summary>Selects the prefab with that name; false when the table does not hold it.</summary>
-    public bool SelectByName(string prefabName)
-    {
-        for (int i = 0; i < m_pieces.Count; i++)
-        {
-            if (m_pieces[i] && m_pieces[i].name == prefabName)
-            {
-                m_selectedPiece = new Vector2Int(i, 0);
                 return true;
             }
         }

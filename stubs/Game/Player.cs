@@ -125,12 +125,6 @@ public class Player : Humanoid
         base.OnDestroy();
     }
 
-    public static List<Player> GetAllPlayers()
-    {
-        s_players.RemoveAll(p => !p);
-        return s_players;
-    }
-
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetLocalPlayer()
     {

@@ -14,7 +14,6 @@ namespace Valheim.UI
     public interface IRadialConfig
     {
         string LocalizedName { get; }
-        Sprite Sprite { get; }
         void InitRadialConfig(RadialBase radial);
     }
 
@@ -50,13 +49,11 @@ namespace Valheim.UI
     public class GroupElement : RadialMenuElement
     {
         public IRadialConfig m_page;
-        public IRadialConfig m_parentPage;
         public RadialBase m_radial;
 
         public void Init(IRadialConfig page, IRadialConfig parentPage, RadialBase radial)
         {
             m_page = page;
-            m_parentPage = parentPage;
             m_radial = radial;
             Name = page != null ? page.LocalizedName : "";
             SubTitle = "";
@@ -91,14 +88,10 @@ namespace Valheim.UI
     /// <summary>Running open/close animations of the radial.</summary>
     public class RadialMenuAnimationManager
     {
-        private readonly List<string> m_running = new List<string>();
-
-        public IReadOnlyList<string> Running => m_running;
-
-        public void Start(string animation) => m_running.Add(animation);
-
         /// <summary>Finishes every running animation at once.</summary>
-        public void EndAll() => m_running.Clear();
+        public void EndAll()
+        {
+        }
     }
 
     /// <summary>The templates pages instantiate.</summary>
@@ -155,9 +148,6 @@ namespace Valheim.UI
         /// <summary>Seconds of input delay asked for (through OnInteractionDelay) when the radial closes.</summary>
         public float m_closeInputDelay = 0.2f;
 
-        /// <summary>True once LoadSettings ran.</summary>
-        public bool m_settingsLoaded;
-
         public Action<float> OnInteractionDelay { get; set; }
         public Func<bool> GetClose { get; set; }
         public bool Active { get; set; }
@@ -196,7 +186,6 @@ namespace Valheim.UI
         public void LoadSettings()
         {
             m_closeInputDelay = 0.2f;
-            m_settingsLoaded = true;
         }
 
         /// <summary>Clears pages, elements and the close predicate (back to DefaultClose).</summary>
@@ -219,11 +208,6 @@ namespace Valheim.UI
             m_localPlayerRef = Player.m_localPlayer;
             m_pages.Clear();
             m_pages.Add((config, parent));
-            if (ShouldAnimateIn)
-            {
-                m_animationManager.Start("open");
-            }
-
             ShowPage(config);
         }
 

@@ -159,8 +159,6 @@ public class MaterialMan : MonoBehaviour
         return false;
     }
 
-    public bool HasOverrides(GameObject go) => go && m_overrides.ContainsKey(go);
-
     public void Update()
     {
         if (m_resetTimes.Count == 0)

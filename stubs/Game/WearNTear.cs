@@ -46,18 +46,6 @@ public class WearNTear : MonoBehaviour
         return s_allInstances;
     }
 
-    public float GetHealth()
-    {
-        if (m_nview && m_nview.IsValid())
-        {
-            return m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_health);
-        }
-
-        return m_health;
-    }
-
-    public float GetHealthPercentage() => m_health > 0f ? Mathf.Clamp01(GetHealth() / m_health) : 0f;
-
     public float GetMaxSupport() => m_maxSupport;
 
     public float GetSupport()
@@ -152,8 +140,6 @@ public class WearNTear : MonoBehaviour
             MaterialMan.instance.ResetAfter(gameObject, m_highlightUntil);
         }
     }
-
-    public bool IsHighlighted() => Time.time < m_highlightUntil;
 
     private float ComputeSupport()
     {

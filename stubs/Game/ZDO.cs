@@ -1,5 +1,5 @@
 // Stand-in for the game's networked object data: ZDOID (an object id), ZDO (typed values keyed by
-// name hash, plus prefab hash, pose, owner and revision), ZDOMan (creates, finds and destroys ZDOs)
+// name hash, plus prefab hash, pose, owner and revision), ZDOMan (creates and destroys ZDOs)
 // and ZDOVars (the value keys the code uses).
 using System;
 using System.Collections.Generic;
@@ -18,13 +18,9 @@ public struct ZDOID : IEquatable<ZDOID>
     public long UserID { get; }
     public uint ID { get; }
 
-    public bool IsNone() => UserID == 0L && ID == 0u;
-
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(UserID, ID);
-    public static bool operator ==(ZDOID a, ZDOID b) => a.Equals(b);
-    public static bool operator !=(ZDOID a, ZDOID b) => !a.Equals(b);
     public override string ToString() => UserID + ":" + ID;
 }
 
@@ -74,9 +70,7 @@ public class ZDO
     public Quaternion GetRotation() => m_rotation;
     public void SetRotation(Quaternion rot) => m_rotation = rot;
 
-    public long GetOwner() => m_owner;
     public void SetOwner(long owner) => m_owner = owner;
-    public bool HasOwner() => m_owner != 0L;
     public bool IsOwner() => ZDOMan.instance != null && m_owner == ZDOMan.instance.GetSessionID();
 
     public void IncreaseDataRevision() => DataRevision++;
@@ -84,20 +78,10 @@ public class ZDO
     public float GetFloat(int hash, float defaultValue = 0f) => m_floats.TryGetValue(hash, out var v) ? v : defaultValue;
     public int GetInt(int hash, int defaultValue = 0) => m_ints.TryGetValue(hash, out var v) ? v : defaultValue;
     public long GetLong(int hash, long defaultValue = 0L) => m_longs.TryGetValue(hash, out var v) ? v : defaultValue;
-    public string GetString(int hash, string defaultValue = "") => m_strings.TryGetValue(hash, out var v) ? v : defaultValue;
-    public Vector3 GetVec3(int hash, Vector3 defaultValue) => m_vecs.TryGetValue(hash, out var v) ? v : defaultValue;
-    public Quaternion GetQuaternion(int hash, Quaternion defaultValue) => m_quats.TryGetValue(hash, out var v) ? v : defaultValue;
-    public bool GetBool(int hash, bool defaultValue = false) => m_ints.TryGetValue(hash, out var v) ? v != 0 : defaultValue;
-
-    public bool TryGetFloat(int hash, out float value) => m_floats.TryGetValue(hash, out value);
 
     public void Set(int hash, float value) => SetValue(m_floats, hash, value);
     public void Set(int hash, int value) => SetValue(m_ints, hash, value);
     public void Set(int hash, long value) => SetValue(m_longs, hash, value);
-    public void Set(int hash, string value) => SetValue(m_strings, hash, value);
-    public void Set(int hash, Vector3 value) => SetValue(m_vecs, hash, value);
-    public void Set(int hash, Quaternion value) => SetValue(m_quats, hash, value);
-    public void Set(int hash, bool value) => SetValue(m_ints, hash, value ? 1 : 0);
 
     /// <summary>Writes prefab, pose and every typed value.</summary>
     public void Serialize(ZPackage pkg)
@@ -174,8 +158,6 @@ public class ZDOMan
 
     public int Count => m_objectsByID.Count;
 
-    public IEnumerable<ZDO> GetAllZDOs() => m_objectsByID.Values;
-
     /// <summary>A new ZDO owned by this session, with the prefab hash set.</summary>
     public ZDO CreateNewZDO(Vector3 position, int prefabHash)
     {
@@ -186,8 +168,6 @@ public class ZDOMan
         m_objectsByID[uid] = zdo;
         return zdo;
     }
-
-    public ZDO GetZDO(ZDOID id) => m_objectsByID.TryGetValue(id, out var zdo) ? zdo : null;
 
     public void DestroyZDO(ZDO zdo)
     {

@@ -383,13 +383,7 @@ public class ZInput
 
     public static Vector2 GetJoyRightStick() => s_rightStick;
 
-    public static float GetJoyLeftStickX() => s_leftStick.x;
-
-    public static float GetJoyLeftStickY() => s_leftStick.y;
-
     public static float GetJoyRightStickX() => s_rightStick.x;
-
-    public static float GetJoyRightStickY() => s_rightStick.y;
 
     public static bool IsGamepadActive() => s_gamepadActive;
 

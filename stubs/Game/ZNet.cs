@@ -53,8 +53,6 @@ public class ZNetView : MonoBehaviour
         }
     }
 
-    public string GetPrefabName() => Utils.GetPrefabName(gameObject);
-
     // Components on the same object read their ZNetView from a field, whichever was added first.
     private void LinkSiblings()
     {
@@ -123,8 +121,6 @@ public class ZNetScene : MonoBehaviour
 
         return null;
     }
-
-    public GameObject GetPrefab(string name) => GetPrefab(name.GetStableHashCode());
 
     /// <summary>
     /// Instantiates the prefab registered for the ZDO's prefab hash at the ZDO's pose, active, and

@@ -17,42 +17,15 @@ public class ZPackage
         m_reader = new BinaryReader(m_stream, Encoding.UTF8, true);
     }
 
-    public ZPackage(byte[] data) : this()
-    {
-        m_writer.Write(data);
-        SetPos(0);
-    }
-
-    public void Clear()
-    {
-        m_stream.SetLength(0);
-        m_stream.Position = 0;
-    }
-
     public void SetPos(int pos)
     {
         m_stream.Position = pos;
     }
 
-    public int GetPos() => (int)m_stream.Position;
-
-    public int Size() => (int)m_stream.Length;
-
-    public byte[] GetArray() => m_stream.ToArray();
-
     public void Write(int value) => m_writer.Write(value);
-    public void Write(uint value) => m_writer.Write(value);
     public void Write(long value) => m_writer.Write(value);
     public void Write(float value) => m_writer.Write(value);
-    public void Write(bool value) => m_writer.Write(value);
-    public void Write(byte value) => m_writer.Write(value);
     public void Write(string value) => m_writer.Write(value ?? string.Empty);
-
-    public void Write(byte[] value)
-    {
-        m_writer.Write(value.Length);
-        m_writer.Write(value);
-    }
 
     public void Write(Vector3 value)
     {
@@ -69,25 +42,10 @@ public class ZPackage
         m_writer.Write(value.w);
     }
 
-    public void Write(ZDOID value)
-    {
-        m_writer.Write(value.UserID);
-        m_writer.Write(value.ID);
-    }
-
     public int ReadInt() => m_reader.ReadInt32();
-    public uint ReadUInt() => m_reader.ReadUInt32();
     public long ReadLong() => m_reader.ReadInt64();
     public float ReadSingle() => m_reader.ReadSingle();
-    public bool ReadBool() => m_reader.ReadBoolean();
-    public byte ReadByte() => m_reader.ReadByte();
     public string ReadString() => m_reader.ReadString();
-
-    public byte[] ReadByteArray()
-    {
-        int length = m_reader.ReadInt32();
-        return m_reader.ReadBytes(length);
-    }
 
     public Vector3 ReadVector3()
     {
@@ -104,12 +62,5 @@ public class ZPackage
         float z = m_reader.ReadSingle();
         float w = m_reader.ReadSingle();
         return new Quaternion(x, y, z, w);
-    }
-
-    public ZDOID ReadZDOID()
-    {
-        long user = m_reader.ReadInt64();
-        uint id = m_reader.ReadUInt32();
-        return new ZDOID(user, id);
     }
 }

@@ -18,8 +18,6 @@ public struct Vector2s : IEquatable<Vector2s>
     public bool Equals(Vector2s other) => x == other.x && y == other.y;
     public override bool Equals(object obj) => obj is Vector2s other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(x, y);
-    public static bool operator ==(Vector2s a, Vector2s b) => a.Equals(b);
-    public static bool operator !=(Vector2s a, Vector2s b) => !a.Equals(b);
     public override string ToString() => "(" + x + ", " + y + ")";
 }
 
@@ -63,8 +61,6 @@ public class ZoneSystem : MonoBehaviour
         return new Vector2s(x, z);
     }
 
-    public static Vector3 GetZonePos(Vector2s zone) => new Vector3(zone.x * ZoneSize, 0f, zone.y * ZoneSize);
-
     /// <summary>True when the point's zone lies within m_activeArea zones of the local player's zone.</summary>
     public bool IsZoneLoaded(Vector3 point)
     {
@@ -92,8 +88,4 @@ public class ZoneSystem : MonoBehaviour
     }
 
     public bool GetGlobalKey(GlobalKeys key) => m_globalKeys.Contains(key);
-
-    public void SetGlobalKey(GlobalKeys key) => m_globalKeys.Add(key);
-
-    public void RemoveGlobalKey(GlobalKeys key) => m_globalKeys.Remove(key);
 }

@@ -23,13 +23,9 @@ namespace BepInEx
                     "Plug-in type " + GetType().FullName + " has no [BepInPlugin] attribute.");
             }
 
-            Info = metadata;
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), true, metadata);
         }
-
-        /// <summary>The plug-in's own metadata (its [BepInPlugin] attribute).</summary>
-        public BepInPlugin Info { get; }
 
         public ConfigFile Config { get; }
 

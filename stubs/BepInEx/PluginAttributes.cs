@@ -30,12 +30,7 @@ namespace BepInEx
 
         public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
         {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
         }
-
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -43,9 +38,6 @@ namespace BepInEx
     {
         public BepInIncompatibility(string IncompatibilityGUID)
         {
-            this.IncompatibilityGUID = IncompatibilityGUID;
         }
-
-        public string IncompatibilityGUID { get; }
     }
 }

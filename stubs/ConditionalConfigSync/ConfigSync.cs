@@ -36,11 +36,9 @@ namespace ConditionalConfigSync
     {
         public ConfigSync(string name)
         {
-            Name = name ?? throw new ArgumentNullException(nameof(name));
-            DisplayName = name;
+            DisplayName = name ?? throw new ArgumentNullException(nameof(name));
         }
 
-        public string Name { get; }
         public string DisplayName { get; set; }
         public string CurrentVersion { get; set; }
         public string MinimumRequiredVersion { get; set; }

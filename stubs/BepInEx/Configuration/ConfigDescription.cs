@@ -1,4 +1,4 @@
-// Stand-in for BepInEx's ConfigDescription: a setting's text, acceptable values and free-form tags.
+// Stand-in for BepInEx's ConfigDescription: a setting's text and acceptable values.
 using System;
 
 namespace BepInEx.Configuration
@@ -9,13 +9,11 @@ namespace BepInEx.Configuration
         {
             Description = description ?? throw new ArgumentNullException(nameof(description));
             AcceptableValues = acceptableValues;
-            Tags = tags ?? new object[0];
         }
 
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
 
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
     }
 }

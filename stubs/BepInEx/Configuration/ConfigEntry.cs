@@ -73,7 +73,7 @@ namespace BepInEx.Configuration
             return acceptable == null ? value : (T)acceptable.Clamp(value);
         }
 
-        /// <summary>Raises the file's SettingChanged and saves when the file says so.</summary>
+        /// <summary>Saves when the file says so.</summary>
         protected void OnSettingChanged(object sender)
         {
             ConfigFile.OnSettingChanged(sender, this);
@@ -143,8 +143,7 @@ namespace BepInEx.Configuration
 
         /// <summary>
         /// Setting clamps through the acceptable values; only a resulting value different from the
-        /// current one is stored, raises SettingChanged (the entry's, then the file's) and saves
-        /// when SaveOnConfigSet.
+        /// current one is stored, raises SettingChanged and saves when SaveOnConfigSet.
         /// </summary>
         public T Value
         {
@@ -173,15 +172,5 @@ namespace BepInEx.Configuration
         {
             _typedValue = ClampValue((T)value);
         }
-    }
-
-    public sealed class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting)
-        {
-            ChangedSetting = changedSetting;
-        }
-
-        public ConfigEntryBase ChangedSetting { get; }
     }
 }

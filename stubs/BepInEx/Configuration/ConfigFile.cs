@@ -25,10 +25,6 @@ namespace BepInEx.Configuration
         private int _savingSuspended;
         private bool _saveSkipped;
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null)
-        {
-        }
-
         /// <summary>Reads the file when it exists, else writes it when saveOnInit.</summary>
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
@@ -55,29 +51,16 @@ namespace BepInEx.Configuration
         /// <summary>When on, binding a new setting and changing a value write the file.</summary>
         public bool SaveOnConfigSet { get; set; } = true;
 
-        /// <summary>Raised after any bound setting's value changed.</summary>
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
-
-        /// <summary>Raised at the end of every Reload.</summary>
-        public event EventHandler ConfigReloaded;
-
         public int Count => _entries.Count;
 
         /// <summary>Definitions of the bound settings, in binding order.</summary>
         public ICollection<ConfigDefinition> Keys => _entries.Keys;
 
-        /// <summary>Values read from the file that no bound setting claims, in file order.</summary>
-        public IReadOnlyDictionary<ConfigDefinition, string> OrphanedEntries => _orphans;
-
         /// <summary>Write time and length the file had right after this object last wrote it.</summary>
         internal DateTime LastSavedWriteTimeUtc { get; private set; }
         internal long LastSavedLength { get; private set; } = -1;
 
-        public ConfigEntryBase this[ConfigDefinition key] => _entries[key];
-
         public ConfigEntryBase this[string section, string key] => _entries[new ConfigDefinition(section, key)];
-
-        public bool ContainsKey(ConfigDefinition key) => _entries.ContainsKey(key);
 
         public bool TryGetEntry<T>(ConfigDefinition configDefinition, out ConfigEntry<T> entry)
         {
@@ -90,9 +73,6 @@ namespace BepInEx.Configuration
             entry = null;
             return false;
         }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry) =>
-            TryGetEntry(new ConfigDefinition(section, key), out entry);
 
         /// <summary>
         /// Returns the setting already bound under this definition, else binds a new one whose value
@@ -142,18 +122,10 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue,
-            ConfigDescription configDescription = null) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
-
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-
         /// <summary>
         /// Re-reads the file: every bound setting found there takes the file's value (raising
         /// SettingChanged when it changed); the rest of the file is kept as orphans. Nothing is
         /// saved meanwhile; a change that asked for a save writes the file once at the end.
-        /// Raises ConfigReloaded at the end.
         /// </summary>
         public void Reload()
         {
@@ -186,8 +158,6 @@ namespace BepInEx.Configuration
             {
                 Save();
             }
-
-            ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Writes every bound setting and every orphan to the file.</summary>
@@ -254,11 +224,9 @@ namespace BepInEx.Configuration
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        /// <summary>Called by a setting whose value changed: raises SettingChanged, then saves if asked to.</summary>
+        /// <summary>Called by a setting whose value changed: saves if asked to.</summary>
         internal void OnSettingChanged(object sender, ConfigEntryBase changedEntry)
         {
-            SettingChanged?.Invoke(sender, new SettingChangedEventArgs(changedEntry));
-
             if (SaveOnConfigSet)
             {
                 Save();

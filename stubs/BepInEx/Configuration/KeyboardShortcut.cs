@@ -121,10 +121,6 @@ namespace BepInEx.Configuration
             return hash;
         }
 
-        public static bool operator ==(KeyboardShortcut left, KeyboardShortcut right) => left.Equals(right);
-
-        public static bool operator !=(KeyboardShortcut left, KeyboardShortcut right) => !left.Equals(right);
-
         public override string ToString() => Serialize();
     }
 }

@@ -113,8 +113,6 @@ namespace BepInEx.Configuration
             return converter.ConvertToObject(value, valueType);
         }
 
-        public static T ConvertToValue<T>(string value) => (T)ConvertToValue(value, typeof(T));
-
         private static TypeConverter Numeric()
         {
             return new TypeConverter

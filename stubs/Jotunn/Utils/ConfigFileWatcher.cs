@@ -35,9 +35,6 @@ namespace Jotunn.Utils
         /// <summary>Milliseconds between checks.</summary>
         public long ReloadDelay { get; }
 
-        /// <summary>Raised after each reload the watcher made.</summary>
-        public event Action OnConfigFileReloaded;
-
         /// <summary>Called every frame by the poller; checks once ReloadDelay has passed.</summary>
         internal void Poll()
         {
@@ -61,7 +58,6 @@ namespace Jotunn.Utils
             }
 
             Config.Reload();
-            OnConfigFileReloaded?.Invoke();
         }
 
         /// <summary>Length -1 when the file does not exist.</summary>

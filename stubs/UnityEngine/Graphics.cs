@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Graphics immediate draws (DrawMesh, RenderMesh) and RenderParams: nothing is drawn;
-// each call is recorded in Graphics.Calls (mesh, matrix, material, layer and a copy of the property block) so the
+// each call is recorded in Graphics.Calls (mesh, matrix, material and a copy of the property block) so the
 // host and the tests can see what a frame drew. Also the UnityEngine.Rendering enums the callers use.
 using System;
 using System.Collections.Generic;
@@ -91,7 +91,6 @@ namespace UnityEngine
             public Mesh mesh;
             public Matrix4x4 matrix;
             public Material material;
-            public int layer;
 
             /// <summary>A copy of the block as it was at the call, or null.</summary>
             public MaterialPropertyBlock properties;
@@ -99,17 +98,10 @@ namespace UnityEngine
             /// <summary>True for RenderMesh, false for DrawMesh.</summary>
             public bool renderMesh;
 
-            public int submeshIndex;
-            public Camera camera;
-
             /// <summary>RenderMesh's previous object-to-world matrix (motion vectors), when given.</summary>
             public Matrix4x4? previousMatrix;
 
             public MotionVectorGenerationMode motionVectorMode;
-            public LightProbeUsage lightProbeUsage;
-
-            /// <summary>Time.frameCount at the call.</summary>
-            public int frame;
         }
 
         /// <summary>Not in Unity: every draw since the last ClearCalls.</summary>
@@ -133,14 +125,9 @@ namespace UnityEngine
                 mesh = mesh,
                 matrix = matrix,
                 material = material,
-                layer = layer,
                 properties = properties?.Copy(),
                 renderMesh = false,
-                submeshIndex = submeshIndex,
-                camera = camera,
-                motionVectorMode = MotionVectorGenerationMode.Camera,
-                lightProbeUsage = useLightProbes ? LightProbeUsage.BlendProbes : LightProbeUsage.Off,
-                frame = Time.frameCount
+                motionVectorMode = MotionVectorGenerationMode.Camera
             });
         }
 
@@ -153,15 +140,10 @@ namespace UnityEngine
                 mesh = mesh,
                 matrix = objectToWorld,
                 material = rparams.material,
-                layer = rparams.layer,
                 properties = rparams.matProps?.Copy(),
                 renderMesh = true,
-                submeshIndex = submeshIndex,
-                camera = rparams.camera,
                 previousMatrix = prevObjectToWorld,
-                motionVectorMode = rparams.motionVectorMode,
-                lightProbeUsage = rparams.lightProbeUsage,
-                frame = Time.frameCount
+                motionVectorMode = rparams.motionVectorMode
             });
         }
 

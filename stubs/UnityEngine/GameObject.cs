@@ -170,12 +170,10 @@ namespace UnityEngine
         {
             foreach (RequireComponent requirement in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { requirement.m_Type0, requirement.m_Type1, requirement.m_Type2 })
+                Type required = requirement.m_Type0;
+                if (required != null && GetComponent(required) == null)
                 {
-                    if (required != null && GetComponent(required) == null)
-                    {
-                        AddComponent(required);
-                    }
+                    AddComponent(required);
                 }
             }
         }

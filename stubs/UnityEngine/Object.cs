@@ -227,11 +227,11 @@ namespace UnityEngine
 
         // ---- cloning ----
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, Cloner.Placement.Original, default, default);
+        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null);
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
-            return Cloner.Instantiate(original, null, Cloner.Placement.Given, position, rotation);
+            return Cloner.Instantiate(original, (position, rotation));
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
@@ -380,18 +380,10 @@ namespace UnityEngine
     /// <summary>Object.Instantiate's work: GameObject hierarchies, components and assets.</summary>
     internal static class Cloner
     {
-        internal enum Placement
-        {
-            Original,
-            KeepLocal,
-            KeepWorld,
-            Given
-        }
-
         private const int MaxCopyDepth = 8;
 
-        internal static Object Instantiate(Object original, Transform parent, Placement placement, Vector3 position,
-            Quaternion rotation)
+        /// <summary>The clone's root stands at the given pose, or where the original stands when none is given.</summary>
+        internal static Object Instantiate(Object original, (Vector3 Position, Quaternion Rotation)? pose)
         {
             if (Object.IsNullOrDestroyed(original))
             {
@@ -418,25 +410,7 @@ namespace UnityEngine
             }
 
             Transform source = sourceObject.transform;
-            Transform target = root.transform;
-            switch (placement)
-            {
-                case Placement.Original:
-                    target.SetPositionAndRotation(source.position, source.rotation);
-                    break;
-                case Placement.KeepLocal:
-                    target.AttachRaw(parent);
-                    break;
-                case Placement.KeepWorld:
-                    target.AttachRaw(parent);
-                    target.SetPositionAndRotation(source.position, source.rotation);
-                    target.localScale = Transform.DivideScale(source.lossyScale, parent ? parent.lossyScale : Vector3.one);
-                    break;
-                case Placement.Given:
-                    target.AttachRaw(parent);
-                    target.SetPositionAndRotation(position, rotation);
-                    break;
-            }
+            root.transform.SetPositionAndRotation(pose?.Position ?? source.position, pose?.Rotation ?? source.rotation);
 
             GameObject.RefreshTree(root);
             return original is GameObject ? root : map[original];

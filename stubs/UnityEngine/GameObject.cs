@@ -309,33 +309,6 @@ namespace UnityEngine
             }
         }
 
-        private void CollectInChildren(Type type, bool includeInactive, List<Component> results, bool firstOnly)
-        {
-            if (includeInactive || activeInHierarchy)
-            {
-                foreach (Component component in m_Components)
-                {
-                    if (type.IsInstanceOfType(component))
-                    {
-                        results.Add(component);
-                        if (firstOnly)
-                        {
-                            return;
-                        }
-                    }
-                }
-            }
-
-            foreach (Transform child in transform.m_Children)
-            {
-                child.gameObject.CollectInChildren(type, includeInactive, results, firstOnly);
-                if (firstOnly && results.Count > 0)
-                {
-                    return;
-                }
-            }
-        }
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform current = transform; current is not null; current = current.m_Parent)

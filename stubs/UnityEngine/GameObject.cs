@@ -40,16 +40,7 @@ namespace UnityEngine
         internal GameObject(string name, bool rectTransform)
         {
             this.name = name;
-            GameObject previous = s_constructing;
-            s_constructing = this;
-            try
-            {
-                m_Components.Add(rectTransform ? new RectTransform() : new Transform());
-            }
-            finally
-            {
-                s_constructing = previous;
-            }
+            m_Components.Add(Constructing<Transform>(() => rectTransform ? new RectTransform() : new Transform()));
         }
 
         public Transform transform => (Transform)m_Components[0];
@@ -140,20 +131,14 @@ namespace UnityEngine
             AddRequiredComponents(componentType);
 
             Component component;
-            GameObject previous = s_constructing;
-            s_constructing = this;
             try
             {
-                component = (Component)Activator.CreateInstance(componentType, true);
+                component = Constructing(() => (Component)Activator.CreateInstance(componentType, true));
             }
             catch (System.Reflection.TargetInvocationException e) when (e.InnerException != null)
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 throw;
-            }
-            finally
-            {
-                s_constructing = previous;
             }
 
             component.m_GameObject = this;
@@ -181,22 +166,26 @@ namespace UnityEngine
         private RectTransform ConvertToRectTransform()
         {
             Transform old = transform;
-            RectTransform replacement;
+            RectTransform replacement = Constructing(() => new RectTransform());
+            replacement.TakeOver(old);
+            m_Components[0] = replacement;
+            old.EngineMarkDestroyed();
+            return replacement;
+        }
+
+        /// <summary>Runs create with this object as s_constructing, so a component's constructor finds its GameObject.</summary>
+        private T Constructing<T>(Func<T> create)
+        {
             GameObject previous = s_constructing;
             s_constructing = this;
             try
             {
-                replacement = new RectTransform();
+                return create();
             }
             finally
             {
                 s_constructing = previous;
             }
-
-            replacement.TakeOver(old);
-            m_Components[0] = replacement;
-            old.EngineMarkDestroyed();
-            return replacement;
         }
 
         // ---- getting components ----

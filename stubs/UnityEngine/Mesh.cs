@@ -234,9 +234,7 @@ namespace UnityEngine
         // ---- whole mesh ----
 
         /// <summary>Removes all vertex data and indices (one empty submesh stays).</summary>
-        public void Clear() => Clear(true);
-
-        public void Clear(bool keepVertexLayout)
+        public void Clear()
         {
             m_vertices = Array.Empty<Vector3>();
             m_colors = Array.Empty<Color>();

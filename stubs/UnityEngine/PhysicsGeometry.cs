@@ -86,24 +86,7 @@ namespace UnityEngine
             return Center + ax * x + ay * y + az * z;
         }
 
-        /// <summary>The point of the solid nearest p (p itself when inside).</summary>
-        public Vector3 ClosestPoint(Vector3 p)
-        {
-            switch (Kind)
-            {
-                case ShapeKind.Box:
-                    return ClosestOnBox(p);
-                case ShapeKind.Capsule:
-                    Vector3 core = Geometry.ClosestOnSegment(p, A, B);
-                    Vector3 offset = p - core;
-                    float length = offset.magnitude;
-                    return length <= Radius ? p : core + offset * (Radius / length);
-                default:
-                    return TerrainSource.TryHeight(p.x, p.z, out float h) && p.y > h ? new Vector3(p.x, h, p.z) : p;
-            }
-        }
-
-        /// <summary>Distance from p to the solid (0 inside).</summary>
+        /// <summary>Distance from p to a box or capsule (0 inside).</summary>
         public float Distance(Vector3 p)
         {
             if (Kind == ShapeKind.Capsule)
@@ -111,7 +94,7 @@ namespace UnityEngine
                 return Math.Max(0f, (p - Geometry.ClosestOnSegment(p, A, B)).magnitude - Radius);
             }
 
-            return (p - ClosestPoint(p)).magnitude;
+            return (p - ClosestOnBox(p)).magnitude;
         }
 
         public void Project(Vector3 axis, out float min, out float max)

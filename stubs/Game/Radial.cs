@@ -317,13 +317,11 @@ namespace Valheim.UI
             Active = false;
             ClearElements();
             m_pages.Clear();
-            m_animationManager.EndAll();
             OnInteractionDelay?.Invoke(m_closeInputDelay);
         }
 
         public void InstantClose()
         {
-            m_animationManager.EndAll();
             Close();
         }
 

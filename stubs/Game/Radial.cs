@@ -60,7 +60,7 @@ namespace Valheim.UI
             CloseOnInteract = () => false;
             Interact = () =>
             {
-                m_radial.OpenChild(m_page, this);
+                m_radial.OpenChild(m_page);
                 return true;
             };
         }
@@ -139,7 +139,7 @@ namespace Valheim.UI
     public class RadialBase : MonoBehaviour
     {
         private readonly List<RadialMenuElement> m_elements = new List<RadialMenuElement>();
-        private readonly List<(IRadialConfig Page, RadialMenuElement From)> m_pages = new List<(IRadialConfig, RadialMenuElement)>();
+        private readonly List<IRadialConfig> m_pages = new List<IRadialConfig>();
 
         public Player m_localPlayerRef;
         public RadialElementInfo m_elementInfo;
@@ -161,7 +161,7 @@ namespace Valheim.UI
         public IReadOnlyList<RadialMenuElement> Elements => m_elements;
 
         /// <summary>The shown page (null when closed).</summary>
-        public IRadialConfig CurrentPage => m_pages.Count > 0 ? m_pages[m_pages.Count - 1].Page : null;
+        public IRadialConfig CurrentPage => m_pages.Count > 0 ? m_pages[m_pages.Count - 1] : null;
 
         public void Awake()
         {
@@ -207,19 +207,19 @@ namespace Valheim.UI
             Active = true;
             m_localPlayerRef = Player.m_localPlayer;
             m_pages.Clear();
-            m_pages.Add((config, parent));
+            m_pages.Add(config);
             ShowPage(config);
         }
 
         /// <summary>Opens a nested page on top of the current one (Back returns to the parent).</summary>
-        public void OpenChild(IRadialConfig page, RadialMenuElement from)
+        public void OpenChild(IRadialConfig page)
         {
             if (page == null)
             {
                 return;
             }
 
-            m_pages.Add((page, from));
+            m_pages.Add(page);
             ShowPage(page);
         }
 

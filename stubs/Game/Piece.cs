@@ -18,8 +18,6 @@ public class Piece : MonoBehaviour
         All = 100
     }
 
-    private static readonly List<Piece> s_allPieces = new List<Piece>();
-
     public string m_name = "";
     public PieceCategory m_category = PieceCategory.Misc;
 
@@ -59,13 +57,6 @@ public class Piece : MonoBehaviour
         {
             m_nview = GetComponent<ZNetView>();
         }
-
-        s_allPieces.Add(this);
-    }
-
-    public void OnDestroy()
-    {
-        s_allPieces.Remove(this);
     }
 
     /// <summary>False for a piece marked so, and while a container on it still holds items.</summary>

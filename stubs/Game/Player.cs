@@ -33,7 +33,6 @@ public class Player : Humanoid
     public static Player m_localPlayer;
     public static bool m_enableAutoPickup = true;
 
-    private static readonly List<Player> s_players = new List<Player>();
     private static readonly Collider[] s_overlapBuffer = new Collider[128];
 
     // ---- build mode ----
@@ -82,11 +81,6 @@ public class Player : Humanoid
     public override void Awake()
     {
         base.Awake();
-        if (!s_players.Contains(this))
-        {
-            s_players.Add(this);
-        }
-
         if (gameObject.layer == 0)
         {
             gameObject.layer = LayerMask.NameToLayer("character");
@@ -121,7 +115,6 @@ public class Player : Humanoid
             Destroy(m_placementMarkerInstance);
         }
 
-        s_players.Remove(this);
         base.OnDestroy();
     }
 

@@ -38,9 +38,6 @@ public class ZDO
     private readonly Dictionary<int, float> m_floats = new Dictionary<int, float>();
     private readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
     private readonly Dictionary<int, long> m_longs = new Dictionary<int, long>();
-    private readonly Dictionary<int, string> m_strings = new Dictionary<int, string>();
-    private readonly Dictionary<int, Vector3> m_vecs = new Dictionary<int, Vector3>();
-    private readonly Dictionary<int, Quaternion> m_quats = new Dictionary<int, Quaternion>();
 
     private int m_prefab;
     private Vector3 m_position;
@@ -92,9 +89,6 @@ public class ZDO
         WriteMap(pkg, m_floats, pkg.Write);
         WriteMap(pkg, m_ints, pkg.Write);
         WriteMap(pkg, m_longs, pkg.Write);
-        WriteMap(pkg, m_strings, pkg.Write);
-        WriteMap(pkg, m_vecs, pkg.Write);
-        WriteMap(pkg, m_quats, pkg.Write);
     }
 
     /// <summary>Reads what Serialize wrote, replacing prefab, pose and values (the revision is kept).</summary>
@@ -106,9 +100,6 @@ public class ZDO
         ReadMap(pkg, m_floats, pkg.ReadSingle);
         ReadMap(pkg, m_ints, pkg.ReadInt);
         ReadMap(pkg, m_longs, pkg.ReadLong);
-        ReadMap(pkg, m_strings, pkg.ReadString);
-        ReadMap(pkg, m_vecs, pkg.ReadVector3);
-        ReadMap(pkg, m_quats, pkg.ReadQuaternion);
     }
 
     private void SetValue<T>(Dictionary<int, T> map, int hash, T value)

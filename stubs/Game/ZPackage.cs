@@ -25,7 +25,6 @@ public class ZPackage
     public void Write(int value) => m_writer.Write(value);
     public void Write(long value) => m_writer.Write(value);
     public void Write(float value) => m_writer.Write(value);
-    public void Write(string value) => m_writer.Write(value ?? string.Empty);
 
     public void Write(Vector3 value)
     {
@@ -45,7 +44,6 @@ public class ZPackage
     public int ReadInt() => m_reader.ReadInt32();
     public long ReadLong() => m_reader.ReadInt64();
     public float ReadSingle() => m_reader.ReadSingle();
-    public string ReadString() => m_reader.ReadString();
 
     public Vector3 ReadVector3()
     {

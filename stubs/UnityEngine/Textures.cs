@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Texture, Texture2D (pixels kept in memory, 8-bit formats quantised as on upload),
+// Stand-in for UnityEngine's Texture, Texture2D (SetPixels checks the data's size; the pixels are not kept),
 // Sprite (a rectangle of a texture) and Resources.FindObjectsOfTypeAll.
 using System;
 using System.Collections.Generic;
@@ -67,7 +67,6 @@ namespace UnityEngine
     {
         private readonly int m_width;
         private readonly int m_height;
-        private Color[] m_pixels;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
             : this(width, height, textureFormat, mipChain, false)
@@ -83,8 +82,6 @@ namespace UnityEngine
 
             m_width = width;
             m_height = height;
-            format = textureFormat;
-            m_pixels = new Color[width * height];
         }
 
         public override int width
@@ -99,20 +96,13 @@ namespace UnityEngine
             set => throw new UnityException("Texture2D size can't be changed by setting height; use Reinitialize.");
         }
 
-        public TextureFormat format { get; }
-
         public void SetPixels(Color[] colors) => SetPixels(colors, 0);
 
         public void SetPixels(Color[] colors, int miplevel)
         {
-            if (colors == null || colors.Length != m_pixels.Length)
+            if (colors == null || colors.Length != m_width * m_height)
             {
                 throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data provided.");
-            }
-
-            for (int i = 0; i < colors.Length; i++)
-            {
-                m_pixels[i] = Store(colors[i]);
             }
         }
 
@@ -121,29 +111,6 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
         {
             updateCount++;
-        }
-
-        private Color Store(Color color)
-        {
-            switch (format)
-            {
-                case TextureFormat.RGBAHalf:
-                case TextureFormat.RGBAFloat:
-                case TextureFormat.RFloat:
-                case TextureFormat.RGFloat:
-                case TextureFormat.RHalf:
-                case TextureFormat.RGHalf:
-                    return color;
-                default:
-                    return (Color32)color;
-            }
-        }
-
-        internal override Object EngineCloneAsset()
-        {
-            var clone = (Texture2D)base.EngineCloneAsset();
-            clone.m_pixels = (Color[])m_pixels.Clone();
-            return clone;
         }
     }
 

@@ -416,12 +416,7 @@ public class Player : Humanoid
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool RemovePiece()
     {
-        if (!InPlaceMode() || !RaycastFromCamera(m_removeRayMask, out RaycastHit hit))
-        {
-            return false;
-        }
-
-        Piece piece = hit.collider.GetComponentInParent<Piece>();
+        Piece piece = AimedPiece();
         if (!piece || !piece.CanBeRemoved())
         {
             return false;
@@ -473,12 +468,7 @@ public class Player : Humanoid
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool CopyPiece()
     {
-        if (!InPlaceMode() || !RaycastFromCamera(m_removeRayMask, out RaycastHit hit))
-        {
-            return false;
-        }
-
-        Piece piece = hit.collider.GetComponentInParent<Piece>();
+        Piece piece = AimedPiece();
         if (!piece || !m_buildPieces.GetPieceIndex(piece, out _, out _))
         {
             return false;
@@ -540,13 +530,7 @@ public class Player : Humanoid
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateWearNTearHover()
     {
-        m_hoveringPiece = null;
-        if (!InPlaceMode() || !RaycastFromCamera(m_removeRayMask, out RaycastHit hit))
-        {
-            return;
-        }
-
-        m_hoveringPiece = hit.collider.GetComponentInParent<Piece>();
+        m_hoveringPiece = AimedPiece();
     }
 
     /// <summary>False for terrain tools and when there is no ghost.</summary>
@@ -837,6 +821,14 @@ public class Player : Humanoid
         }
 
         return false;
+    }
+
+    /// <summary>In build mode, the piece the camera aims at within m_maxPlaceDistance; else null.</summary>
+    private Piece AimedPiece()
+    {
+        return InPlaceMode() && RaycastFromCamera(m_removeRayMask, out RaycastHit hit)
+            ? hit.collider.GetComponentInParent<Piece>()
+            : null;
     }
 
     private bool RaycastFromCamera(int mask, out RaycastHit hit)

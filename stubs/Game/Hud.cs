@@ -153,11 +153,12 @@ public class MessageHud : MonoBehaviour
     /// <summary>Records the message (localized when asked).</summary>
     public void ShowMessage(MessageType type, string text, int amount = 0, Sprite icon = null, bool showOnce = false, bool localize = true)
     {
+        string shownText = localize ? Localization.instance.Localize(text) : text;
         if (showOnce)
         {
             foreach (var shown in m_messages)
             {
-                if (shown.Type == type && shown.Text == (localize ? Localization.instance.Localize(text) : text))
+                if (shown.Type == type && shown.Text == shownText)
                 {
                     return;
                 }
@@ -167,7 +168,7 @@ public class MessageHud : MonoBehaviour
         m_messages.Add(new Message
         {
             Type = type,
-            Text = localize ? Localization.instance.Localize(text) : text
+            Text = shownText
         });
     }
 }

@@ -81,9 +81,9 @@ namespace UnityEngine
                 {
                     Object due = s_timedDestroys[i].Key;
                     s_timedDestroys.RemoveAt(i);
-                    if (!due.m_Destroyed && !s_pendingDestroys.Contains(due))
+                    if (!due.m_Destroyed)
                     {
-                        s_pendingDestroys.Add(due);
+                        ScheduleDestroy(due, 0f);
                     }
                 }
             }

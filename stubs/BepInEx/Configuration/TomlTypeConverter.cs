@@ -162,14 +162,8 @@ namespace BepInEx.Configuration
 
         private static string ColorToHex(Color color)
         {
-            return ToByte(color.r).ToString("X2") + ToByte(color.g).ToString("X2")
-                + ToByte(color.b).ToString("X2") + ToByte(color.a).ToString("X2");
-        }
-
-        private static byte ToByte(float channel)
-        {
-            float scaled = (float)Math.Round(Math.Clamp(channel, 0f, 1f) * 255f);
-            return (byte)scaled;
+            Color32 c = color;
+            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
         }
 
         private static Color HexToColor(string text)

@@ -236,10 +236,12 @@ namespace QuaraVel.Tests
             host.RunLine("look=0,12");
             host.RunLine("F8");
             Assert.Equal(PlacementEditState.InPlaceEdit, BuildStateManager.EditState);
-            // The wheel zooms the native camera when no ghost is shown; the edit means it hidden.
-            host.Player.m_placementGhost.SetActive(false);
+            // The wheel zooms the native camera when no ghost is shown; the edit hides it.
+            Vector3 camera = GameCamera.instance.transform.position;
             host.RunLine("wheel=1");
+            Assert.False(host.Player.m_placementGhost.activeSelf);
             Assert.Equal(4f, GameCamera.instance.m_distance);
+            Assert.Equal(camera, GameCamera.instance.transform.position);
             Assert.Equal(10f, GameCamera.instance.m_zoomSens);
 
             host.RunLine("Delete");

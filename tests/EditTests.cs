@@ -80,7 +80,9 @@ namespace QuaraVel.Tests
             Press(host, "UpArrow");
             Press(host, "wheel=1");
             Assert.Equal(new Vector3(0f, 0f, 6.125f), wall.transform.position);
+            Assert.False(host.Player.m_placementGhost.activeSelf);
             Press(host, "Insert");
+            Assert.True(host.Player.m_placementGhost.activeSelf);
 
             Assert.Equal("Piece edit saved.", Last);
             Assert.False(wall);
@@ -100,6 +102,7 @@ namespace QuaraVel.Tests
             Press(host, "Delete");
 
             Assert.Equal("Piece edit canceled.", Last);
+            Assert.True(host.Player.m_placementGhost.activeSelf);
             Assert.Equal(new Vector3(0f, 0f, 6f), wall.transform.position);
             Assert.Equal(Quaternion.identity, wall.transform.rotation);
             Assert.Same(wall, Assert.Single(Placed("wood_wall")));

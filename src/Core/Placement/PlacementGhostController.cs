@@ -340,13 +340,15 @@ namespace QuaraVel.Core.Placement
 
         /// <summary>
         /// Reactivates the placement ghost after <see cref="Player.UpdatePlacement"/> when the ghost captured active before
-        /// the call is still the current ghost but was deactivated, and the player remains alive in place mode.
+        /// the call is still the current ghost but was deactivated, and the player remains alive in place mode outside an in-place edit.
         /// </summary>
         public static void RestoreGhostAfterUpdatePlacement(Player player, GameObject? activeGhostBefore, bool runOriginal)
         {
-            // Nothing is restored when runOriginal is false, when no active ghost was captured, or
-            // when the player has left place mode or died, so a hide on exit stays in effect.
-            if (!runOriginal || !activeGhostBefore || !player.InPlaceMode() || player.IsDead())
+            // Nothing is restored when runOriginal is false, when no active ghost was captured,
+            // when the player has left place mode or died, or during an in-place edit, so a hide
+            // on exit or for the edit stays in effect.
+            if (!runOriginal || !activeGhostBefore || !player.InPlaceMode() || player.IsDead()
+                || (BuildStateManager.EditState == PlacementEditState.InPlaceEdit))
             {
                 return;
             }

@@ -89,18 +89,28 @@ namespace QuaraVel.Tests
         }
 
         [Fact]
-        public void StationRangeIsCheckedAtTheGhostWithTheSettingOrTheBuildCamera()
+        public void OutOfTheStationsRangePlacingIsRefusedUnlessTheSettingOrTheBuildCameraChecksAtTheGhost()
         {
             var host = TestHost.Fresh();
+            int Floors() => ZNetScene.instance.GetInstances().Count(v => v.name == "wood_floor");
+            int count = Floors();
             host.Player.transform.position = new Vector3(0f, 0f, -25.3f);
-            host.RunLine("2x");
-            Assert.Equal(Player.PlacementStatus.MissingStation, host.Player.m_placementStatus);
+            foreach (string line in new[] { "", "UpArrow", "F7" })
+            {
+                Press(host, line);
+                Press(host, "Mouse0");
+                Assert.Equal("Needs a crafting station in range", Last);
+                Assert.Equal(count, Floors());
+            }
+
             host.Setting<bool>("General", "ValidateStationRangeAtPieceLocation").Value = true;
-            host.RunLine("");
-            Assert.Equal(Player.PlacementStatus.Valid, host.Player.m_placementStatus);
+            Press(host, "Mouse0");
+            Assert.Equal(count + 1, Floors());
             host.Setting<bool>("General", "ValidateStationRangeAtPieceLocation").Value = false;
             Press(host, "B");
-            Assert.Equal(Player.PlacementStatus.Valid, host.Player.m_placementStatus);
+            Press(host, "RightArrow");
+            Press(host, "Mouse0");
+            Assert.Equal(count + 2, Floors());
         }
 
         [Fact]

@@ -24,10 +24,7 @@ public class Player : Humanoid
         NotInDungeon,
         NoRayHits,
         TooHighToReachGround,
-        NeedDeepSnow,
-
-        /// <summary>The piece's crafting station is not in range of the player.</summary>
-        MissingStation
+        NeedDeepSnow
     }
 
     public static Player m_localPlayer;
@@ -331,7 +328,7 @@ public class Player : Humanoid
         }
     }
 
-    /// <summary>Builds the selected piece at the ghost's pose when placement is valid.</summary>
+    /// <summary>Builds the selected piece at the ghost's pose when placement is valid and its station is in range of the player.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool TryPlacePiece()
     {
@@ -354,6 +351,13 @@ public class Player : Humanoid
                 MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, StatusMessage(m_placementStatus));
             }
 
+            return false;
+        }
+
+        if (piece.m_craftingStation &&
+            !CraftingStation.HaveBuildStationInRange(piece.m_craftingStation.m_name, transform.position))
+        {
+            ShowCenter("$msg_missingstation");
             return false;
         }
 
@@ -715,12 +719,6 @@ public class Player : Humanoid
             return PlacementStatus.PrivateZone;
         }
 
-        if (piece.m_craftingStation &&
-            !CraftingStation.HaveBuildStationInRange(piece.m_craftingStation.m_name, transform.position))
-        {
-            return PlacementStatus.MissingStation;
-        }
-
         if (piece.TryGetComponent(out StationExtension extension))
         {
             if (!extension.FindClosestStationInRange(point))
@@ -1025,7 +1023,6 @@ public class Player : Humanoid
             case PlacementStatus.MoreSpace: return "$msg_needspace";
             case PlacementStatus.NoTeleportArea: return "$msg_noteleportarea";
             case PlacementStatus.ExtensionMissingStation: return "$msg_extensionmissingstation";
-            case PlacementStatus.MissingStation: return "$msg_missingstation";
             case PlacementStatus.WrongBiome: return "$msg_wrongbiome";
             case PlacementStatus.NeedCultivated: return "$msg_needcultivated";
             case PlacementStatus.NeedDirt: return "$msg_needdirt";

@@ -65,6 +65,15 @@ namespace QuaraVel.Tests
             // 340 is read as -20 (looking up), not clamped to 89.
             Assert.Equal(340f, Cam.eulerAngles.x, 2);
             Assert.Equal(20f, Cam.eulerAngles.y, 2);
+
+            // Looking up, the native camera keeps clear of the ground, so the flight moves as from the default look.
+            host.RunLine("B");
+            host.RunLine("look=0,-30");
+            host.RunLine("B");
+            Vector3 start = Cam.position;
+            host.RunLine("10x W");
+            host.RunLine("30x");
+            Assert.Equal(10f / 3f, Vector3.Distance(start, Cam.position), 1);
         }
 
         [Fact]
@@ -310,7 +319,7 @@ namespace QuaraVel.Tests
             Assert.Equal((ParticleSystemForceFieldShape.Sphere, 0f, 15f), (field.shape, field.startRange, field.endRange));
             Assert.Equal((-0.15f, 0f, 0f), (field.gravity.constant, field.gravityFocus.constant, field.drag.constant));
 
-            host.Player.GetSEMan().AddStatusEffect(new SE_Demister { m_name = "Demister" });
+            host.RunLine("effect=Demister");
             host.RunLine("8x");
             Assert.True(field.gameObject.activeSelf);
 
@@ -338,7 +347,7 @@ namespace QuaraVel.Tests
             host.RunLine("10x");
             Assert.Equal(0, Wood(host));
 
-            host.Player.GetSEMan().AddStatusEffect(new StatusEffect { m_name = "Resting" });
+            host.RunLine("effect=Resting");
             host.RunLine("8x");
             Assert.Equal(5, Wood(host));
             Assert.Contains("Picked up", Messages);

@@ -1,5 +1,6 @@
 // Stand-in for the game's GameCamera: a third-person camera that follows the local player's eye,
 // behind and above it along the look direction, with wheel zoom unless the wheel turns a shown build ghost.
+// It comes in towards the eye where the terrain or a piece would stand closer to it than m_clearance.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -18,6 +19,9 @@ public class GameCamera : MonoBehaviour
 
     /// <summary>Height of the camera above the line through the eye.</summary>
     public float m_height = 0.5f;
+
+    /// <summary>Room kept between the camera and the terrain or the pieces.</summary>
+    public float m_clearance = 0.35f;
 
     public float m_nearClipPlaneMin = 0.1f;
     public float m_nearClipPlaneMax = 0.5f;
@@ -70,6 +74,13 @@ public class GameCamera : MonoBehaviour
         Transform eye = player.m_eye;
         Quaternion look = eye.rotation;
         Vector3 position = eye.position + Vector3.up * m_height - look * Vector3.forward * m_distance;
+        Vector3 back = position - eye.position;
+        int mask = LayerMask.GetMask("terrain", "piece", "static_solid", "Default");
+        if (Physics.SphereCast(eye.position, m_clearance, back.normalized, out RaycastHit hit, back.magnitude, mask, QueryTriggerInteraction.Ignore))
+        {
+            position = eye.position + back.normalized * Mathf.Max(0f, hit.distance - 0.01f);
+        }
+
         transform.SetPositionAndRotation(position, look);
         if (m_camera)
         {

@@ -129,6 +129,7 @@ namespace QuaraVel.Example
                         Player.GetSEMan().AddStatusEffect(value == "Demister" ? new SE_Demister { m_name = value } : new StatusEffect { m_name = value });
                         break;
                     case "die": Player.Die(); break;
+                    case "respawn": World.Respawn(); break;
                     case "teleport": Player.TeleportTo(new Vector3(20f, World.GroundHeight(20f), 0f), Quaternion.identity); break;
                     case "wait": Thread.Sleep(int.Parse(value, CultureInfo.InvariantCulture)); break;
                     default:

@@ -112,13 +112,27 @@ namespace QuaraVel.Example
             world.Hammer.m_shared.m_name = "$item_hammer";
             world.Hammer.m_shared.m_buildPieces = world.PieceTable;
 
+            world.SpawnPlayer();
+            return world;
+        }
+
+        /// <summary>A player at the start point, looking ahead and down, holding the hammer.</summary>
+        public Player SpawnPlayer()
+        {
             var playerObject = new GameObject("Player");
             playerObject.transform.position = new Vector3(0f, GroundHeight(0f), 0f);
             playerObject.AddComponent<CapsuleCollider>();
-            world.Player = playerObject.AddComponent<Player>();
-            world.Player.SetLook(0f, 30f);
-            world.Player.EquipItem(world.Hammer);
-            return world;
+            Player = playerObject.AddComponent<Player>();
+            Player.SetLook(0f, 30f);
+            Player.EquipItem(Hammer);
+            return Player;
+        }
+
+        /// <summary>The game's respawn: the dead player is destroyed, and a new one becomes the local player.</summary>
+        public void Respawn()
+        {
+            Object.DestroyImmediate(Player.gameObject);
+            SpawnPlayer().SetLocalPlayer();
         }
 
         /// <summary>An inactive prefab: a solid box piece standing on its pivot.</summary>

@@ -182,8 +182,23 @@ namespace QuaraVel.Tests
 
             UnityEngine.Object.DestroyImmediate(new GameObject("Other").AddComponent<Player>().gameObject);
             Assert.True(BuildStateManager.IsPrecisionModeActive);
-            UnityEngine.Object.DestroyImmediate(host.Player.gameObject);
-            Assert.False(BuildStateManager.IsPrecisionModeActive);
+            foreach (bool precisionByDefault in new[] { false, true })
+            {
+                host.Setting<bool>("Precision Settings", "EnablePrecisionModeByDefault").Value = precisionByDefault;
+                host.RunLine("]");
+                Assert.Equal(2f, BuildStateManager.StepMultiplier);
+                Player dead = host.Player;
+                host.RunLine("die");
+                host.RunLine("respawn");
+                host.RunLine("3x");
+                Assert.False(dead);
+                Assert.Equal(precisionByDefault, BuildStateManager.IsPrecisionModeActive);
+                Assert.Equal(1f, BuildStateManager.StepMultiplier);
+                Transform ghost = host.Player.m_placementGhost.transform;
+                Assert.True(ghost.gameObject.activeSelf);
+                Assert.Equal(precisionByDefault, Graphics.Calls.Any(c => c.mesh.name == "MBH_SolidRing_Y" && (Vector3)c.matrix.GetColumn(3) == ghost.position));
+                host.RunLine("F6");
+            }
         }
 
         [Fact]

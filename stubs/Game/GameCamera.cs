@@ -8,6 +8,8 @@ public class GameCamera : MonoBehaviour
 {
     public static GameCamera instance;
 
+    private static readonly int s_blockingMask = LayerMask.GetMask("terrain", "piece", "static_solid", "Default");
+
     public Camera m_camera;
 
     /// <summary>Distance change per unit of wheel.</summary>
@@ -74,11 +76,10 @@ public class GameCamera : MonoBehaviour
         Transform eye = player.m_eye;
         Quaternion look = eye.rotation;
         Vector3 position = eye.position + Vector3.up * m_height - look * Vector3.forward * m_distance;
-        Vector3 back = position - eye.position;
-        int mask = LayerMask.GetMask("terrain", "piece", "static_solid", "Default");
-        if (Physics.SphereCast(eye.position, m_clearance, back.normalized, out RaycastHit hit, back.magnitude, mask, QueryTriggerInteraction.Ignore))
+        Vector3 back = (position - eye.position).normalized;
+        if (Physics.SphereCast(eye.position, m_clearance, back, out RaycastHit hit, Vector3.Distance(position, eye.position), s_blockingMask, QueryTriggerInteraction.Ignore))
         {
-            position = eye.position + back.normalized * Mathf.Max(0f, hit.distance - 0.01f);
+            position = eye.position + back * Mathf.Max(0f, hit.distance - 0.01f);
         }
 
         transform.SetPositionAndRotation(position, look);

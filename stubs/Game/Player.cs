@@ -346,18 +346,12 @@ public class Player : Humanoid
         UpdatePlacementGhost(true);
         if (!m_placementGhost || !m_placementGhost.activeSelf || m_placementStatus != PlacementStatus.Valid)
         {
-            if (MessageHud.instance)
-            {
-                MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, StatusMessage(m_placementStatus));
-            }
-
+            ShowCenter(StatusMessage(m_placementStatus));
             return false;
         }
 
-        if (piece.m_craftingStation &&
-            !CraftingStation.HaveBuildStationInRange(piece.m_craftingStation.m_name, transform.position))
+        if (!StationInRange(piece))
         {
-            ShowCenter("$msg_missingstation");
             return false;
         }
 
@@ -487,13 +481,11 @@ public class Player : Humanoid
 
     /// <summary>True when the piece's crafting station (if it needs one) is in range of the player.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public bool CheckCanRemovePiece(Piece piece)
-    {
-        if (!piece)
-        {
-            return false;
-        }
+    public bool CheckCanRemovePiece(Piece piece) => piece && StationInRange(piece);
 
+    /// <summary>False, with the game's message, when the piece needs a crafting station that is not in range of the player.</summary>
+    private bool StationInRange(Piece piece)
+    {
         if (piece.m_craftingStation &&
             !CraftingStation.HaveBuildStationInRange(piece.m_craftingStation.m_name, transform.position))
         {

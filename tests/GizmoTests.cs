@@ -152,7 +152,7 @@ namespace QuaraVel.Tests
             Assert.Equal((753, 3588, 66, 96), (draws[0].mesh.vertexCount, draws[0].mesh.GetIndices(0).Length, draws[3].mesh.vertexCount, draws[3].mesh.GetIndices(0).Length));
             Material lit = draws[0].material;
             Assert.Same(host.World.PieceShader, lit.shader);
-            Assert.Equal((0f, 0, 0f), (lit.GetFloat("_AddRain"), lit.GetInteger("_AddSnow"), lit.GetFloat("_ValueNoise")));
+            Assert.Equal((0f, 0f, 0f), (lit.GetFloat("_AddRain"), lit.GetFloat("_AddSnow"), lit.GetFloat("_ValueNoise")));
             Assert.Equal(MotionVectorGenerationMode.Object, draws[0].motionVectorMode);
             host.RunLine("");
             Assert.Equal(draws[0].matrix, Draws()[0].previousMatrix);

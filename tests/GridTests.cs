@@ -224,6 +224,11 @@ namespace QuaraVel.Tests
             ground.RebuildCollisionMesh();
             host.RunLine("");
             Assert.Equal(2.65f, Grid().mesh.bounds.max.y, 3);
+
+            // A distant LOD heightmap over the same zone is not sampled when the overlay rebuilds.
+            new GameObject("distant_lod").AddComponent<Heightmap>().m_isDistantLod = true;
+            host.RunLine("");
+            Assert.Equal(2.65f, Grid().mesh.bounds.max.y, 3);
         }
 
         [Fact]

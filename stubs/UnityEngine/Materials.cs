@@ -113,17 +113,6 @@ namespace UnityEngine
             };
         }
 
-        public int GetInt(int id)
-        {
-            Values.TryGetValue(id, out object value);
-            return value switch
-            {
-                float f => (int)f,
-                int i => i,
-                _ => 0
-            };
-        }
-
         public Color GetColor(int id, Color fallback)
         {
             if (!Values.TryGetValue(id, out object value))
@@ -175,11 +164,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => m_values.Set(Shader.PropertyToID(name), value);
 
-        public void SetInteger(string name, int value) => m_values.Set(Shader.PropertyToID(name), value);
-
         public float GetFloat(string name) => m_values.GetFloat(Shader.PropertyToID(name));
-
-        public int GetInteger(string name) => m_values.GetInt(Shader.PropertyToID(name));
 
         internal override Object EngineCloneAsset()
         {

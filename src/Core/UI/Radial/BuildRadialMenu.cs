@@ -127,7 +127,8 @@ namespace QuaraVel.Core.UI.Radial
             // when the open key is pressed again.
             radialMenu.GetClose = () => gameClose() || GamepadChordLayer.IsLayerButtonPressed() || TryConsumeToggleKey();
             radialMenu.Active = true;
-            // Dying closes the menu at once.
+            // Dying closes the menu at once. Removed first, so opening again adds it only once.
+            player.m_onDeath -= radialMenu.InstantClose;
             player.m_onDeath += radialMenu.InstantClose;
             radialMenu.Open(_rootPage, null);
             // Nothing here clears this flag on close; RefreshOpenState has to be polled for that.

@@ -43,7 +43,9 @@ namespace QuaraVel.Core.Visuals.Grid
             {
                 Heightmap heightmap = heightmaps[i];
                 Vector3 center = heightmap.transform.position;
-                if (!IsWithinReach(center, focus, radius))
+                // A distant LOD heightmap is coarse and can share a zone with the real one, so it
+                // is never sampled.
+                if (heightmap.IsDistantLod || !IsWithinReach(center, focus, radius))
                 {
                     continue;
                 }

@@ -269,7 +269,7 @@ namespace QuaraVel.Core.Visuals.Gizmo.Themes.Solid
                 hideFlags = HideFlags.HideAndDontSave
             };
             _litMaterial.SetFloat("_AddRain", 0f);
-            _litMaterial.SetInteger("_AddSnow", 0);
+            _litMaterial.SetFloat("_AddSnow", 0f);
 
             _litMaterial.SetFloat("_ValueNoise", 0f);
             return true;

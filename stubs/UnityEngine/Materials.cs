@@ -108,7 +108,6 @@ namespace UnityEngine
             return value switch
             {
                 float f => f,
-                int i => i,
                 _ => 0f
             };
         }

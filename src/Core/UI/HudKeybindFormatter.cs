@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using static Jotunn.Managers.InputManager;
-using Object = System.Object;
 
 namespace QuaraVel.Core.UI;
 
@@ -29,7 +28,7 @@ public static class HudKeybindFormatter
     }
 
     private static int _keybindVersion;
-    private static Boolean _gamepadShown;
+    private static bool _gamepadShown;
 
     /// <summary>Subscribes every configured shortcut source to the shared cache invalidation path.</summary>
     public static void Initialize()
@@ -39,17 +38,17 @@ public static class HudKeybindFormatter
         Cleanup();
 
         IReadOnlyList<BuildAction> buildActions = BuildActions.All;
-        for (Int32 i = 0; i < buildActions.Count; i++)
+        for (int i = 0; i < buildActions.Count; i++)
         {
             // Only actions with a key binding have a config entry to watch.
             if (buildActions[i].HasKey) buildActions[i].Key.SettingChanged += OnShortcutSettingChanged;
         }
 
         IReadOnlyList<ConfigEntry<GamepadButton>> buttons = ModConfig.Input.AllButtons;
-        for (Int32 i = 0; i < buttons.Count; i++) buttons[i].SettingChanged += OnShortcutSettingChanged;
+        for (int i = 0; i < buttons.Count; i++) buttons[i].SettingChanged += OnShortcutSettingChanged;
 
-        IReadOnlyList<ConfigEntry<Boolean>> keymapFlags = ModConfig.Hud.KeymapFlags;
-        for (Int32 i = 0; i < keymapFlags.Count; i++) keymapFlags[i].SettingChanged += OnShortcutSettingChanged;
+        IReadOnlyList<ConfigEntry<bool>> keymapFlags = ModConfig.Hud.KeymapFlags;
+        for (int i = 0; i < keymapFlags.Count; i++) keymapFlags[i].SettingChanged += OnShortcutSettingChanged;
 
         ModConfig.Input.EnableGamepadControls.SettingChanged += OnShortcutSettingChanged;
         ModConfig.Hud.KeymapDisplay.SettingChanged += OnShortcutSettingChanged;
@@ -75,14 +74,14 @@ public static class HudKeybindFormatter
         ModConfig.Hud.KeymapDisplay.SettingChanged -= OnShortcutSettingChanged;
         ModConfig.Input.EnableGamepadControls.SettingChanged -= OnShortcutSettingChanged;
 
-        IReadOnlyList<ConfigEntry<Boolean>> keymapFlags = ModConfig.Hud.KeymapFlags;
-        for (Int32 i = 0; i < keymapFlags.Count; i++) keymapFlags[i].SettingChanged -= OnShortcutSettingChanged;
+        IReadOnlyList<ConfigEntry<bool>> keymapFlags = ModConfig.Hud.KeymapFlags;
+        for (int i = 0; i < keymapFlags.Count; i++) keymapFlags[i].SettingChanged -= OnShortcutSettingChanged;
 
         IReadOnlyList<ConfigEntry<GamepadButton>> buttons = ModConfig.Input.AllButtons;
-        for (Int32 i = 0; i < buttons.Count; i++) buttons[i].SettingChanged -= OnShortcutSettingChanged;
+        for (int i = 0; i < buttons.Count; i++) buttons[i].SettingChanged -= OnShortcutSettingChanged;
 
         IReadOnlyList<BuildAction> buildActions = BuildActions.All;
-        for (Int32 i = 0; i < buildActions.Count; i++)
+        for (int i = 0; i < buildActions.Count; i++)
         {
             if (buildActions[i].HasKey) buildActions[i].Key.SettingChanged -= OnShortcutSettingChanged;
         }
@@ -93,27 +92,27 @@ public static class HudKeybindFormatter
     }
 
     /// <summary>Formats one build action in modern labels.</summary>
-    public static String Format(BuildAction action)
+    public static string Format(BuildAction action)
     {
         // A null device label means that device is hidden, and JoinDevices drops it.
-        String keyboard = IsKeyboardShown ? KeyLabelFormatter.Format(action.Key) : null;
-        String gamepad = IsGamepadShown ? GetGamepadLabel(action) : null;
+        string keyboard = IsKeyboardShown ? KeyLabelFormatter.Format(action.Key) : null;
+        string gamepad = IsGamepadShown ? GetGamepadLabel(action) : null;
         return JoinDevices(keyboard, gamepad);
     }
 
     /// <summary>Formats two build actions in modern labels.</summary>
-    public static String FormatPair(BuildAction first, BuildAction second)
+    public static string FormatPair(BuildAction first, BuildAction second)
     {
-        String keyboard = IsKeyboardShown ? JoinPair(KeyLabelFormatter.Format(first.Key), KeyLabelFormatter.Format(second.Key)) : null;
-        String gamepad = IsGamepadShown ? JoinPair(GetGamepadLabel(first), GetGamepadLabel(second)) : null;
+        string keyboard = IsKeyboardShown ? JoinPair(KeyLabelFormatter.Format(first.Key), KeyLabelFormatter.Format(second.Key)) : null;
+        string gamepad = IsGamepadShown ? JoinPair(GetGamepadLabel(first), GetGamepadLabel(second)) : null;
         return JoinDevices(keyboard, gamepad);
     }
 
     /// <summary>Formats the current keyboard or gamepad rotation chord.</summary>
-    public static String FormatRotate()
+    public static string FormatRotate()
     {
-        String keyboard = IsKeyboardShown ? "Scroll" : null;
-        String gamepad = IsGamepadShown ? FormatGamepadRotate() : null;
+        string keyboard = IsKeyboardShown ? "Scroll" : null;
+        string gamepad = IsGamepadShown ? FormatGamepadRotate() : null;
         return JoinDevices(keyboard, gamepad);
     }
 
@@ -121,7 +120,7 @@ public static class HudKeybindFormatter
     /// The gamepad label needs gamepad controls enabled. CurrentInput follows the active device,
     /// KeyboardOnly never shows it, and every other mode always shows it.
     /// </summary>
-    private static Boolean IsGamepadShown => ModConfig.Input.EnableGamepadControls.Value && ModConfig.Hud.KeymapDisplay.Value switch
+    private static bool IsGamepadShown => ModConfig.Input.EnableGamepadControls.Value && ModConfig.Hud.KeymapDisplay.Value switch
     {
         KeymapDisplayMode.CurrentInput => GamepadChordLayer.IsGamepadActive,
         KeymapDisplayMode.KeyboardOnly => false,
@@ -132,26 +131,26 @@ public static class HudKeybindFormatter
     /// The keyboard label shows in BothAlways or whenever the gamepad label is hidden, so at least
     /// one device is always shown.
     /// </summary>
-    private static Boolean IsKeyboardShown => ModConfig.Hud.KeymapDisplay.Value == KeymapDisplayMode.BothAlways || !IsGamepadShown;
+    private static bool IsKeyboardShown => ModConfig.Hud.KeymapDisplay.Value == KeymapDisplayMode.BothAlways || !IsGamepadShown;
 
-    private static String GetGamepadLabel(BuildAction action)
+    private static string GetGamepadLabel(BuildAction action)
     {
         // The cache is keyed by action and emptied on every shortcut setting or input layout
         // change.
-        if (GamepadLabelCache.TryGetValue(action, out String cached)) return cached;
-        String formatted = FormatGamepad(action);
+        if (GamepadLabelCache.TryGetValue(action, out string cached)) return cached;
+        string formatted = FormatGamepad(action);
         GamepadLabelCache[action] = formatted;
         return formatted;
     }
 
-    private static String FormatGamepad(BuildAction action)
+    private static string FormatGamepad(BuildAction action)
     {
         // Commit and cancel use the game's own place and remove buttons instead of a layer chord.
         if (ReferenceEquals(action, BuildActions.CommitPieceEdit)) return GamepadButtonMap.GetButtonLabel("JoyPlace");
         if (ReferenceEquals(action, BuildActions.CancelPieceEdit)) return GamepadButtonMap.GetButtonLabel("JoyRemove");
 
         BuildAction buttonSource = action.GamepadStandIn ?? action;
-        String layerLabel = GamepadButtonMap.GetButtonLabel(ModConfig.Input.LayerButton.Value);
+        string layerLabel = GamepadButtonMap.GetButtonLabel(ModConfig.Input.LayerButton.Value);
         // With a button the label is "Layer+Button". Without one it is a wheel glyph plus the
         // layer label, with the bold tag closed and reopened around the glyph.
         return buttonSource.GamepadButton is { } button
@@ -159,9 +158,9 @@ public static class HudKeybindFormatter
             : "</b>🛞<b> " + layerLabel;
     }
 
-    private static String FormatGamepadRotate()
+    private static string FormatGamepadRotate()
     {
-        String directState = GamepadButtonMap.GetButtonLabel("JoyRotate");
+        string directState = GamepadButtonMap.GetButtonLabel("JoyRotate");
         // Non-default layouts show the rotate button and rotate-right button as a pair. The
         // default layout shows the rotate button combined with the right stick.
         return ZInput.InputLayout != InputLayout.Default
@@ -172,23 +171,23 @@ public static class HudKeybindFormatter
     /// <summary>
     ///     Formats the two triangle-shaped arrow keycaps on each side of a nudge pair. The arrow color signals the axis while the keybind carries the function.
     /// </summary>
-    private static String FormatNudgePair(BuildAction firstAction, String firstGlyph, BuildAction secondAction, String secondGlyph, String arrowColorHex)
+    private static string FormatNudgePair(BuildAction firstAction, string firstGlyph, BuildAction secondAction, string secondGlyph, string arrowColorHex)
     {
         // Both arrows take the axis color, and the same arrows follow the keyboard and gamepad
         // labels.
-        String firstArrow = "<color=" + arrowColorHex + ">" + firstGlyph + "</color>";
-        String secondArrow = "<color=" + arrowColorHex + ">" + secondGlyph + "</color>";
-        String keyboard = IsKeyboardShown ? JoinPair(KeyLabelFormatter.Format(firstAction.Key) + " " + firstArrow, KeyLabelFormatter.Format(secondAction.Key) + " " + secondArrow) : null;
-        String gamepad = IsGamepadShown ? JoinPair(GetGamepadLabel(firstAction) + " " + firstArrow, GetGamepadLabel(secondAction) + " " + secondArrow) : null;
+        string firstArrow = "<color=" + arrowColorHex + ">" + firstGlyph + "</color>";
+        string secondArrow = "<color=" + arrowColorHex + ">" + secondGlyph + "</color>";
+        string keyboard = IsKeyboardShown ? JoinPair(KeyLabelFormatter.Format(firstAction.Key) + " " + firstArrow, KeyLabelFormatter.Format(secondAction.Key) + " " + secondArrow) : null;
+        string gamepad = IsGamepadShown ? JoinPair(GetGamepadLabel(firstAction) + " " + firstArrow, GetGamepadLabel(secondAction) + " " + secondArrow) : null;
         return JoinDevices(keyboard, gamepad);
     }
 
-    private static String JoinPair(String firstLabel, String secondLabel)
+    private static string JoinPair(string firstLabel, string secondLabel)
     {
         return firstLabel + HudTheme.PipeSeparator + secondLabel;
     }
 
-    private static String JoinDevices(String keyboardText, String gamepadText)
+    private static string JoinDevices(string keyboardText, string gamepadText)
     {
         if (keyboardText == null) return gamepadText;
         // Example: keyboard "Q | E" and gamepad "LB+X | LB+Y" become both strings joined by the
@@ -196,7 +195,7 @@ public static class HudKeybindFormatter
         return gamepadText == null ? keyboardText : keyboardText + HudTheme.VerticalEllipsisSeparator + gamepadText;
     }
 
-    private static void OnShortcutSettingChanged(Object sender, EventArgs eventArgs)
+    private static void OnShortcutSettingChanged(object sender, EventArgs eventArgs)
     {
         InvalidateCache();
     }
@@ -222,21 +221,21 @@ public static class HudKeybindFormatter
     /// <summary>
     /// Capacity is pre-sized so the dictionary doesn't regrow as every action's label is cached.
     /// </summary>
-    private static readonly Dictionary<BuildAction, String> GamepadLabelCache = new(40);
+    private static readonly Dictionary<BuildAction, string> GamepadLabelCache = new(40);
     /// <summary>
     /// A null nudge label means it is rebuilt on the next request. Theme changes and cache
     /// invalidation reset all three.
     /// </summary>
-    private static String _cachedForwardNudgeLabel;
-    private static String _cachedSideNudgeLabel;
-    private static String _cachedVerticalNudgeLabel;
+    private static string _cachedForwardNudgeLabel;
+    private static string _cachedSideNudgeLabel;
+    private static string _cachedVerticalNudgeLabel;
 
     /// <summary>Builds (and caches until the next cache invalidation) the forward/backward nudge label.</summary>
-    public static String FormatForwardNudge() => _cachedForwardNudgeLabel ??= FormatNudgePair(BuildActions.NudgeForward, "▲", BuildActions.NudgeBackward, "▼", HudTheme.ArrowForwardHex);
+    public static string FormatForwardNudge() => _cachedForwardNudgeLabel ??= FormatNudgePair(BuildActions.NudgeForward, "▲", BuildActions.NudgeBackward, "▼", HudTheme.ArrowForwardHex);
 
     /// <summary>Builds (and caches until the next cache invalidation) the left/right nudge label.</summary>
-    public static String FormatSideNudge() => _cachedSideNudgeLabel ??= FormatNudgePair(BuildActions.NudgeLeft, "◀", BuildActions.NudgeRight, "▶", HudTheme.ArrowRightHex);
+    public static string FormatSideNudge() => _cachedSideNudgeLabel ??= FormatNudgePair(BuildActions.NudgeLeft, "◀", BuildActions.NudgeRight, "▶", HudTheme.ArrowRightHex);
 
     /// <summary>Builds (and caches until the next cache invalidation) the up/down nudge label.</summary>
-    public static String FormatVerticalNudge() => _cachedVerticalNudgeLabel ??= FormatNudgePair(BuildActions.NudgeUp, "△", BuildActions.NudgeDown, "▽", HudTheme.ArrowUpHex);
+    public static string FormatVerticalNudge() => _cachedVerticalNudgeLabel ??= FormatNudgePair(BuildActions.NudgeUp, "△", BuildActions.NudgeDown, "▽", HudTheme.ArrowUpHex);
 }

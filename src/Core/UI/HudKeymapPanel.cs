@@ -8,18 +8,18 @@ namespace QuaraVel.Core.UI;
 /// <summary>Base class for HUD panels that include a shared keycap and optional indicator column.</summary>
 public abstract class HudKeymapPanel : HudPanelBase
 {
-    protected HudKeymapPanel(Transform parentTransform, String panelName, PanelLayoutSettings layoutSettings)
+    protected HudKeymapPanel(Transform parentTransform, string panelName, PanelLayoutSettings layoutSettings)
         : base(parentTransform, panelName, layoutSettings) { }
 
     /// <summary>Adds one keymap-backed HUD row.</summary>
     protected void AddKeymapRow(
         KeymapRowSetting setting,
-        Func<String> getKeyText,
-        Func<Boolean> isEnabled = null,
-        Func<Boolean> isVisible = null,
+        Func<string> getKeyText,
+        Func<bool> isEnabled = null,
+        Func<bool> isVisible = null,
         HudIndicator indicator = null,
-        Func<String> getLabel = null,
-        String label = null)
+        Func<string> getLabel = null,
+        string label = null)
     {
         // An explicit label replaces the default "DisplayName:" text.
         HudLabelRow row = Panel.AddRow(label == null ? setting.DisplayName + ":" : label, false);
@@ -31,14 +31,14 @@ public abstract class HudKeymapPanel : HudPanelBase
     protected void RefreshKeymapRows()
     {
         // Rows are refreshed in the order they were added.
-        for (Int32 i = 0; i < _keymapRows.Count; i++) _keymapRows[i].Refresh();
+        for (int i = 0; i < _keymapRows.Count; i++) _keymapRows[i].Refresh();
     }
 
     /// <summary>Adds current keymap row labels and values to the panel width candidate pool.</summary>
     protected void ObserveKeymapRowWidths()
     {
         // Disabled rows and rows with no content add no width candidates.
-        for (Int32 i = 0; i < _keymapRows.Count; i++) _keymapRows[i].ObserveWidths(Panel);
+        for (int i = 0; i < _keymapRows.Count; i++) _keymapRows[i].ObserveWidths(Panel);
     }
 
     private readonly List<HudKeymapRow> _keymapRows = new(20);

@@ -8,12 +8,12 @@ public sealed class HudKeymapRow
 {
     public HudKeymapRow(
         HudLabelRow row,
-        ConfigEntry<Boolean> showKeymap,
-        Func<String> getKeyText,
-        Func<Boolean> isEnabled,
-        Func<Boolean> isVisible,
+        ConfigEntry<bool> showKeymap,
+        Func<string> getKeyText,
+        Func<bool> isEnabled,
+        Func<bool> isVisible,
         HudIndicator indicator,
-        Func<String> getLabel)
+        Func<string> getLabel)
     {
         _row = row;
         _showKeymap = showKeymap;
@@ -29,16 +29,16 @@ public sealed class HudKeymapRow
     /// <summary>
     /// With the keymap hidden and no indicator there is nothing to draw, so the row stays inactive.
     /// </summary>
-    private Boolean HasContent => _showKeymap.Value || _indicator != null;
+    private bool HasContent => _showKeymap.Value || _indicator != null;
 
     public void Refresh()
     {
         // Text is only composed for active rows. A hidden row keeps its last text.
-        Boolean active = _isEnabled() && _isVisible() && HasContent;
+        bool active = _isEnabled() && _isVisible() && HasContent;
         _row.SetActive(active);
         if (!active) return;
 
-        String value = Compose(_indicator?.Text);
+        string value = Compose(_indicator?.Text);
         if (_getLabel == null) _row.SetValue(value);
         else _row.SetText(_getLabel(), value);
     }
@@ -49,7 +49,7 @@ public sealed class HudKeymapRow
         // width.
         if (!_isEnabled() || !HasContent) return;
 
-        String label = _row.Label.text;
+        string label = _row.Label.text;
         if (_indicator == null)
         {
             panel.ObserveSampleWidths(label, Compose(null));
@@ -58,26 +58,26 @@ public sealed class HudKeymapRow
 
         // Every indicator sample is measured so the panel fits the widest state the indicator can
         // show.
-        Func<String>[] samples = _indicator.WidthSamples;
-        for (Int32 i = 0; i < samples.Length; i++) panel.ObserveSampleWidths(label, Compose(samples[i]()));
+        Func<string>[] samples = _indicator.WidthSamples;
+        for (int i = 0; i < samples.Length; i++) panel.ObserveSampleWidths(label, Compose(samples[i]()));
     }
 
-    private String Compose(String indicatorText)
+    private string Compose(string indicatorText)
     {
         // With the keymap hidden the indicator stands alone, or the value is empty when there is
         // no indicator.
-        if (!_showKeymap.Value) return indicatorText ?? String.Empty;
-        String keycap = HudTheme.Keycap(_getKeyText());
+        if (!_showKeymap.Value) return indicatorText ?? string.Empty;
+        string keycap = HudTheme.Keycap(_getKeyText());
         return indicatorText == null ? keycap : keycap + " " + indicatorText;
     }
 
-    private static readonly Func<Boolean> Always = () => true;
+    private static readonly Func<bool> Always = () => true;
 
     private readonly HudLabelRow _row;
-    private readonly ConfigEntry<Boolean> _showKeymap;
-    private readonly Func<String> _getKeyText;
-    private readonly Func<Boolean> _isEnabled;
-    private readonly Func<Boolean> _isVisible;
+    private readonly ConfigEntry<bool> _showKeymap;
+    private readonly Func<string> _getKeyText;
+    private readonly Func<bool> _isEnabled;
+    private readonly Func<bool> _isVisible;
     private readonly HudIndicator _indicator;
-    private readonly Func<String> _getLabel;
+    private readonly Func<string> _getLabel;
 }

@@ -15,7 +15,7 @@ public sealed class HudLabelRow
         TextMeshProUGUI value,
         LayoutElement leftLayoutElement,
         LayoutElement rightLayoutElement,
-        Boolean isSecondaryValue = false)
+        bool isSecondaryValue = false)
     {
         Label = label;
         Value = value;
@@ -28,25 +28,25 @@ public sealed class HudLabelRow
     public TextMeshProUGUI Value { get; }
     public LayoutElement LeftLayoutElement { get; }
     public LayoutElement RightLayoutElement { get; }
-    public Boolean IsSecondaryValue { get; }
+    public bool IsSecondaryValue { get; }
 
-    public void SetActive(Boolean active)
+    public void SetActive(bool active)
     {
         // SetActive is only called on a change, since Refresh runs repeatedly.
         if (Label.gameObject.activeSelf != active) Label.gameObject.SetActive(active);
         if (Value.gameObject.activeSelf != active) Value.gameObject.SetActive(active);
     }
 
-    public void SetText(String label, String value)
+    public void SetText(string label, string value)
     {
         // Unchanged text is not reassigned, because assigning text makes TextMeshPro regenerate
         // the text.
-        if (!String.Equals(Label.text, label, StringComparison.Ordinal)) Label.text = label;
+        if (!string.Equals(Label.text, label, StringComparison.Ordinal)) Label.text = label;
         SetValue(value);
     }
 
-    public void SetValue(String value)
+    public void SetValue(string value)
     {
-        if (!String.Equals(Value.text, value, StringComparison.Ordinal)) Value.text = value;
+        if (!string.Equals(Value.text, value, StringComparison.Ordinal)) Value.text = value;
     }
 }

@@ -226,7 +226,7 @@ public sealed class HudManager : MonoBehaviour
     {
         // Clamped to at least 0.05 s. For example, a value of 0 or below gives 0.05 s, which is at
         // most 20 inspection refreshes per second.
-        Single seconds = Mathf.Max(0.05f, ModConfig.Hud.InfoUpdateInterval.Value);
+        float seconds = Mathf.Max(0.05f, ModConfig.Hud.InfoUpdateInterval.Value);
         _cachedWait = new WaitForSeconds(seconds);
     }
 
@@ -243,5 +243,5 @@ public sealed class HudManager : MonoBehaviour
     /// Logs a missing crosshair once per missing streak. The flag resets once the crosshair is
     /// found.
     /// </summary>
-    private Boolean _loggedMissingCrosshair;
+    private bool _loggedMissingCrosshair;
 }

@@ -9,14 +9,14 @@ namespace QuaraVel.Core.UI;
 /// </summary>
 public abstract class HudPanelBase
 {
-    protected HudPanelBase(Transform parentTransform, String panelName, PanelLayoutSettings layoutSettings)
+    protected HudPanelBase(Transform parentTransform, string panelName, PanelLayoutSettings layoutSettings)
     {
         // The view forwards font size changes to the virtual hook and hides the panel through
         // SetActive, so overrides of SetActive also run.
         Panel = new HudPanelView(parentTransform, panelName, layoutSettings, OnFontSizeChanged, () => SetActive(false));
     }
 
-    public virtual void SetActive(Boolean active)
+    public virtual void SetActive(bool active)
     {
         Panel.SetActive(active);
     }

@@ -20,29 +20,29 @@ internal abstract class GridMeshBuilder
     /// fade therefore occupies the outer third of the footprint, giving the grid a soft edge
     /// instead of ending abruptly at a ring.
     /// </summary>
-    private const Single InnerFadeFraction = 0.65f;
+    private const float InnerFadeFraction = 0.65f;
 
     /// <summary>
     /// The maximum spacing, in metres, between the terrain samples that trace each grid line. Keeping
     /// this small lets a line follow uneven ground.
     /// </summary>
-    private const Single MaxTerrainSampleSpacing = 1f;
+    private const float MaxTerrainSampleSpacing = 1f;
 
     /// <summary>
     /// The number of segments used for each of the two fade-band runs of a flat line that crosses
     /// the fully opaque inner circle.
     /// </summary>
-    private const Int32 FlatFadeSegments = 6;
+    private const int FlatFadeSegments = 6;
 
     /// <summary>
     /// The number of segments used for a flat line that lies wholly within the fade band.
     /// </summary>
-    private const Int32 FlatOuterChordSegments = 8;
+    private const int FlatOuterChordSegments = 8;
 
     /// <summary>
     /// The number of grid cells between major lines.
     /// </summary>
-    private const Int32 MajorLineInterval = 4;
+    private const int MajorLineInterval = 4;
 
     /// <summary>
     /// The accumulated mesh vertices for the grid currently being built. Shared by both builders
@@ -64,7 +64,7 @@ internal abstract class GridMeshBuilder
     /// <summary>
     /// Gets the indices into the accumulated vertex list that make up the grid's lines.
     /// </summary>
-    protected List<Int32> Indices { get; } = new(capacity: 4096);
+    protected List<int> Indices { get; } = new(capacity: 4096);
 
     /// <summary>
     /// Gets the presentation style, which chooses the emitted primitive.
@@ -79,7 +79,7 @@ internal abstract class GridMeshBuilder
     /// <summary>
     /// Gets whether the last build produced anything to draw.
     /// </summary>
-    public Boolean HasGeometry => Indices.Count > 0;
+    public bool HasGeometry => Indices.Count > 0;
 
     /// <summary>
     /// Creates the builder for the requested style.
@@ -134,12 +134,12 @@ internal abstract class GridMeshBuilder
     /// <param name="sideOffset">The offset across the line.</param>
     /// <param name="height">The height above the grid's own plane.</param>
     /// <returns>The point in grid-local space.</returns>
-    protected static Vector3 LocalPoint(in GridLine line, Single deltaParallel, Single sideOffset, Single height)
+    protected static Vector3 LocalPoint(in GridLine line, float deltaParallel, float sideOffset, float height)
     {
         // LocalPerpendicular already includes the focus-cell offset, so the side offset widens the
         // line around its true position.
-        Single local = line.LocalPerpendicular + sideOffset;
-        Single parallel = line.CenterParallel + deltaParallel;
+        float local = line.LocalPerpendicular + sideOffset;
+        float parallel = line.CenterParallel + deltaParallel;
 
         // A line along Z varies in Z, so its perpendicular coordinate is X; a line along X is the
         // reverse.
@@ -161,8 +161,8 @@ internal abstract class GridMeshBuilder
     protected static Vector3 WorldPoint(
         in GridBuildSpec buildSpec,
         in GridLine line,
-        Single deltaParallel,
-        Single sideOffset)
+        float deltaParallel,
+        float sideOffset)
         => buildSpec.Origin + (buildSpec.Rotation * LocalPoint(line, deltaParallel, sideOffset, 0f));
 
     /// <summary>
@@ -193,7 +193,7 @@ internal abstract class GridMeshBuilder
     /// <param name="buildSpec">The build spec carrying the grid's origin and height offset.</param>
     /// <param name="worldPoint">The world point to sample under.</param>
     /// <returns>The height at which the grid is drawn at that point.</returns>
-    protected Single SampleTerrainY(in GridBuildSpec buildSpec, Vector3 worldPoint)
+    protected float SampleTerrainY(in GridBuildSpec buildSpec, Vector3 worldPoint)
         => _terrainSampler.SampleGroundHeight(worldPoint.x, worldPoint.z, buildSpec.Origin.y) + buildSpec.HeightOffset;
 
     /// <summary>
@@ -207,7 +207,7 @@ internal abstract class GridMeshBuilder
     protected abstract void AddFlatPoint(
         in GridMeshContext context,
         in GridLine line,
-        Single deltaParallel,
+        float deltaParallel,
         Color32 color);
 
     /// <summary>
@@ -222,7 +222,7 @@ internal abstract class GridMeshBuilder
     protected abstract void AddTerrainPoint(
         in GridMeshContext context,
         in GridLine line,
-        Int32 sampleOffset,
+        int sampleOffset,
         Color32 color);
 
     /// <summary>
@@ -231,7 +231,7 @@ internal abstract class GridMeshBuilder
     /// </summary>
     /// <param name="firstVertex">The first vertex of the emitted run.</param>
     /// <param name="segmentCount">The number of segments the run represents.</param>
-    protected abstract void AddSegments(Int32 firstVertex, Int32 segmentCount);
+    protected abstract void AddSegments(int firstVertex, int segmentCount);
 
     /// <summary>
     /// Populates the mesh behind the planning footprint. Both the grid lines and the circular
@@ -265,11 +265,11 @@ internal abstract class GridMeshBuilder
     /// <param name="lineClass">The class of line to emit.</param>
     private void EmitLineClass(in GridMeshContext context, GridLineClass lineClass)
     {
-        for (Int32 lineOffset = -context.HalfLineCount; lineOffset <= context.HalfLineCount; lineOffset++)
+        for (int lineOffset = -context.HalfLineCount; lineOffset <= context.HalfLineCount; lineOffset++)
         {
             // The offset is measured from the focus cell, which is the centre of the faded circle,
             // not from the world anchor.
-            Single deltaPerpendicular = lineOffset * context.BuildSpec.Step;
+            float deltaPerpendicular = lineOffset * context.BuildSpec.Step;
             // Lines at or beyond the radius are dropped, including one exactly tangent to the rim.
             // This keeps RadiusSquared minus the squared offset positive for the square roots in
             // EmitTerrainLine and EmitFlatLine. For radius 10 and step 2, offsets -5..5 are
@@ -297,15 +297,15 @@ internal abstract class GridMeshBuilder
     private void EmitGridLine(
         in GridMeshContext context,
         GridLineClass lineClass,
-        Boolean alongZ,
-        Int32 lineOffset,
-        Single deltaPerpendicular)
+        bool alongZ,
+        int lineOffset,
+        float deltaPerpendicular)
     {
         ref readonly GridBuildSpec buildSpec = ref context.BuildSpec;
 
         // The line's absolute cell across its own direction decides the class, so the lines a class
         // selects stay fixed in the world as the focus cell moves.
-        Int32 acrossCell = (alongZ ? buildSpec.FocusCellX : buildSpec.FocusCellZ) + lineOffset;
+        int acrossCell = (alongZ ? buildSpec.FocusCellX : buildSpec.FocusCellZ) + lineOffset;
         if (ResolveLineClass(acrossCell) != lineClass)
         {
             return;
@@ -342,19 +342,19 @@ internal abstract class GridMeshBuilder
         // Trim the line to the circular footprint, then sample along the surviving chord at fixed
         // spacing, so the sample count scales with the line's actual length rather than its full
         // extent -- a tangent line grazing the rim carries only a handful of samples.
-        Single deltaPerpendicularSquared = line.DeltaPerpendicular * line.DeltaPerpendicular;
+        float deltaPerpendicularSquared = line.DeltaPerpendicular * line.DeltaPerpendicular;
         // The half count is capped at MaxHalfSamples so every sampleOffset stays inside the
         // terrain sampler's prepared span. It is never below 1, so a rim-grazing line still gets a
         // segment on each side. For radius 10, sample step 1 and an offset of 6, sqrt(100 - 36) =
         // 8, which gives 17 samples and 16 segments.
-        Int32 halfSampleCount = Mathf.Min(
+        int halfSampleCount = Mathf.Min(
             context.MaxHalfSamples,
             Mathf.Max(1, Mathf.CeilToInt(Mathf.Sqrt(context.RadiusSquared - deltaPerpendicularSquared) / context.SampleStep)));
 
         // The first index is captured before emitting. AddSegments then addresses this run within
         // the vertex list shared by every line.
-        Int32 firstVertex = _vertices.Count;
-        for (Int32 sampleIndex = -halfSampleCount; sampleIndex <= halfSampleCount; sampleIndex++)
+        int firstVertex = _vertices.Count;
+        for (int sampleIndex = -halfSampleCount; sampleIndex <= halfSampleCount; sampleIndex++)
         {
             // Samples run to the chord end or just past it, and the fade returns zero alpha at and
             // beyond the radius. The line therefore vanishes exactly at the rim.
@@ -373,10 +373,10 @@ internal abstract class GridMeshBuilder
     /// <param name="line">The line being emitted.</param>
     private void EmitFlatLine(in GridMeshContext context, in GridLine line)
     {
-        Single deltaPerpendicularSquared = line.DeltaPerpendicular * line.DeltaPerpendicular;
+        float deltaPerpendicularSquared = line.DeltaPerpendicular * line.DeltaPerpendicular;
         // The chord ends lie exactly on the rim, where the fade gives zero alpha.
-        Single chordSemiLength = Mathf.Sqrt(context.RadiusSquared - deltaPerpendicularSquared);
-        Int32 firstVertex = _vertices.Count;
+        float chordSemiLength = Mathf.Sqrt(context.RadiusSquared - deltaPerpendicularSquared);
+        int firstVertex = _vertices.Count;
 
         // This test is strict. A line exactly on the inner radius would get a zero inner chord, so
         // it takes the single-run path instead.
@@ -384,7 +384,7 @@ internal abstract class GridMeshBuilder
         {
             // Two fade-band runs either side of the opaque inner circle, joined across it by a
             // single segment, so the index pattern stays one contiguous walk.
-            Single innerChordSemiLength = Mathf.Sqrt(context.InnerRadiusSquared - deltaPerpendicularSquared);
+            float innerChordSemiLength = Mathf.Sqrt(context.InnerRadiusSquared - deltaPerpendicularSquared);
 
             AddFlatPoints(context, line, -chordSemiLength, -innerChordSemiLength, FlatFadeSegments);
             AddFlatPoints(context, line, innerChordSemiLength, chordSemiLength, FlatFadeSegments);
@@ -414,14 +414,14 @@ internal abstract class GridMeshBuilder
     private void AddFlatPoints(
         in GridMeshContext context,
         in GridLine line,
-        Single startDelta,
-        Single endDelta,
-        Int32 segmentCount)
+        float startDelta,
+        float endDelta,
+        int segmentCount)
     {
-        for (Int32 stepIndex = 0; stepIndex <= segmentCount; stepIndex++)
+        for (int stepIndex = 0; stepIndex <= segmentCount; stepIndex++)
         {
             // The segment count must be above zero. Both callers pass positive constants.
-            Single deltaParallel = Mathf.Lerp(startDelta, endDelta, (Single)stepIndex / segmentCount);
+            float deltaParallel = Mathf.Lerp(startDelta, endDelta, (float)stepIndex / segmentCount);
             Color32 vertexColor = ApplyRadialFade(context, line.Color, line.DeltaPerpendicular, deltaParallel);
             AddFlatPoint(context, line, deltaParallel, vertexColor);
         }
@@ -434,7 +434,7 @@ internal abstract class GridMeshBuilder
     /// </summary>
     /// <param name="gridCell">The cell index relative to the world anchor.</param>
     /// <returns>The class of the grid line at that index.</returns>
-    private static GridLineClass ResolveLineClass(Int32 gridCell)
+    private static GridLineClass ResolveLineClass(int gridCell)
     {
         if (gridCell == 0)
         {
@@ -488,7 +488,7 @@ internal abstract class GridMeshBuilder
     /// <summary>
     /// Resolves the sweet-spot ribbon width for a line of the supplied class.
     /// </summary>
-    private static Single ResolveLineWidth(GridLineWidths lineWidths, GridLineClass lineClass) => lineClass switch
+    private static float ResolveLineWidth(GridLineWidths lineWidths, GridLineClass lineClass) => lineClass switch
     {
         GridLineClass.Origin => lineWidths.Origin,
         GridLineClass.Major => lineWidths.Major,
@@ -508,12 +508,12 @@ internal abstract class GridMeshBuilder
     private static Color32 ApplyRadialFade(
         in GridMeshContext context,
         Color lineColor,
-        Single offsetA,
-        Single offsetB)
+        float offsetA,
+        float offsetB)
     {
         // Offsets are relative to the focus-cell centre, so this is the squared distance from the
         // circle's centre.
-        Single radiusSquared = offsetA * offsetA + offsetB * offsetB;
+        float radiusSquared = offsetA * offsetA + offsetB * offsetB;
         if (radiusSquared <= context.InnerRadiusSquared)
         {
             // Inside the opaque circle the square root is skipped and the colour passes through
@@ -527,14 +527,14 @@ internal abstract class GridMeshBuilder
             return lineColor;
         }
 
-        Single radius = Mathf.Sqrt(radiusSquared);
+        float radius = Mathf.Sqrt(radiusSquared);
         // The progress is 1 at the inner radius and 0 at the rim. With radius 10, the inner radius
         // is 6.5; a point at 8.25 gives (10 - 8.25) / 3.5 = 0.5, which smooths to 0.5 and halves
         // the alpha.
-        Single fadeProgress = (context.BuildSpec.Radius - radius) / (context.BuildSpec.Radius - context.InnerRadius);
+        float fadeProgress = (context.BuildSpec.Radius - radius) / (context.BuildSpec.Radius - context.InnerRadius);
         // Smoothstep has zero slope at both ends, so neither the inner radius nor the rim shows as
         // a visible ring.
-        Single smooth = (fadeProgress * fadeProgress) * (3f - 2f * fadeProgress);
+        float smooth = (fadeProgress * fadeProgress) * (3f - 2f * fadeProgress);
         lineColor.a *= smooth;
 
         return lineColor;
@@ -568,26 +568,26 @@ internal abstract class GridMeshBuilder
     /// works in the same terms before the grid's rotated arrangement is applied.
     /// </summary>
     protected record struct GridLine(
-        Boolean AlongZ,
-        Int32 LineOffset,
-        Single DeltaPerpendicular,
-        Single LocalPerpendicular,
-        Single CenterParallel,
+        bool AlongZ,
+        int LineOffset,
+        float DeltaPerpendicular,
+        float LocalPerpendicular,
+        float CenterParallel,
         Color Color,
-        Single HalfWidth);
+        float HalfWidth);
 
     /// <summary>
     /// The sweet-spot ribbon widths for each line family, already expressed as a total width.
     /// </summary>
     internal record struct GridLineWidths(
-        Single Minor,
-        Single Major,
-        Single Origin)
+        float Minor,
+        float Major,
+        float Origin)
     {
         /// <summary>
         /// Gets the widest family, letting the mesh reach the gutter its ribbons lie in.
         /// </summary>
-        public readonly Single Widest => Mathf.Max(Minor, Mathf.Max(Major, Origin));
+        public readonly float Widest => Mathf.Max(Minor, Mathf.Max(Major, Origin));
     }
 
     /// <summary>
@@ -597,15 +597,15 @@ internal abstract class GridMeshBuilder
         GridFrame frame,
         GridSurface surface,
         GridStyle style,
-        Single step,
-        Single radius,
-        Single heightOffset,
+        float step,
+        float radius,
+        float heightOffset,
         Color baseColor,
         GridMeshBuilder.GridLineWidths lineWidths,
         Vector3 origin,
         Quaternion rotation,
-        Int32 focusCellX,
-        Int32 focusCellZ)
+        int focusCellX,
+        int focusCellZ)
     {
         /// <summary>
         /// Gets the frame policy the arrangement was derived under.
@@ -625,17 +625,17 @@ internal abstract class GridMeshBuilder
         /// <summary>
         /// Gets the grid step.
         /// </summary>
-        public readonly Single Step = step;
+        public readonly float Step = step;
 
         /// <summary>
         /// Gets the footprint radius.
         /// </summary>
-        public readonly Single Radius = radius;
+        public readonly float Radius = radius;
 
         /// <summary>
         /// Gets the configured height offset above the ground.
         /// </summary>
-        public readonly Single HeightOffset = heightOffset;
+        public readonly float HeightOffset = heightOffset;
 
         /// <summary>
         /// Gets the base grid line colour.
@@ -660,17 +660,17 @@ internal abstract class GridMeshBuilder
         /// <summary>
         /// Gets the focus cell along the grid's X axis.
         /// </summary>
-        public readonly Int32 FocusCellX = focusCellX;
+        public readonly int FocusCellX = focusCellX;
 
         /// <summary>
         /// Gets the focus cell along the grid's Z axis.
         /// </summary>
-        public readonly Int32 FocusCellZ = focusCellZ;
+        public readonly int FocusCellZ = focusCellZ;
 
         /// <summary>
         /// Gets whether the lines conform to the ground.
         /// </summary>
-        public Boolean FollowTerrain => Surface == GridSurface.Terrain;
+        public bool FollowTerrain => Surface == GridSurface.Terrain;
 
         /// <summary>
         /// Gets the world position of the focus cell, around which the ground is sampled.
@@ -687,47 +687,47 @@ internal abstract class GridMeshBuilder
     {
         public readonly GridBuildSpec BuildSpec;
 
-        public readonly Int32 HalfLineCount;
+        public readonly int HalfLineCount;
 
         /// <summary>
         /// Gets the number of samples spanning one grid step.
         /// </summary>
-        public readonly Int32 SubdivisionsPerCell;
+        public readonly int SubdivisionsPerCell;
 
         /// <summary>
         /// Gets the distance in metres between consecutive samples along a terrain line.
         /// </summary>
-        public readonly Single SampleStep;
+        public readonly float SampleStep;
 
         /// <summary>
         /// Gets the positive distance from a line's midpoint to the furthest sample along it: the
         /// grid radius plus one sample to stay continuous past the rim, plus half the widest line's
         /// width so a ribbon line's outer extent reaches the edge of this footprint.
         /// </summary>
-        public readonly Single SampleReach;
+        public readonly float SampleReach;
 
-        public readonly Single CenterLocalX;
+        public readonly float CenterLocalX;
 
-        public readonly Single CenterLocalZ;
+        public readonly float CenterLocalZ;
 
-        public readonly Single RadiusSquared;
+        public readonly float RadiusSquared;
 
-        public readonly Single InnerRadius;
+        public readonly float InnerRadius;
 
-        public readonly Single InnerRadiusSquared;
+        public readonly float InnerRadiusSquared;
 
         /// <summary>
         /// Gets the largest half-extent, in samples, any terrain line can reach: whichever is greater
         /// of the grid lines' reach or the footprint's radius. Zero when the grid does not follow
         /// the terrain.
         /// </summary>
-        public readonly Int32 MaxHalfSamples;
+        public readonly int MaxHalfSamples;
 
         /// <summary>
         /// Gets the number of samples spanning the full width of a terrain line, always odd so it
         /// has a true centre sample.
         /// </summary>
-        public readonly Int32 GridSide;
+        public readonly int GridSide;
 
         public GridMeshContext(in GridBuildSpec buildSpec)
         {

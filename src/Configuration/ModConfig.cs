@@ -62,7 +62,7 @@ public static class ModConfig
         {
             DisplayName = "QuaraVel",
             CurrentVersion = VersionInfo.Version,
-            MinimumRequiredVersion = "2.0.0",
+            MinimumRequiredVersion = Plugin.MinimumCompatibleVersion,
             ModRequired = false,
             ModRequirementMode = ModRequirementMode.AllClients
         };
@@ -108,16 +108,16 @@ public static class ModConfig
 }
 
 /// <summary>
-/// Placement and gizmo rendering style.
+/// Rendering style of the rotation gizmo.
 /// </summary>
 public enum GizmoStyle
 {
     /// <summary>
-    /// Outline of the piece collider rebuilt from its colliders.
+    /// Rings and arrows drawn as unlit line meshes.
     /// </summary>
     ProceduralWireframe,
     /// <summary>
-    /// Translucent fill of the piece collider rebuilt from its colliders.
+    /// Rings and arrows drawn as solid tube meshes.
     /// </summary>
     Solid,
     /// <summary>

@@ -46,7 +46,7 @@ public static class InputUtils {
             if (ZInput.GetButton("JoyJump")) moveInput += Vector3.up;
             // Gamepad crouch must be held longer than 0.33 s before the camera descends, so a
             // short tap does not move it.
-            if (ZInput.GetButtonPressedTimer("JoyCrouch") > 0.33f)
+            if (ZInput.GetButtonPressedTimer("JoyCrouch") > GamepadChordLayer.TapThreshold)
                 moveInput += Vector3.down;
         }
 

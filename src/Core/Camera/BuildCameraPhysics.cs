@@ -115,8 +115,8 @@ namespace QuaraVel.Core.Camera
                 var safeDistance = Mathf.Max(0f, hit.distance - SkinWidth);
                 var safePosition = fromPosition + (direction * safeDistance);
                 var remaining = toPosition - safePosition;
-                var slidPosition = Vector3.ProjectOnPlane(remaining, hit.normal);
-                toPosition = safePosition + slidPosition;
+                var slideOffset = Vector3.ProjectOnPlane(remaining, hit.normal);
+                toPosition = safePosition + slideOffset;
             }
 
             // The slide target can still overlap geometry. The last free position is used if it is

@@ -87,16 +87,14 @@ namespace QuaraVel.Core.Input
       // Nudging needs the mode itself.
       if (ModConfig.General.EnablePrecision.Value)
       {
-        int rotationStepSign = GetRotationStepSign();
-        PieceRotationEngine.UpdatePlacementInput(player, rotationStepSign);
+        PieceRotationEngine.UpdatePlacementInput(player, GetRotationStepSign());
       }
 
       if (BuildStateManager.IsPrecisionModeActive)
       {
-        Vector3Int translationSignVector = GetRawNudgeSigns();
         PieceTranslationEngine.UpdateNudgeInput(
           player,
-          translationSignVector);
+          GetRawNudgeSigns());
       }
 
       if (BuildStateManager.EditState == PlacementEditState.InPlaceEdit)
@@ -181,7 +179,7 @@ namespace QuaraVel.Core.Input
       return GamepadChordLayer.IsBuildInputActive &&
              !GamepadChordLayer.IsHeld &&
              ZInput.GetButtonUp("JoyRemove") &&
-             ZInput.GetButtonLastPressedTimer("JoyRemove") < 0.33f;
+             ZInput.GetButtonLastPressedTimer("JoyRemove") < GamepadChordLayer.TapThreshold;
     }
 
     private static bool CheckPieceEditCommitCancel()

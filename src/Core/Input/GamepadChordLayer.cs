@@ -118,8 +118,7 @@ namespace QuaraVel.Core.Input
 
         public static bool IsLayerButtonPressed()
         {
-            var button = GamepadButtonMap.GetRawButtonName(ModConfig.Input.LayerButton.Value);
-            return ZInput.GetButtonDown(button);
+            return ZInput.GetButtonDown(GamepadButtonMap.GetRawButtonName(ModConfig.Input.LayerButton.Value));
         }
 
         public static bool IsChordHeld(BuildAction action)
@@ -204,10 +203,10 @@ namespace QuaraVel.Core.Input
             return false;
         }
 
-        private static void RefreshSuppressedButtons(string layerName)
+        private static void RefreshSuppressedButtons(string layerButtonName)
         {
             var buttons = ZInput.instance.m_buttons;
-            buttons.TryGetValue(layerName, out var layerButton);
+            buttons.TryGetValue(layerButtonName, out var layerButton);
 
             // The list is rebuilt only after a setting change or when the layer ButtonDef instance
             // changes, not on every held update.

@@ -122,11 +122,11 @@ public static class PieceEditController
         PieceRotationEngine.SaveRotation();
         PieceRotationEngine.MatchPieceRotation(piece);
 
-        string displayName2 = PieceUtils.GetDisplayName(piece);
+        string pieceDisplayName = PieceUtils.GetDisplayName(piece);
 
         string commitKey = HudKeybindFormatter.Format(BuildActions.CommitPieceEdit);
         string cancelKey = HudKeybindFormatter.Format(BuildActions.CancelPieceEdit);
-        HudMessageUtils.ShowTopLeft($"Editing {displayName2} ([{commitKey}] Commit | [{cancelKey}] Cancel)");
+        HudMessageUtils.ShowTopLeft($"Editing {pieceDisplayName} ([{commitKey}] Commit | [{cancelKey}] Cancel)");
         if (ModConfig.IsInfoLogging)
         {
             Plugin.LogInfo($"[PieceEditController] Started editing piece '{prefabName}' at position {pieceWorldPosition}.");

@@ -153,21 +153,21 @@ namespace QuaraVel.Core.Placement
             }
 
             // Stays 0 when there is no palette.
-            int palette = 0;
+            int paletteInstanceId = 0;
 
             if (player.m_buildPieces)
-                palette = player.m_buildPieces.GetInstanceID();
+                paletteInstanceId = player.m_buildPieces.GetInstanceID();
 
             // Cancels only on a switch between two known palettes. For example, ids 0 -> 512 adopt
             // 512, 512 -> 768 cancels the edit, and 512 -> 512 does nothing. Losing the palette
             // (512 -> 0) also cancels, because only the stored id is tested against 0.
-            if ((BuildStateManager.EditState == PlacementEditState.InPlaceEdit) && (_activePieceTableInstanceId != 0) && (palette != _activePieceTableInstanceId))
+            if ((BuildStateManager.EditState == PlacementEditState.InPlaceEdit) && (_activePieceTableInstanceId != 0) && (paletteInstanceId != _activePieceTableInstanceId))
             {
                 PieceEditController.CancelEdit();
             }
 
             // Stored after the comparison so the next call compares against this call's palette.
-            _activePieceTableInstanceId = palette;
+            _activePieceTableInstanceId = paletteInstanceId;
 
             // Set on every call in place mode; only the exit branch above ends the session.
             BuildStateManager.SetHammerSessionActive(true);

@@ -51,7 +51,7 @@ namespace QuaraVel.Core.Rotation
             }
 
             return BuildStateManager.ActiveRotationFrame != RotationFrame.Local 
-                ? (IRotator)EulerRotator 
+                ? EulerRotator 
                 : LocalRotator;
         }
 
@@ -152,8 +152,7 @@ namespace QuaraVel.Core.Rotation
 
         public static Vector3 GetSnappedEulerAngles() 
         {
-            IRotator activeRotator = GetActiveRotator();
-            return MathUtils.SnapEulerToSaveGrid(activeRotator.GetEulerAngles());
+            return MathUtils.SnapEulerToSaveGrid(GetActiveRotator().GetEulerAngles());
         }
 
         /// <summary>

@@ -269,7 +269,7 @@ namespace QuaraVel.Core.State
                 StepPreset.Coarse => ModConfig.Build.RotationStepCoarse.Value,
                 _ => ModConfig.Build.RotationStepStandard.Value
             };
-            return Mathf.Max(MathUtils.SnapScalar(baseStep * StepMultiplier, 0.5f), 0.5f);
+            return Mathf.Max(MathUtils.SnapScalar(baseStep * StepMultiplier, MathUtils.SavedRotationStep), MathUtils.SavedRotationStep);
         }
 
         /// <summary>

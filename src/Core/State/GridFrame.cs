@@ -1,7 +1,7 @@
 namespace QuaraVel.Core.State;
 
 /// <summary>
-/// Sets whether the persistent snap grid tracks world axes or the ghost's local axes.
+/// Sets whether the snap grid uses world axes or a local grid anchored to a placed piece.
 /// </summary>
 public enum GridFrame
 {
@@ -11,7 +11,7 @@ public enum GridFrame
     World,
 
     /// <summary>
-    /// Grid aligned to the rotation state of the placement ghost.
+    /// Grid anchored at a placed piece and turned to its yaw.
     /// </summary>
     Local
 }

@@ -1,7 +1,7 @@
 namespace QuaraVel.Core.State;
 
 /// <summary>
-/// Defines whether grid snapping and rotation evaluation occur on the terrain or the top surface of an existing piece.
+/// Defines whether the grid overlay follows the terrain or lies on a flat plane.
 /// </summary>
 public enum GridSurface
 {
@@ -11,7 +11,7 @@ public enum GridSurface
     Terrain,
 
     /// <summary>
-    /// Top surface of an existing child piece.
+    /// Flat plane at the configured flat grid height.
     /// </summary>
     Flat
 }

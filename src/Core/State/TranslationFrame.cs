@@ -1,12 +1,12 @@
 namespace QuaraVel.Core.State;
 
 /// <summary>
-/// Sets whether translation steps and nudges are measured along local pitch/roll or world-space axes.
+/// Sets whether translation steps and nudges are measured along the target's own axes or world-space axes.
 /// </summary>
 public enum TranslationFrame
 {
     /// <summary>
-    /// The ghost's local pitch/roll frame after yaw.
+    /// The target's own axes, following its full rotation.
     /// </summary>
     Local,
     /// <summary>

@@ -52,7 +52,7 @@ namespace QuaraVel.Core.Translation
         /// Returns the stepped position first and the snapped current position second. Each stepped
         /// axis moves exactly one grid cell in the sign of the delta, whatever the delta's size.
         /// </summary>
-        public static (Vector3 adjustedPosition, Vector3 targetPosition) AlignAndStepPosition(
+        public static (Vector3 steppedPosition, Vector3 snappedPosition) AlignAndStepPosition(
             Piece piece,
             Vector3 currentPosition,
             Quaternion rotation,
@@ -74,11 +74,11 @@ namespace QuaraVel.Core.Translation
             // horizontal component. This keeps a small sideways leak from a nudge frame that is
             // turned against the grid from also stepping the other axis. For example, local delta
             // (0.5, 0, 0.1) gives a threshold of 0.25, so x steps and z stays.
-            float steppedAxisDelta = Mathf.Max(Mathf.Abs(localDelta.x), Mathf.Abs(localDelta.z)) * 0.5f;
+            float stepThreshold = Mathf.Max(Mathf.Abs(localDelta.x), Mathf.Abs(localDelta.z)) * 0.5f;
 
-            if (steppedAxisDelta > AxisDeltaEpsilon)
+            if (stepThreshold > AxisDeltaEpsilon)
             {
-                if (Mathf.Abs(localDelta.x) >= steppedAxisDelta)
+                if (Mathf.Abs(localDelta.x) >= stepThreshold)
                 {
                     steppedLocalPosition.x = StepCoordinate(
                         snappedLocalPosition.x,
@@ -86,7 +86,7 @@ namespace QuaraVel.Core.Translation
                         localDelta.x > 0);
                 }
 
-                if (Mathf.Abs(localDelta.z) >= steppedAxisDelta)
+                if (Mathf.Abs(localDelta.z) >= stepThreshold)
                 {
                     steppedLocalPosition.z = StepCoordinate(
                         snappedLocalPosition.z,
@@ -115,7 +115,7 @@ namespace QuaraVel.Core.Translation
         private static Vector3 GetActiveSnapOffset(Piece piece, Quaternion rotation)
         {
             Player player = Player.m_localPlayer;
-            if (!(bool)player || piece.gameObject != player.m_placementGhost)
+            if (!player || piece.gameObject != player.m_placementGhost)
             {
                 return Vector3.zero;
             }

@@ -19,12 +19,12 @@ public interface IRotator
     void Rotate(Vector3 axis, float angle);
 
     /// <summary>
-    /// Restores the identity rotation.
+    /// Restores the base rotation: identity, or the 45 degree yaw base for the roof rotator.
     /// </summary>
     void ResetRotation();
 
     /// <summary>
-    /// Restores one axis to the stored ghost rotation.
+    /// Zeroes the Euler components of the given axes.
     /// </summary>
     void ResetAxis(RotationAxis axis);
 

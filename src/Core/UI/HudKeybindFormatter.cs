@@ -160,12 +160,12 @@ public static class HudKeybindFormatter
 
     private static string FormatGamepadRotate()
     {
-        string directState = GamepadButtonMap.GetButtonLabel("JoyRotate");
+        string rotateLabel = GamepadButtonMap.GetButtonLabel("JoyRotate");
         // Non-default layouts show the rotate button and rotate-right button as a pair. The
         // default layout shows the rotate button combined with the right stick.
         return ZInput.InputLayout != InputLayout.Default
-            ? directState + HudTheme.PipeSeparator + GamepadButtonMap.GetButtonLabel("JoyRotateRight")
-            : directState + "+" + GamepadButtonMap.GetPathLabel("<Gamepad>/rightStick");
+            ? rotateLabel + HudTheme.PipeSeparator + GamepadButtonMap.GetButtonLabel("JoyRotateRight")
+            : rotateLabel + "+" + GamepadButtonMap.GetPathLabel("<Gamepad>/rightStick");
     }
 
     /// <summary>

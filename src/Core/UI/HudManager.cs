@@ -64,7 +64,7 @@ public sealed class HudManager : MonoBehaviour
         }
     }
 
-    private static void OnEnableInfoPanelsChanged(System.Object sender, EventArgs eventArgs)
+    private static void OnEnableInfoPanelsChanged(object sender, EventArgs eventArgs)
     {
         // Hud.instance may be null here, and AttachToHud returns early in that case.
         if (ModConfig.General.EnableInfoPanels.Value) AttachToHud(Hud.instance);
@@ -217,7 +217,7 @@ public sealed class HudManager : MonoBehaviour
         if (_hoverInfoPanel != null) _hoverInfoPanel.SetActive(false);
     }
 
-    private void OnUpdateIntervalChanged(System.Object sender, EventArgs eventArgs)
+    private void OnUpdateIntervalChanged(object sender, EventArgs eventArgs)
     {
         RebuildWaitInstruction();
     }

@@ -319,8 +319,8 @@ namespace QuaraVel.Core.UI
             };
 
             Color[] pixels = new Color[RoundedSpriteSize * RoundedSpriteSize];
-            // Pixels with x or y from 24 to 39 clamp to themselves, so only the four 24-pixel
-            // corner regions get a nonzero distance and become rounded.
+            // Each pixel's distance is taken to the nearest point of the inner square 24..39, so the
+            // edges stay straight and only the four 24-pixel corner regions become rounded.
             int insetMax = RoundedSpriteSize - 1 - RoundedSpriteCornerRadius;
             for (int y = 0; y < RoundedSpriteSize; y++)
             {

@@ -118,8 +118,6 @@ namespace QuaraVel.Core.UI.Panels
                     : PieceRotationEngine.GetSnappedEulerAngles();
             }
 
-            int currentInstanceId = target.GetInstanceID();
-            int currentStateFlags = stateFlags;
             // Compared in tenths to match the "0.#" display. Example: 4.26 m becomes 43 and is
             // shown as "4.3m".
             int currentDistanceTenths = showDistance ? Mathf.RoundToInt(distance * 10f) : 0;
@@ -128,7 +126,7 @@ namespace QuaraVel.Core.UI.Panels
             Vector3Int currentQuantizedEuler = showRotation ? HudTheme.QuantizeEuler(euler) : Vector3Int.zero;
             // ThemeVersion is part of the key so a theme change redraws even when no value moved.
             PanelStateSnapshot currentSnapshot = new PanelStateSnapshot(
-                currentInstanceId, currentStateFlags, currentDistanceTenths,
+                targetInstanceId, stateFlags, currentDistanceTenths,
                 currentQuantizedPosition, currentQuantizedEuler,
                 showQuat ? HudTheme.QuantizeQuaternion(worldRot) : default,
                 HudTheme.ThemeVersion);

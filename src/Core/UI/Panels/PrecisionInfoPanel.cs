@@ -263,10 +263,10 @@ namespace QuaraVel.Core.UI.Panels
             // stops the width jumping when the axis changes.
             Panel.ObserveSampleWidths("Reset Pitch:", string.Empty);
             // Widest summary value: the Custom preset with the longest step and multiplier tokens.
-            string maximalSummaryLabel = $"5.6°{HudTheme.BrokenBarSeparator}0.125m{HudTheme.BrokenBarSeparator}0.125x";
+            string maximalSummaryMetric = $"5.6°{HudTheme.BrokenBarSeparator}0.125m{HudTheme.BrokenBarSeparator}0.125x";
             Panel.ObserveSampleWidths(_stepSummaryRow.Label.text,
                 $"<color={HudTheme.StepCustomHex}><b>Custom</b></color> " +
-                $"<color={HudTheme.SecondaryValueHex}>{HudTheme.Measure(maximalSummaryLabel)}</color>");
+                $"<color={HudTheme.SecondaryValueHex}>{HudTheme.Measure(maximalSummaryMetric)}</color>");
 
             // Keymap rows contribute their own widths after the label and summary samples.
             ObserveKeymapRowWidths();

@@ -66,14 +66,14 @@ namespace QuaraVel.Core.Visuals.Gizmo
 
             UpdateTargetBounds(target);
 
-            Transform transform = target.transform;
-            Quaternion pieceRotation = transform.rotation;
+            Transform targetTransform = target.transform;
+            Quaternion pieceRotation = targetTransform.rotation;
             (Quaternion pitchRingBasis, Quaternion yawRingBasis, Quaternion rollRingBasis) =
                 Core.Rotation.PieceRotationEngine.ResolveRingBases(pieceRotation);
             (Vector3 rightAxis, Vector3 upAxis, Vector3 forwardAxis) =
                 Core.Placement.BuildFrameBasis.ResolveTranslationAxes(pieceRotation);
             var context = new GizmoDrawContext(
-                transform.position,
+                targetTransform.position,
                 _calculatedRadius,
                 Configuration.ModConfig.Build.GizmoScale.Value,
                 pitchRingBasis,

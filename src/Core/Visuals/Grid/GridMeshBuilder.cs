@@ -502,36 +502,36 @@ internal abstract class GridMeshBuilder
     /// </summary>
     /// <param name="context">The metrics of the grid being built.</param>
     /// <param name="lineColor">The source line colour.</param>
-    /// <param name="offsetA">The offset across the line.</param>
-    /// <param name="offsetB">The offset along the line.</param>
+    /// <param name="deltaPerpendicular">The offset across the line.</param>
+    /// <param name="deltaParallel">The offset along the line.</param>
     /// <returns>The faded vertex colour.</returns>
     private static Color32 ApplyRadialFade(
         in GridMeshContext context,
         Color lineColor,
-        float offsetA,
-        float offsetB)
+        float deltaPerpendicular,
+        float deltaParallel)
     {
         // Offsets are relative to the focus-cell centre, so this is the squared distance from the
         // circle's centre.
-        float radiusSquared = offsetA * offsetA + offsetB * offsetB;
-        if (radiusSquared <= context.InnerRadiusSquared)
+        float distanceSquared = deltaPerpendicular * deltaPerpendicular + deltaParallel * deltaParallel;
+        if (distanceSquared <= context.InnerRadiusSquared)
         {
             // Inside the opaque circle the square root is skipped and the colour passes through
             // unchanged.
             return lineColor;
         }
 
-        if (radiusSquared >= context.RadiusSquared)
+        if (distanceSquared >= context.RadiusSquared)
         {
             lineColor.a = 0f;
             return lineColor;
         }
 
-        float radius = Mathf.Sqrt(radiusSquared);
+        float distance = Mathf.Sqrt(distanceSquared);
         // The progress is 1 at the inner radius and 0 at the rim. With radius 10, the inner radius
         // is 6.5; a point at 8.25 gives (10 - 8.25) / 3.5 = 0.5, which smooths to 0.5 and halves
         // the alpha.
-        float fadeProgress = (context.BuildSpec.Radius - radius) / (context.BuildSpec.Radius - context.InnerRadius);
+        float fadeProgress = (context.BuildSpec.Radius - distance) / (context.BuildSpec.Radius - context.InnerRadius);
         // Smoothstep has zero slope at both ends, so neither the inner radius nor the rim shows as
         // a visible ring.
         float smooth = (fadeProgress * fadeProgress) * (3f - 2f * fadeProgress);

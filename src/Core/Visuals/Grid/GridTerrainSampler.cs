@@ -71,9 +71,9 @@ namespace QuaraVel.Core.Visuals.Grid
             }
 
             // No snapshotted heightmap covers this point: fall back to the game's ground height query.
-            if (ZoneSystem.instance && ZoneSystem.instance.GetGroundHeight(query, out float waterOrSet))
+            if (ZoneSystem.instance && ZoneSystem.instance.GetGroundHeight(query, out float queriedHeight))
             {
-                return waterOrSet;
+                return queriedHeight;
             }
 
             return fallbackHeight;

@@ -39,21 +39,21 @@ namespace QuaraVel.Core.Visuals.Grid
             ref readonly GridBuildSpec buildSpec = ref context.BuildSpec;
             float deltaParallel = sampleOffset * context.SampleStep;
             Vector3 point = WorldPoint(in buildSpec, in line, deltaParallel, 0f);
-            // The line offset is converted from cells to sample units, and the swap makes (cellX,
-            // cellZ) always mean grid X and Z. Crossing lines therefore hit the same cache slot at
+            // The line offset is converted from cells to sample units, and the swap makes (sampleX,
+            // sampleZ) always mean grid X and Z. Crossing lines therefore hit the same cache slot at
             // a shared point.
-            int cellX = line.LineOffset * context.SubdivisionsPerCell;
-            int cellZ = sampleOffset;
+            int sampleX = line.LineOffset * context.SubdivisionsPerCell;
+            int sampleZ = sampleOffset;
             if (!line.AlongZ)
             {
-                int temp = cellX;
-                cellX = cellZ;
-                cellZ = temp;
+                int temp = sampleX;
+                sampleX = sampleZ;
+                sampleZ = temp;
             }
 
             // Shifts signed sample indices so -MaxHalfSamples maps to 0 in the cache.
-            int gridX = cellX + context.MaxHalfSamples;
-            int gridZ = cellZ + context.MaxHalfSamples;
+            int gridX = sampleX + context.MaxHalfSamples;
+            int gridZ = sampleZ + context.MaxHalfSamples;
             int cacheIndex = gridX * context.GridSide + gridZ;
             point.y = GetOrSampleTerrainY(cacheIndex, in buildSpec, point);
             AddVertex(point, color);

@@ -41,8 +41,7 @@ internal static class SolidGizmoMeshBuilder
     /// <summary>Creates the reusable, non-serialized mesh object one gizmo axis will rebuild.</summary>
     public static Mesh CreateMesh(string name)
     {
-        var mesh = new Mesh { name = name, hideFlags = HideFlags.HideAndDontSave };
-        return mesh;
+        return new Mesh { name = name, hideFlags = HideFlags.HideAndDontSave };
     }
 
     /// <summary>
@@ -66,10 +65,10 @@ internal static class SolidGizmoMeshBuilder
             var center = GizmoRingMath.PointOnRing(axisU, axisV, angle, UnitRadius);
             // The point a quarter turn ahead gives the ring's direction of travel at this angle,
             // which is used as the tangent.
-            var outward = GizmoRingMath.PointOnRing(axisU, axisV, angle + Mathf.PI / 2, UnitRadius);
+            var tangent = GizmoRingMath.PointOnRing(axisU, axisV, angle + Mathf.PI / 2, UnitRadius);
             // center doubles as the radial side of the cross-section. It is a unit vector only
             // because UnitRadius is 1.
-            AddTubeRing(center * UnitRadius, center, normalAxis, outward, tubeRadius);
+            AddTubeRing(center * UnitRadius, center, normalAxis, tangent, tubeRadius);
         }
 
         // 72 segments join the 73 cross-sections of 9 vertices each.
@@ -107,7 +106,7 @@ internal static class SolidGizmoMeshBuilder
 
         // This is a point inside the head, at z = 0.912 + 0.25 × 0.088 = 0.934. It is used to
         // orient every head face outward.
-        var coneEdge = Vector3.Lerp(shoulder, tip, 0.25f);
+        var headInterior = Vector3.Lerp(shoulder, tip, 0.25f);
 
         for (var i = 0; i < TubeSides; i++)
         {
@@ -118,8 +117,8 @@ internal static class SolidGizmoMeshBuilder
             var right = shoulder + GizmoRingMath.PointOnRing(Vector3.right, Vector3.up, rightAngle,
                 ArrowHeadHalfWidth);
             // Adds a side face of the eight-sided head, then its flat base at the shoulder.
-            AddFlatTriangle(tip, left, right, coneEdge);
-            AddFlatTriangle(shoulder, left, right, coneEdge);
+            AddFlatTriangle(tip, left, right, headInterior);
+            AddFlatTriangle(shoulder, left, right, headInterior);
         }
 
         ApplyTo(mesh);
@@ -188,15 +187,15 @@ internal static class SolidGizmoMeshBuilder
         var middle = GizmoRingMath.PointOnRing(axisU, axisV, middleAngle, UnitRadius);
         var outerCorner = GizmoRingMath.PointOnRing(axisU, axisV, middleAngle, UnitRadius + KnobHalfWidth);
         var innerCorner = GizmoRingMath.PointOnRing(axisU, axisV, middleAngle, UnitRadius - KnobHalfWidth);
-        var roundStart = middle + normalAxis * KnobHalfWidth;
-        var roundEnd = middle - normalAxis * KnobHalfWidth;
+        var frontCorner = middle + normalAxis * KnobHalfWidth;
+        var backCorner = middle - normalAxis * KnobHalfWidth;
 
         AddKnobHalf(middle,
             GizmoRingMath.PointOnRing(axisU, axisV, middleAngle + KnobArcHalfLength, UnitRadius),
-            outerCorner, roundStart, innerCorner, roundEnd);
+            outerCorner, frontCorner, innerCorner, backCorner);
         AddKnobHalf(middle,
             GizmoRingMath.PointOnRing(axisU, axisV, middleAngle - KnobArcHalfLength, UnitRadius),
-            outerCorner, roundStart, innerCorner, roundEnd);
+            outerCorner, frontCorner, innerCorner, backCorner);
     }
 
     /// <summary>Four triangles from the tip to consecutive corners of the knob's cross-section.</summary>

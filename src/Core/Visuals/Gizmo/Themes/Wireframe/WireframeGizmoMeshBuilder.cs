@@ -35,8 +35,8 @@ internal static class WireframeGizmoMeshBuilder
         // KnobArcHalfLength is an angle in radians, and on the unit ring it equals the arc length.
         // The arc starts at 45° + 0.065 rad and sweeps 2π − 0.13 rad, ending at 45° − 0.065 rad.
         // That leaves a 0.13 rad opening centred on the knob.
-        const float GapStartRadians = KnobAngleDegrees * Mathf.Deg2Rad + KnobArcHalfLength;
-        var gapSizeRadians = 2 * Mathf.PI - 2 * KnobArcHalfLength;
+        const float ArcStartRadians = KnobAngleDegrees * Mathf.Deg2Rad + KnobArcHalfLength;
+        var arcSweepRadians = 2 * Mathf.PI - 2 * KnobArcHalfLength;
 
         // Capacities match the exact counts. 73 arc points, 4 knob corners and 7 ticks of 2 points
         // give 91 vertices. 72 + 12 + 7 lines give 182 indices.
@@ -45,41 +45,41 @@ internal static class WireframeGizmoMeshBuilder
 
         for (var i = 0; i <= ArcSegments; i++)
         {
-            var angle = GapStartRadians + gapSizeRadians * i / ArcSegments;
+            var angle = ArcStartRadians + arcSweepRadians * i / ArcSegments;
             vertices.Add(GizmoRingMath.PointOnRing(axisU, axisV, angle, UnitRadius));
             if (i < ArcSegments) AppendLine(indices, i, i + 1);
         }
 
         // Vertex 0 and vertex ArcSegments are the two arc ends beside the opening. Each joins all
         // four knob corners, outlining two pyramids tip to tip.
-        const int RadialOut = 0;
-        var radialIn = ArcSegments;
+        const int ArcStartIndex = 0;
+        var arcEndIndex = ArcSegments;
         var knobAngle = KnobAngleDegrees * Mathf.Deg2Rad;
         var knobMiddle = GizmoRingMath.PointOnRing(axisU, axisV, knobAngle, UnitRadius);
         var outerIndex = vertices.Count;
         // These are the corners of the knob's diamond cross-section. The outer and inner corners
         // lie radially, and the other two lie along the normal, out of the ring plane.
         vertices.Add(GizmoRingMath.PointOnRing(axisU, axisV, knobAngle, UnitRadius + KnobHalfWidth));
-        var roundStart = vertices.Count;
+        var frontIndex = vertices.Count;
         vertices.Add(knobMiddle + normalAxis * KnobHalfWidth);
         var innerIndex = vertices.Count;
         vertices.Add(GizmoRingMath.PointOnRing(axisU, axisV, knobAngle, UnitRadius - KnobHalfWidth));
-        var roundEnd = vertices.Count;
+        var backIndex = vertices.Count;
         vertices.Add(knobMiddle - normalAxis * KnobHalfWidth);
 
-        AppendLine(indices, RadialOut, outerIndex);
-        AppendLine(indices, RadialOut, roundStart);
-        AppendLine(indices, RadialOut, innerIndex);
-        AppendLine(indices, RadialOut, roundEnd);
-        AppendLine(indices, radialIn, outerIndex);
-        AppendLine(indices, radialIn, roundStart);
-        AppendLine(indices, radialIn, innerIndex);
-        AppendLine(indices, radialIn, roundEnd);
+        AppendLine(indices, ArcStartIndex, outerIndex);
+        AppendLine(indices, ArcStartIndex, frontIndex);
+        AppendLine(indices, ArcStartIndex, innerIndex);
+        AppendLine(indices, ArcStartIndex, backIndex);
+        AppendLine(indices, arcEndIndex, outerIndex);
+        AppendLine(indices, arcEndIndex, frontIndex);
+        AppendLine(indices, arcEndIndex, innerIndex);
+        AppendLine(indices, arcEndIndex, backIndex);
         // Closes the diamond in the order outer, normal side, inner, opposite side.
-        AppendLine(indices, outerIndex, roundStart);
-        AppendLine(indices, roundStart, innerIndex);
-        AppendLine(indices, innerIndex, roundEnd);
-        AppendLine(indices, roundEnd, outerIndex);
+        AppendLine(indices, outerIndex, frontIndex);
+        AppendLine(indices, frontIndex, innerIndex);
+        AppendLine(indices, innerIndex, backIndex);
+        AppendLine(indices, backIndex, outerIndex);
 
         for (var degrees = 0; degrees < 360; degrees += TickIntervalDegrees)
         {
